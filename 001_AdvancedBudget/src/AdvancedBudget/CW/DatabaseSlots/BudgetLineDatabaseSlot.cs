@@ -1,0 +1,24 @@
+using System.Collections.Generic;
+using PX.Common;
+using PX.Data;
+using PX.Objects.GL;
+
+namespace AdvancedBudget.AdvancedBudget.CW.DatabaseSlots
+{
+    /// <summary>
+    /// Per-company slot holding budget lines; each prefetch starts it empty.
+    /// </summary>
+    public class BudgetLineDatabaseSlot : IPrefetchable, IPXCompanyDependent
+    {
+        #region Public Properties
+        public List<GLBudgetLine> Caches { get; set; } = new List<GLBudgetLine>();
+        #endregion
+
+        #region Public Methods
+        public void Prefetch()
+        {
+            Caches.Clear();
+        }
+        #endregion
+    }
+}
