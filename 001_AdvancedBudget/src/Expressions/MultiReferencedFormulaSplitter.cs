@@ -31,13 +31,13 @@ namespace AdvancedBudget.Expressions
         /// </summary>
         private static Dictionary<Type, Type> Entities => new Dictionary<Type, Type>
         {
-            {typeof(VariableAssumption), typeof(GALVATECVariableAssumption)},
-            {typeof(PayRate), typeof(GALVATECEmployeeBudgetPayRate)},
-            {typeof(HoursPerYear), typeof(GALVATECHoursPerYear)},
+            {typeof(VariableAssumption), typeof(CWABVariableAssumption)},
+            {typeof(PayRate), typeof(CWABEmployeeBudgetPayRate)},
+            {typeof(HoursPerYear), typeof(CWABHoursPerYear)},
             {typeof(EPEmployee), typeof(EPEmployee)},
-            {typeof(BudgetBonus), typeof(GALVATECEmployeeBudgetBonus)},
+            {typeof(BudgetBonus), typeof(CWABEmployeeBudgetBonus)},
             {typeof(MasterFinPeriod), typeof(MasterFinPeriod)},
-            {typeof(EmployeeBudget), typeof(GALVATECEmployeeBudget)}
+            {typeof(EmployeeBudget), typeof(CWABEmployeeBudget)}
         };
 
         public IEnumerable<string> SplitFormula(string formula, object row, PXGraph graph)

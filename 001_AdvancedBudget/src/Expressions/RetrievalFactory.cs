@@ -32,12 +32,12 @@ namespace AdvancedBudget.Expressions
 
         private static Dictionary<Type, BudgetObjectType> Entities => new Dictionary<Type, BudgetObjectType>
         {
-            {typeof(GALVATECVariableAssumption), BudgetObjectType.VariableAssumption},
-            {typeof(GALVATECEmployeeBudgetPayRate), BudgetObjectType.PayRate},
-            {typeof(GALVATECHoursPerYear), BudgetObjectType.HoursPerYear},
+            {typeof(CWABVariableAssumption), BudgetObjectType.VariableAssumption},
+            {typeof(CWABEmployeeBudgetPayRate), BudgetObjectType.PayRate},
+            {typeof(CWABHoursPerYear), BudgetObjectType.HoursPerYear},
             {typeof(EPEmployee), BudgetObjectType.EpEmployee},
-            {typeof(GALVATECEmployeeBudgetBonus), BudgetObjectType.BudgetBonus},
-            {typeof(GALVATECEmployeeBudget), BudgetObjectType.EmployeeBudget},
+            {typeof(CWABEmployeeBudgetBonus), BudgetObjectType.BudgetBonus},
+            {typeof(CWABEmployeeBudget), BudgetObjectType.EmployeeBudget},
             {typeof(MasterFinPeriod), BudgetObjectType.MasterFinPeriod}
         };
     }

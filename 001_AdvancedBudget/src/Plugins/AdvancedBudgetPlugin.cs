@@ -45,7 +45,7 @@ namespace AdvancedBudget.Plugins
             UpdateOldVariablesToDecimalVariables();
 
             UpdateDefaultSetupValues();
-            var graph = PXGraph.CreateInstance<GALVATECAssumptionSetupMaint>();
+            var graph = PXGraph.CreateInstance<CWABAssumptionSetupMaint>();
             UpdateBudgetLineStatusForReleasedLines(graph);
             UpdateBudgetSubGroupIsDefault(graph);
             UpdateEnableSubAcctVisibilyRestrictionsDefaultValue(graph);
@@ -55,24 +55,24 @@ namespace AdvancedBudget.Plugins
         {
             // Rows saved before this flag existed get true; rows where it is already set keep
             // their value.
-            PXUpdate<Set<GALVATECAssumptionSetup.enableSubAcctVisibilyRestrictions, Required<GALVATECAssumptionSetup.enableSubAcctVisibilyRestrictions>>, GALVATECAssumptionSetup,
-                     Where<GALVATECAssumptionSetup.enableSubAcctVisibilyRestrictions, IsNull>>.Update(graph, true);
+            PXUpdate<Set<CWABAssumptionSetup.enableSubAcctVisibilyRestrictions, Required<CWABAssumptionSetup.enableSubAcctVisibilyRestrictions>>, CWABAssumptionSetup,
+                     Where<CWABAssumptionSetup.enableSubAcctVisibilyRestrictions, IsNull>>.Update(graph, true);
         }
 
         private void UpdateBudgetSubGroupIsDefault(PXGraph graph)
         {
             // Subgroups whose flag is still null become non-default; rows already flagged either
             // way are untouched.
-            PXUpdate<Set<GALVATECBudgetSubGroup.isDefault, Required<GALVATECBudgetSubGroup.isDefault>>, GALVATECBudgetSubGroup,
-                    Where<GALVATECBudgetSubGroup.isDefault, IsNull>>.Update(graph, false);
+            PXUpdate<Set<CWABBudgetSubGroup.isDefault, Required<CWABBudgetSubGroup.isDefault>>, CWABBudgetSubGroup,
+                    Where<CWABBudgetSubGroup.isDefault, IsNull>>.Update(graph, false);
         }
 
         private void UpdateBudgetLineStatusForReleasedLines(PXGraph graph)
         {
             // Only released lines with no status yet are marked "Released"; unreleased lines keep
             // a null status.
-            PXUpdate<Set<CWABGLBudgetLineExt.usrGALVATECStatus, Required<CWABGLBudgetLineExt.usrGALVATECStatus>>, GLBudgetLine,
-                    Where<CWABGLBudgetLineExt.usrGALVATECStatus, IsNull, And<GLBudgetLine.released, Equal<True>>>>
+            PXUpdate<Set<CWABGLBudgetLineExt.usrCWABStatus, Required<CWABGLBudgetLineExt.usrCWABStatus>>, GLBudgetLine,
+                    Where<CWABGLBudgetLineExt.usrCWABStatus, IsNull, And<GLBudgetLine.released, Equal<True>>>>
                 .Update(graph, "Released");
         }
 
@@ -82,12 +82,12 @@ namespace AdvancedBudget.Plugins
         /// </summary>
         private void UpdateDefaultSetupValues()
         {
-            var assumptionSetupMaint = PXGraph.CreateInstance<GALVATECAssumptionSetupMaint>();
+            var assumptionSetupMaint = PXGraph.CreateInstance<CWABAssumptionSetupMaint>();
             
-            GALVATECAssumptionSetup setup = assumptionSetupMaint.Setup.Select();
+            CWABAssumptionSetup setup = assumptionSetupMaint.Setup.Select();
             assumptionSetupMaint.Setup.Current = setup;
 
-            GALVATECVariableAssumptionMaint assumptionMaint = null;
+            CWABVariableAssumptionMaint assumptionMaint = null;
             // Stays null here, so each created variable takes its fiscal year from the latest open
             // period.
             FinPeriod currentPeriod = null;
@@ -123,12 +123,12 @@ namespace AdvancedBudget.Plugins
             {
                 // One variable graph is shared by both default variables and created only when one
                 // of them is needed.
-                assumptionMaint = assumptionMaint ?? PXGraph.CreateInstance<GALVATECVariableAssumptionMaint>();
+                assumptionMaint = assumptionMaint ?? PXGraph.CreateInstance<CWABVariableAssumptionMaint>();
                 var defaultCurrencyVariable = GetDefaultVariable(assumptionMaint, DEFAULT_CURRENCY_VARIABLE_CODE);
                 if (defaultCurrencyVariable == null)
                 {
                     defaultCurrencyVariable = CreateVariableAssumption(currentPeriod, assumptionMaint,
-                        new GALVATECVariableAssumption
+                        new CWABVariableAssumption
                         {
                             Code = DEFAULT_CURRENCY_VARIABLE_CODE,
                             Description = DEFAULT_SYSTEM_VARIABLE_DESC,
@@ -145,13 +145,13 @@ namespace AdvancedBudget.Plugins
 
             if (setup.DefaultNumberVariableID == null)
             {
-                assumptionMaint = assumptionMaint ?? PXGraph.CreateInstance<GALVATECVariableAssumptionMaint>();
+                assumptionMaint = assumptionMaint ?? PXGraph.CreateInstance<CWABVariableAssumptionMaint>();
                 var defaultNumberVariable = GetDefaultVariable(assumptionMaint, DEFAULT_NUMBER_VARIABLE_CODE);
 
                 if (defaultNumberVariable == null)
                 {
                     defaultNumberVariable = CreateVariableAssumption(currentPeriod, assumptionMaint,
-                        new GALVATECVariableAssumption()
+                        new CWABVariableAssumption()
                         {
                             Code = DEFAULT_NUMBER_VARIABLE_CODE,
                             Description = DEFAULT_SYSTEM_VARIABLE_DESC,
@@ -170,7 +170,7 @@ namespace AdvancedBudget.Plugins
         /// Inserts a copy of the given variable under the fiscal year of the given period, or of
         /// the latest open one, then reads it back by code to get its database id.
         /// </summary>
-        private GALVATECVariableAssumption CreateVariableAssumption(FinPeriod currentFinPeriod, GALVATECVariableAssumptionMaint variableAssumptionGraph, GALVATECVariableAssumption defaultVariable)
+        private CWABVariableAssumption CreateVariableAssumption(FinPeriod currentFinPeriod, CWABVariableAssumptionMaint variableAssumptionGraph, CWABVariableAssumption defaultVariable)
         {
             var period = currentFinPeriod ?? GetLatestFinPeriod(variableAssumptionGraph);
             if (period != null)
@@ -180,7 +180,7 @@ namespace AdvancedBudget.Plugins
                 var neededVariable = defaultVariable;
 
                 variableAssumptionGraph.Assumptions.Insert(
-                    new GALVATECVariableAssumption
+                    new CWABVariableAssumption
                     {
                         Code = neededVariable.Code,
                         Description = neededVariable.Description,
@@ -194,7 +194,7 @@ namespace AdvancedBudget.Plugins
                 return GetDefaultVariable(variableAssumptionGraph, defaultVariable.Code);
             }
 
-            return new GALVATECVariableAssumption();
+            return new CWABVariableAssumption();
         }
 
         private FinPeriod GetLatestFinPeriod(PXGraph graph)
@@ -207,9 +207,9 @@ namespace AdvancedBudget.Plugins
                 .Select(graph).RowCast<FinPeriod>().FirstOrDefault();
         }
 
-        private GALVATECVariableAssumption GetDefaultVariable(PXGraph graph, string variableName)
+        private CWABVariableAssumption GetDefaultVariable(PXGraph graph, string variableName)
         {
-            return PXSelect<GALVATECVariableAssumption, Where<GALVATECVariableAssumption.code, Equal<Required<GALVATECVariableAssumption.code>>>>.Select(graph,
+            return PXSelect<CWABVariableAssumption, Where<CWABVariableAssumption.code, Equal<Required<CWABVariableAssumption.code>>>>.Select(graph,
                     variableName);
         }
 
@@ -232,8 +232,8 @@ namespace AdvancedBudget.Plugins
         /// </summary>
         private void UpdateOldVariablesToDecimalVariables()
         {
-            var graph = PXGraph.CreateInstance<GALVATECVariableAssumptionMaint>();
-            var results = PXSelect<GALVATECVariableAssumption, Where<GALVATECVariableAssumption.type, IsNull, And<GALVATECVariableAssumption.value, IsNotNull>>>.Select(graph);
+            var graph = PXGraph.CreateInstance<CWABVariableAssumptionMaint>();
+            var results = PXSelect<CWABVariableAssumption, Where<CWABVariableAssumption.type, IsNull, And<CWABVariableAssumption.value, IsNotNull>>>.Select(graph);
 
             if (results.Count == 0)
             {
@@ -246,8 +246,8 @@ namespace AdvancedBudget.Plugins
             // exists.
             int defaultDecimalPlaces = commonsetup == null ? 2 : Convert.ToInt32(commonsetup.DecPlQty);
 
-            var cache = new PXCache<GALVATECVariableAssumption>(graph);
-            foreach (GALVATECVariableAssumption item in results)
+            var cache = new PXCache<CWABVariableAssumption>(graph);
+            foreach (CWABVariableAssumption item in results)
             {
                 item.Type = "DEC";
                 item.DecimalPlaces = defaultDecimalPlaces;

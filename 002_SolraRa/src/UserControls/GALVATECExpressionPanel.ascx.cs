@@ -4,7 +4,7 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using System.Web.UI;
 using SolraRa.Controls;
-using SolraRa.Descriptor.Constants;
+using static SolraRa.Descriptor.Constants;
 using PX.Common.Parser;
 using PX.Reports;
 using PX.Reports.Controls;

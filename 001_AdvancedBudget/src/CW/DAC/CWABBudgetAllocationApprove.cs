@@ -2,7 +2,6 @@ using System;
 using PX.Common;
 using PX.Data;
 using PX.Data.BQL.Fluent;
-using PX.Data.DependencyInjection;
 using PX.Data.ReferentialIntegrity.Attributes;
 using PX.Objects.CM;
 using PX.Objects.GL;

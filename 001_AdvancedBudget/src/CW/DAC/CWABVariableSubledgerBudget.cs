@@ -17,7 +17,6 @@ using PX.Objects.CM;
 using PX.Objects.EP;
 
 using AdvancedBudget.Common.DAC;
-using AdvancedBudget.CW.Descriptor.DAC;
 using AdvancedBudget.CW.Descriptor.Attributes;
 using AdvancedBudget.CW.Graphs;
 

@@ -5,7 +5,6 @@ using AdvancedBudget.GL.CacheExtensions;
 using PX.Objects.GL;
 using PX.Data.BQL;
 using PX.Objects.IN;
-using AdvancedBudget.Common.Descriptor.Attributes;
 
 namespace AdvancedBudget.CW.DAC
 {

@@ -15,7 +15,6 @@ using PX.Objects.EP;
 using PX.Objects.CR;
 using AdvancedBudget.CW.Descriptor.Attributes;
 using AdvancedBudget.GL.CacheExtensions;
-using AdvancedBudget.CW.Descriptor.DAC;
 
 namespace AdvancedBudget.CW.DAC
 {

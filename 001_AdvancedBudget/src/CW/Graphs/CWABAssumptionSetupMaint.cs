@@ -3,7 +3,6 @@ using AdvancedBudget.Common;
 using AdvancedBudget.CW.DAC;
 using PX.Common;
 using PX.Data;
-using PX.Data.Events;
 using PX.Objects.CS;
 
 namespace AdvancedBudget.CW.Graphs

@@ -1,7 +1,6 @@
 namespace AdvancedBudget.CW.Graphs
 {
-    using global::AdvancedBudget.AdvancedBudget.CW.DatabaseSlots;
-    using global::AdvancedBudget.Common.Descriptor.Constants;
+    using global::AdvancedBudget.CW.DatabaseSlots;
     using global::AdvancedBudget.Common.Licensing;
     using global::AdvancedBudget.CW.DAC;
     using global::AdvancedBudget.CW.DataTransferObjects;

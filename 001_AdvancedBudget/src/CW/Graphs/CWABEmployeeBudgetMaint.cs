@@ -23,7 +23,6 @@ using PX.Common;
 using AdvancedBudget.Common;
 using AdvancedBudget.Common.DAC;
 using AdvancedBudget.Common.Extensions;
-using AdvancedBudget.CW.Graphs.Services;
 using AdvancedBudget.CW.UI;
 using PX.Objects.CA;
 using PX.Objects.CS;

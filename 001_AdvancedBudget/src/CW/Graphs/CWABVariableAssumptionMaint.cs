@@ -10,7 +10,6 @@ using AdvancedBudget.CW.Helpers;
 using AdvancedBudget.Common;
 using AdvancedBudget.Common.Extensions;
 using AdvancedBudget.Common.Licensing;
-using PX.Api;
 using PX.Objects.GL;
 
 namespace AdvancedBudget.CW.Graphs

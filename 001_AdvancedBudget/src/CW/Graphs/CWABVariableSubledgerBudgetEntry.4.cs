@@ -1,10 +1,7 @@
 using System.Linq;
 using AdvancedBudget.CW.DAC;
 using AdvancedBudget.CW.Descriptor.Attributes;
-using AdvancedBudget.CW.GlobalConstants;
-using AdvancedBudget.CW.GlobalConstants.Attributes;
 using AdvancedBudget.CW.Helpers;
-using AdvancedBudget.CW.Helpers.Extensions;
 using CommonServiceLocator;
 using PX.Data;
 using PX.Data.BQL;

@@ -4,19 +4,13 @@ using PX.Data;
 using PX.Objects.GL;
 using AdvancedBudget.CW.DAC;
 using PX.Objects.CS;
-using PX.Objects.CN.Builder.Constants.UX;
 using PX.SM;
 using PX.Data.BQL.Fluent;
 using PX.Data.BQL;
-using PX.Objects.BQLConstants;
-using PX.CWAB;
-using WC = PX.Web.UI.WebControls;
-using AdvancedBudget.CW.Graph;
 using AdvancedBudget.CW.Helpers;
 using PX.Objects.AP;
 using static AdvancedBudget.CW.DAC.CWABVariableSubledgerBudgetDetailBase;
 using PX.Common;
-using PX.BqlUIAdapters;
 
 namespace AdvancedBudget.CW.Graphs
 {

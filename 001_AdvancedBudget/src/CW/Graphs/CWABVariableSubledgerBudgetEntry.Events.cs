@@ -346,7 +346,7 @@ namespace AdvancedBudget.CW.Graphs
             }
 
             // Create a new graph to avoid infinite loop
-            CWABVariableSubledgerBudgetEntry newGraph = GetNewGraph(false);
+            PXGraph newGraph = GetNewGraph(false);
 
             // Remove the variables reference
             RemoveReferencedVariablesIfPossible(newGraph, args.Row.VariableBudgetDetailId);

@@ -76,7 +76,7 @@ namespace AdvancedBudget.CW.Services
 			return budgetLine;
 		}
 
-		public void InsertBudgetDistributionMapping(Guid? source, Guid? reference, string type, decimal? value, decimal? periodValue = null, string finPeriodId = null, int? item = null, int? accountId = null)
+		public void InsertBudgetDistributionMapping(Guid? source, Guid? reference, string type, decimal? value, decimal? periodValue = null, string finPeriodId = null, int? item = null, int? businessAccount = null)
 		{
 			// At most one mapping is kept per source and reference pair; a second call updates it
 			// instead of adding a duplicate.
@@ -84,7 +84,7 @@ namespace AdvancedBudget.CW.Services
 			
 			if (mapping == null)
 			{
-				mapping = CreateBudgetDistributionMapping(source, reference, type, value, periodValue, finPeriodId, item, accountId);
+				mapping = CreateBudgetDistributionMapping(source, reference, type, value, periodValue, finPeriodId, item, businessAccount);
 				Graph.Caches[typeof(CWABBudgetDistributionMapping)].Insert(mapping);
 				// Each mapping is persisted at once through the service's own graph, independent
 				// of when the budget graph is saved.
@@ -96,7 +96,7 @@ namespace AdvancedBudget.CW.Services
 				// item and account change.
 				mapping.Value = value;
                 mapping.PeriodValue = periodValue;
-				mapping.BusinessAccountId = accountId;
+				mapping.BusinessAccountId = businessAccount;
 				mapping.Item = item;
 				Graph.Caches[typeof(CWABBudgetDistributionMapping)].Update(mapping);
 				Graph.Caches[typeof(CWABBudgetDistributionMapping)].Persist(PXDBOperation.Update);

@@ -117,5 +117,18 @@ namespace AdvancedBudget.Common.Descriptor
         {
             public const string GlBudgetLineScreen = "CWAB7010";
         }
+
+        /// <summary>
+        /// Statuses of a GL budget line (CWABGLBudgetLineExt.UsrCWABStatus), the stored values of
+        /// CWABBudgetLineStatusAttribute: PendingApproval is its Open ("Pending Approval").
+        /// </summary>
+        public static class BudgetLineStatus
+        {
+            public const string OnHold = "On Hold";
+            public const string PendingApproval = "Pending Approval";
+            public const string Rejected = "Rejected";
+            public const string Approved = "Approved";
+            public const string Released = "Released";
+        }
     }
 }

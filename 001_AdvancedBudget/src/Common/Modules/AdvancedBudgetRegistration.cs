@@ -28,7 +28,7 @@ namespace AdvancedBudget.Common.Modules
 
             // Merges the expression panel's assembly resources into the website so the control's
             // assets can be served.
-            builder.MergeAssemblyResourcesIntoWebsite(typeof(CWABExpressionPanel).Assembly);
+            builder.MergeAssemblyResourcesIntoWebsite(typeof(GALVATECExpressionPanel).Assembly);
 
             builder.RegisterType<NumberingSequenceInitializer>()
                    .As<INumberingSequenceInitializer>();

@@ -1,5 +1,4 @@
 using AdvancedBudget.CW.DAC;
-using AdvancedBudget.Common.Constants;
 using PX.Data;
 using PX.Data.BQL;
 using PX.Data.BQL.Fluent;

@@ -18,17 +18,17 @@ namespace AdvancedBudget.Expressions.Retrievals
         {
             var graph = PXGraph.CreateInstance<PXGraph>();
             // The row must be a deduction; any other type throws on the cast.
-            var result = GetBonus((GALVATECEmployeeBudgetDeduction)row, graph);
-            var bonuses = result.Select(bonus => GetValue(fieldName, graph, bonus, typeof(GALVATECEmployeeBudgetBonus))).ToList();
+            var result = GetBonus((CWABEmployeeBudgetDeduction)row, graph);
+            var bonuses = result.Select(bonus => GetValue(fieldName, graph, bonus, typeof(CWABEmployeeBudgetBonus))).ToList();
             return bonuses.Any() ? bonuses : null;
         }
 
-        private static IEnumerable<GALVATECEmployeeBudgetBonus> GetBonus(
-            GALVATECEmployeeBudgetDeduction row, PXGraph graph)
+        private static IEnumerable<CWABEmployeeBudgetBonus> GetBonus(
+            CWABEmployeeBudgetDeduction row, PXGraph graph)
         {
-            return PXSelect<GALVATECEmployeeBudgetBonus,
-                    Where<GALVATECEmployeeBudgetBonus.employeeBudgetId,
-                        Equal<Required<GALVATECEmployeeBudgetBonus.employeeBudgetId>>>>
+            return PXSelect<CWABEmployeeBudgetBonus,
+                    Where<CWABEmployeeBudgetBonus.employeeBudgetId,
+                        Equal<Required<CWABEmployeeBudgetBonus.employeeBudgetId>>>>
                 .Select(graph, row.EmployeeBudgetId).FirstTableItems;
         }
     }

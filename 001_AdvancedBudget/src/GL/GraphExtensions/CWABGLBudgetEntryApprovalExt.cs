@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using AdvancedBudget.CW.DAC;
 
 using PX.SM;
+using AdvancedBudget.Common.Descriptor;
 using AdvancedBudget.Common.Extensions;
 using System.Linq;
 using PX.Data.BQL.Fluent;
@@ -15,7 +16,7 @@ using PX.Objects.GL;
 using PX.Objects.GL.Overrides.GL;
 using PX.Data;
 using AdvancedBudget.GL.DAC;
-using AdvancedBudget.AdvancedBudget.CW.DatabaseSlots;
+using AdvancedBudget.CW.DatabaseSlots;
 using PX.Common;
 
 namespace AdvancedBudget.GL.GraphExtensions
@@ -77,7 +78,7 @@ namespace AdvancedBudget.GL.GraphExtensions
                 // Each line is processed and persisted on its own, so a failure partway leaves
                 // earlier lines already changed.
                 lines.ToList().ForEach(line => PerformOperation(glLineGraph, line,
-                    () => glLineGraph.Hold()));
+                    () => glLineGraph.Hold.Press()));
             });
 
             return adapter.Get();
@@ -99,7 +100,7 @@ namespace AdvancedBudget.GL.GraphExtensions
                 await CWABAggregatedBudgetService.TrackBudgetLine(databaseSlot, lines, glLineGraph);
 
                 lines.ToList().ForEach(line => PerformOperation(glLineGraph, line,
-                    () => glLineGraph.Release()));
+                    () => glLineGraph.Release.Press()));
             });
 
             return adapter.Get();

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using AdvancedBudget.AdvancedBudget.CW.DatabaseSlots;
+using AdvancedBudget.CW.DatabaseSlots;
 using AdvancedBudget.Common.Extensions;
 using AdvancedBudget.Common.Licensing;
 using AdvancedBudget.CW.DAC;

@@ -1,4 +1,4 @@
-using AdvancedBudget.AdvancedBudget.CW.DatabaseSlots;
+using AdvancedBudget.CW.DatabaseSlots;
 using AdvancedBudget.Common.Extensions;
 using AdvancedBudget.CW.Services;
 using AdvancedBudget.GL.CacheExtensions;

@@ -3,7 +3,7 @@ using PX.Common;
 using PX.Data;
 using PX.Objects.GL;
 
-namespace AdvancedBudget.AdvancedBudget.CW.DatabaseSlots
+namespace AdvancedBudget.CW.DatabaseSlots
 {
     /// <summary>
     /// Per-company slot holding budget lines; each prefetch starts it empty.

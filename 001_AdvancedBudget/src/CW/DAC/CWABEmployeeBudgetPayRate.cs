@@ -13,10 +13,10 @@ namespace AdvancedBudget.CW.DAC
     /// Dated pay rates of one employee budget, giving hourly and annual amounts over a start-to-end
     /// period.
     /// </summary>
-    [PXPrimaryGraph(typeof(GALVATECEmployeeBudgetMaint))]
+    [PXPrimaryGraph(typeof(CWABEmployeeBudgetMaint))]
     [PXCacheName("Pay Rate")]
     [Serializable]
-    public class GALVATECEmployeeBudgetPayRate : BaseCache, IDateEntityBase
+    public class CWABEmployeeBudgetPayRate : BaseCache, IDateEntityBase
     {
         #region Keys
         public static class FK
@@ -24,15 +24,15 @@ namespace AdvancedBudget.CW.DAC
             /// <summary>
             /// Ties each pay rate to its parent budget for referential checks.
             /// </summary>
-            public class EmployeeBudgetId : GALVATECEmployeeBudget.PK.ForeignKeyOf<GALVATECEmployeeBudgetPayRate>.By<employeeBudgetId>
+            public class EmployeeBudgetId : CWABEmployeeBudget.PK.ForeignKeyOf<CWABEmployeeBudgetPayRate>.By<employeeBudgetId>
             { }
         }
-        public class PK : PrimaryKeyOf<GALVATECEmployeeBudgetPayRate>.By<payRateId>
+        public class PK : PrimaryKeyOf<CWABEmployeeBudgetPayRate>.By<payRateId>
         {
             /// <summary>
             /// Looks a rate up by its identity key through the graph's cache.
             /// </summary>
-            public static GALVATECEmployeeBudgetPayRate Find(PXGraph graph, int? payRateId) => FindBy(graph, payRateId);
+            public static CWABEmployeeBudgetPayRate Find(PXGraph graph, int? payRateId) => FindBy(graph, payRateId);
         }
         #endregion
 
@@ -47,7 +47,7 @@ namespace AdvancedBudget.CW.DAC
         /// Takes the parent's key on save, so rates only persist under a budget.
         /// </summary>
         [PXDBInt]
-        [PXDBDefault(typeof(GALVATECEmployeeBudget.employeeBudgetId))]
+        [PXDBDefault(typeof(CWABEmployeeBudget.employeeBudgetId))]
         [PXForeignReference(typeof(FK.EmployeeBudgetId))]
         public virtual int? EmployeeBudgetId { get; set; }
         public abstract class employeeBudgetId : PX.Data.BQL.BqlInt.Field<employeeBudgetId> { }

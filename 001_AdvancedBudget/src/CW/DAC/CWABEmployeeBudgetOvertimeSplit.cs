@@ -14,13 +14,14 @@ using System;
 namespace AdvancedBudget.CW.DAC
 {
     /// <summary>
-    /// Rows of one employee budget's salary split; each row puts an FTE share and hours on a
-    /// branch, company and subaccount.
+    /// Rows of one employee budget's overtime split; each row puts an FTE share and hours on a
+    /// branch, company and subaccount. The primary graph opens this record in the employee budget
+    /// maintenance screen.
     /// </summary>
-    [PXPrimaryGraph(typeof(GALVATECEmployeeBudgetMaint))]
-    [PXCacheName("Salary Split")]
+    [PXPrimaryGraph(typeof(CWABEmployeeBudgetMaint))]
+    [PXCacheName("Overtime Split")]
     [Serializable]
-    public class GALVATECEmployeeBudgetSalarySplit : BaseCache, IEmployeeBudgetSubEntity
+    public class CWABEmployeeBudgetOvertimeSplit : BaseCache, IEmployeeBudgetSubEntity
     {
         #region Keys
         public static class FK
@@ -28,23 +29,23 @@ namespace AdvancedBudget.CW.DAC
             /// <summary>
             /// Ties each split row to its parent budget so that referential checks follow that key.
             /// </summary>
-            public class EmployeeBudgetId : GALVATECEmployeeBudget.PK.ForeignKeyOf<GALVATECEmployeeBudgetSalarySplit>.By<employeeBudgetId>
+            public class EmployeeBudgetId : CWABEmployeeBudget.PK.ForeignKeyOf<CWABEmployeeBudgetOvertimeSplit>.By<employeeBudgetId>
             { }
         }
-        public class PK : PrimaryKeyOf<GALVATECEmployeeBudgetSalarySplit>.By<salarySplitId>
+        public class PK : PrimaryKeyOf<CWABEmployeeBudgetOvertimeSplit>.By<overtimeSplitId>
         {
-            public static GALVATECEmployeeBudgetSalarySplit Find(PXGraph graph, int? salarySplitId) => FindBy(graph, salarySplitId);
+            public static CWABEmployeeBudgetOvertimeSplit Find(PXGraph graph, int? overtimeSplitId) => FindBy(graph, overtimeSplitId);
         }
         #endregion
 
-        #region SalarySplitId
+        #region OvertimeSplitId
         /// <summary>
         /// The database assigns this identity on insert, so new rows hold a temporary value until
         /// they are saved.
         /// </summary>
         [PXDBIdentity(IsKey = true)]
-        public virtual int? SalarySplitId { get; set; }
-        public abstract class salarySplitId : PX.Data.BQL.BqlInt.Field<salarySplitId> { }
+        public virtual int? OvertimeSplitId { get; set; }
+        public abstract class overtimeSplitId : PX.Data.BQL.BqlInt.Field<overtimeSplitId> { }
         #endregion
 
         #region EmployeeBudgetId
@@ -52,7 +53,7 @@ namespace AdvancedBudget.CW.DAC
         /// Takes the parent's key on save, so a row only persists under a budget in the same graph.
         /// </summary>
         [PXDBInt]
-        [PXDBDefault(typeof(GALVATECEmployeeBudget.employeeBudgetId))]
+        [PXDBDefault(typeof(CWABEmployeeBudget.employeeBudgetId))]
         [PXForeignReference(typeof(FK.EmployeeBudgetId))]
         public virtual int? EmployeeBudgetId { get; set; }
         public abstract class employeeBudgetId : PX.Data.BQL.BqlInt.Field<employeeBudgetId> { }
@@ -71,6 +72,9 @@ namespace AdvancedBudget.CW.DAC
         #endregion
 
         #region Hours
+        /// <summary>
+        /// Whole hours only; defaults to zero for the same reason as FTE.
+        /// </summary>
         [PXDBInt]
         [PXDefault(0, PersistingCheck = PXPersistingCheck.Nothing)]
         [PXUIField(DisplayName = "Hours", Enabled = false)]
@@ -78,35 +82,10 @@ namespace AdvancedBudget.CW.DAC
         public abstract class hours : PX.Data.BQL.BqlInt.Field<hours> { }
         #endregion
 
-        #region SubaccountId
-        /// <summary>
-        /// Required with no default value, so saving fails until a subaccount is chosen; inactive
-        /// subaccounts are rejected.
-        /// </summary>
-        [SubAccount(Visibility = PXUIVisibility.Dynamic, Required = true)]
-        [PXRestrictor(typeof(Where<Sub.active, Equal<True>>), "Subaccount {0} is inactive.")]
-        [PXDefault]
-        public virtual int? SubaccountId { get; set; }
-        public abstract class subaccountId : PX.Data.BQL.BqlInt.Field<subaccountId> { }
-        #endregion
-
-        #region Description
-        /// <summary>
-        /// Unbound; filled from the subaccount's description when the row is created, not saved.
-        /// </summary>
-        [PXString(60, IsFixed = true, IsUnicode = true)]
-        [PXUIField(DisplayName = "Description", Enabled = false)]
-        [PXUnboundDefault(typeof(
-            SelectFrom<Sub>
-                .Where<Sub.subID.IsEqual<GALVATECEmployeeBudgetSalarySplit.subaccountId.FromCurrent>>
-                .SearchFor<Sub.description>))]
-        public virtual string Description { get; set; }
-        public abstract class description : PX.Data.BQL.BqlString.Field<description> { }
-        #endregion
-
         #region BranchId
         /// <summary>
-        /// Only branches whose company is linked to the current budget's ledger are offered.
+        /// Only branches whose company is linked to the current budget's ledger are offered, so a
+        /// budget with no ledger yields an empty list.
         /// </summary>
         [Branch(null, typeof(
             SelectFrom<Branch>
@@ -114,7 +93,7 @@ namespace AdvancedBudget.CW.DAC
                     .On<Organization.organizationID.IsEqual<Branch.organizationID>>
                 .InnerJoin<OrganizationLedgerLink>
                     .On<OrganizationLedgerLink.organizationID.IsEqual<Branch.organizationID>>
-                .Where<OrganizationLedgerLink.ledgerID.IsEqual<GALVATECEmployeeBudget.ledgerId.FromCurrent>>
+                .Where<OrganizationLedgerLink.ledgerID.IsEqual<CWABEmployeeBudget.ledgerId.FromCurrent>>
                 .SearchFor<Branch.branchID>),
             true,
             true,
@@ -126,8 +105,9 @@ namespace AdvancedBudget.CW.DAC
 
         #region OrganizationId
         /// <summary>
-        /// Companies on the budget's ledger that own the chosen branch, or all of them when no
-        /// branch is set; grouping removes duplicates from the branch join.
+        /// Limits companies to those linked to the budget's ledger and owning the chosen branch.
+        /// With no branch chosen, every ledger company is allowed. Grouping by company removes the
+        /// duplicate rows the branch join would give.
         /// </summary>
         [Organization(true,
                     typeof(
@@ -137,16 +117,43 @@ namespace AdvancedBudget.CW.DAC
                             .LeftJoin<OrganizationLedgerLink>
                                 .On<OrganizationLedgerLink.organizationID.IsEqual<Organization.organizationID>>
                             .Where<
-                                OrganizationLedgerLink.ledgerID.IsEqual<GALVATECEmployeeBudget.ledgerId.FromCurrent>
+                                OrganizationLedgerLink.ledgerID.IsEqual<CWABEmployeeBudget.ledgerId.FromCurrent>
                                 .And<
-                                    Branch.branchID.IsEqual<GALVATECEmployeeBudgetSalarySplit.branchId.FromCurrent>
-                                    .Or<GALVATECEmployeeBudgetSalarySplit.branchId.FromCurrent.IsNull>>>
+                                    Branch.branchID.IsEqual<CWABEmployeeBudgetOvertimeSplit.branchId.FromCurrent>
+                                    .Or<CWABEmployeeBudgetOvertimeSplit.branchId.FromCurrent.IsNull>>>
                             .AggregateTo<
                                 GroupBy<Organization.organizationID>>
                             .SearchFor<Organization.organizationID>),
                     DisplayName = "Company")]
         public virtual int? OrganizationId { get; set; }
         public abstract class organizationId : PX.Data.BQL.BqlInt.Field<organizationId> { }
+        #endregion
+
+        #region SubaccountId
+        /// <summary>
+        /// Required with no default value, so saving fails until a subaccount is chosen; inactive
+        /// subaccounts are rejected by the restrictor.
+        /// </summary>
+        [SubAccount(Visibility = PXUIVisibility.Dynamic, Required = true)]
+        [PXRestrictor(typeof(Where<Sub.active, Equal<True>>), "Subaccount {0} is inactive.")]
+        [PXDefault]
+        public virtual int? SubaccountId { get; set; }
+        public abstract class subaccountId : PX.Data.BQL.BqlInt.Field<subaccountId> { }
+        #endregion
+
+        #region Description
+        /// <summary>
+        /// Unbound and read-only; filled from the chosen subaccount's description when the row is
+        /// created and never stored in this table.
+        /// </summary>
+        [PXString(60, IsFixed = true, IsUnicode = true)]
+        [PXUIField(DisplayName = "Description", Enabled = false)]
+        [PXUnboundDefault(typeof(
+            SelectFrom<Sub>
+                .Where<Sub.subID.IsEqual<CWABEmployeeBudgetOvertimeSplit.subaccountId.FromCurrent>>
+                .SearchFor<Sub.description>))]
+        public virtual string Description { get; set; }
+        public abstract class description : PX.Data.BQL.BqlString.Field<description> { }
         #endregion
     }
 }

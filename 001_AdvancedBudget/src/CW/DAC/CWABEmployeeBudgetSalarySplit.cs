@@ -14,14 +14,13 @@ using System;
 namespace AdvancedBudget.CW.DAC
 {
     /// <summary>
-    /// Rows of one employee budget's overtime split; each row puts an FTE share and hours on a
-    /// branch, company and subaccount. The primary graph opens this record in the employee budget
-    /// maintenance screen.
+    /// Rows of one employee budget's salary split; each row puts an FTE share and hours on a
+    /// branch, company and subaccount.
     /// </summary>
-    [PXPrimaryGraph(typeof(GALVATECEmployeeBudgetMaint))]
-    [PXCacheName("Overtime Split")]
+    [PXPrimaryGraph(typeof(CWABEmployeeBudgetMaint))]
+    [PXCacheName("Salary Split")]
     [Serializable]
-    public class GALVATECEmployeeBudgetOvertimeSplit : BaseCache, IEmployeeBudgetSubEntity
+    public class CWABEmployeeBudgetSalarySplit : BaseCache, IEmployeeBudgetSubEntity
     {
         #region Keys
         public static class FK
@@ -29,23 +28,23 @@ namespace AdvancedBudget.CW.DAC
             /// <summary>
             /// Ties each split row to its parent budget so that referential checks follow that key.
             /// </summary>
-            public class EmployeeBudgetId : GALVATECEmployeeBudget.PK.ForeignKeyOf<GALVATECEmployeeBudgetOvertimeSplit>.By<employeeBudgetId>
+            public class EmployeeBudgetId : CWABEmployeeBudget.PK.ForeignKeyOf<CWABEmployeeBudgetSalarySplit>.By<employeeBudgetId>
             { }
         }
-        public class PK : PrimaryKeyOf<GALVATECEmployeeBudgetOvertimeSplit>.By<overtimeSplitId>
+        public class PK : PrimaryKeyOf<CWABEmployeeBudgetSalarySplit>.By<salarySplitId>
         {
-            public static GALVATECEmployeeBudgetOvertimeSplit Find(PXGraph graph, int? overtimeSplitId) => FindBy(graph, overtimeSplitId);
+            public static CWABEmployeeBudgetSalarySplit Find(PXGraph graph, int? salarySplitId) => FindBy(graph, salarySplitId);
         }
         #endregion
 
-        #region OvertimeSplitId
+        #region SalarySplitId
         /// <summary>
         /// The database assigns this identity on insert, so new rows hold a temporary value until
         /// they are saved.
         /// </summary>
         [PXDBIdentity(IsKey = true)]
-        public virtual int? OvertimeSplitId { get; set; }
-        public abstract class overtimeSplitId : PX.Data.BQL.BqlInt.Field<overtimeSplitId> { }
+        public virtual int? SalarySplitId { get; set; }
+        public abstract class salarySplitId : PX.Data.BQL.BqlInt.Field<salarySplitId> { }
         #endregion
 
         #region EmployeeBudgetId
@@ -53,7 +52,7 @@ namespace AdvancedBudget.CW.DAC
         /// Takes the parent's key on save, so a row only persists under a budget in the same graph.
         /// </summary>
         [PXDBInt]
-        [PXDBDefault(typeof(GALVATECEmployeeBudget.employeeBudgetId))]
+        [PXDBDefault(typeof(CWABEmployeeBudget.employeeBudgetId))]
         [PXForeignReference(typeof(FK.EmployeeBudgetId))]
         public virtual int? EmployeeBudgetId { get; set; }
         public abstract class employeeBudgetId : PX.Data.BQL.BqlInt.Field<employeeBudgetId> { }
@@ -72,9 +71,6 @@ namespace AdvancedBudget.CW.DAC
         #endregion
 
         #region Hours
-        /// <summary>
-        /// Whole hours only; defaults to zero for the same reason as FTE.
-        /// </summary>
         [PXDBInt]
         [PXDefault(0, PersistingCheck = PXPersistingCheck.Nothing)]
         [PXUIField(DisplayName = "Hours", Enabled = false)]
@@ -82,10 +78,35 @@ namespace AdvancedBudget.CW.DAC
         public abstract class hours : PX.Data.BQL.BqlInt.Field<hours> { }
         #endregion
 
+        #region SubaccountId
+        /// <summary>
+        /// Required with no default value, so saving fails until a subaccount is chosen; inactive
+        /// subaccounts are rejected.
+        /// </summary>
+        [SubAccount(Visibility = PXUIVisibility.Dynamic, Required = true)]
+        [PXRestrictor(typeof(Where<Sub.active, Equal<True>>), "Subaccount {0} is inactive.")]
+        [PXDefault]
+        public virtual int? SubaccountId { get; set; }
+        public abstract class subaccountId : PX.Data.BQL.BqlInt.Field<subaccountId> { }
+        #endregion
+
+        #region Description
+        /// <summary>
+        /// Unbound; filled from the subaccount's description when the row is created, not saved.
+        /// </summary>
+        [PXString(60, IsFixed = true, IsUnicode = true)]
+        [PXUIField(DisplayName = "Description", Enabled = false)]
+        [PXUnboundDefault(typeof(
+            SelectFrom<Sub>
+                .Where<Sub.subID.IsEqual<CWABEmployeeBudgetSalarySplit.subaccountId.FromCurrent>>
+                .SearchFor<Sub.description>))]
+        public virtual string Description { get; set; }
+        public abstract class description : PX.Data.BQL.BqlString.Field<description> { }
+        #endregion
+
         #region BranchId
         /// <summary>
-        /// Only branches whose company is linked to the current budget's ledger are offered, so a
-        /// budget with no ledger yields an empty list.
+        /// Only branches whose company is linked to the current budget's ledger are offered.
         /// </summary>
         [Branch(null, typeof(
             SelectFrom<Branch>
@@ -93,7 +114,7 @@ namespace AdvancedBudget.CW.DAC
                     .On<Organization.organizationID.IsEqual<Branch.organizationID>>
                 .InnerJoin<OrganizationLedgerLink>
                     .On<OrganizationLedgerLink.organizationID.IsEqual<Branch.organizationID>>
-                .Where<OrganizationLedgerLink.ledgerID.IsEqual<GALVATECEmployeeBudget.ledgerId.FromCurrent>>
+                .Where<OrganizationLedgerLink.ledgerID.IsEqual<CWABEmployeeBudget.ledgerId.FromCurrent>>
                 .SearchFor<Branch.branchID>),
             true,
             true,
@@ -105,9 +126,8 @@ namespace AdvancedBudget.CW.DAC
 
         #region OrganizationId
         /// <summary>
-        /// Limits companies to those linked to the budget's ledger and owning the chosen branch.
-        /// With no branch chosen, every ledger company is allowed. Grouping by company removes the
-        /// duplicate rows the branch join would give.
+        /// Companies on the budget's ledger that own the chosen branch, or all of them when no
+        /// branch is set; grouping removes duplicates from the branch join.
         /// </summary>
         [Organization(true,
                     typeof(
@@ -117,43 +137,16 @@ namespace AdvancedBudget.CW.DAC
                             .LeftJoin<OrganizationLedgerLink>
                                 .On<OrganizationLedgerLink.organizationID.IsEqual<Organization.organizationID>>
                             .Where<
-                                OrganizationLedgerLink.ledgerID.IsEqual<GALVATECEmployeeBudget.ledgerId.FromCurrent>
+                                OrganizationLedgerLink.ledgerID.IsEqual<CWABEmployeeBudget.ledgerId.FromCurrent>
                                 .And<
-                                    Branch.branchID.IsEqual<GALVATECEmployeeBudgetOvertimeSplit.branchId.FromCurrent>
-                                    .Or<GALVATECEmployeeBudgetOvertimeSplit.branchId.FromCurrent.IsNull>>>
+                                    Branch.branchID.IsEqual<CWABEmployeeBudgetSalarySplit.branchId.FromCurrent>
+                                    .Or<CWABEmployeeBudgetSalarySplit.branchId.FromCurrent.IsNull>>>
                             .AggregateTo<
                                 GroupBy<Organization.organizationID>>
                             .SearchFor<Organization.organizationID>),
                     DisplayName = "Company")]
         public virtual int? OrganizationId { get; set; }
         public abstract class organizationId : PX.Data.BQL.BqlInt.Field<organizationId> { }
-        #endregion
-
-        #region SubaccountId
-        /// <summary>
-        /// Required with no default value, so saving fails until a subaccount is chosen; inactive
-        /// subaccounts are rejected by the restrictor.
-        /// </summary>
-        [SubAccount(Visibility = PXUIVisibility.Dynamic, Required = true)]
-        [PXRestrictor(typeof(Where<Sub.active, Equal<True>>), "Subaccount {0} is inactive.")]
-        [PXDefault]
-        public virtual int? SubaccountId { get; set; }
-        public abstract class subaccountId : PX.Data.BQL.BqlInt.Field<subaccountId> { }
-        #endregion
-
-        #region Description
-        /// <summary>
-        /// Unbound and read-only; filled from the chosen subaccount's description when the row is
-        /// created and never stored in this table.
-        /// </summary>
-        [PXString(60, IsFixed = true, IsUnicode = true)]
-        [PXUIField(DisplayName = "Description", Enabled = false)]
-        [PXUnboundDefault(typeof(
-            SelectFrom<Sub>
-                .Where<Sub.subID.IsEqual<GALVATECEmployeeBudgetOvertimeSplit.subaccountId.FromCurrent>>
-                .SearchFor<Sub.description>))]
-        public virtual string Description { get; set; }
-        public abstract class description : PX.Data.BQL.BqlString.Field<description> { }
         #endregion
     }
 }
