@@ -2,12 +2,12 @@ using System;
 
 namespace AdvancedBudget.Example
 {
-    /// <summary>The host's part: what the ERP does when it starts the add-on.</summary>
+    /// <summary>Starts the add-on as the ERP does, and prints what it did.</summary>
     public static class Program
     {
         public static int Main(string[] args)
         {
-            Console.WriteLine("Advanced Budget: host start");
+            AddOnHost.Run(Console.Out);
             return 0;
         }
     }

@@ -1,20 +1,14 @@
 <%@ Application Language="C#" %>
 <%@ Import Namespace="Autofac" %>
-<%@ Import Namespace="PX.Web.UI" %>
 <script runat="server">
-    // What the ERP does at start: build the container from the add-on's Autofac module, whose Load merges
-    // the editor's resources (.ascx, .js) into the web site. Without AdvancedBudget.dll in bin, the host
-    // merges the SolraRa assembly itself, as the module would.
+    // What the ERP does at start: build the container from the add-on's Autofac module. Its Load merges the
+    // editor's resources (GALVATECExpressionPanel.ascx, expressionEditor.js) into the web site.
     public static IContainer Container;
 
     void Application_Start(object sender, EventArgs e)
     {
         var builder = new ContainerBuilder();
-        var module = Type.GetType("AdvancedBudget.Common.Modules.AdvancedBudgetRegistration, AdvancedBudget", false);
-        if (module != null)
-            builder.RegisterModule((Autofac.Core.IModule)Activator.CreateInstance(module));
-        else
-            builder.MergeAssemblyResourcesIntoWebsite(typeof(SolraRa.Controls.ExpressionControl).Assembly);
+        builder.RegisterModule<AdvancedBudget.Common.Modules.AdvancedBudgetRegistration>();
         Container = builder.Build();
     }
 </script>

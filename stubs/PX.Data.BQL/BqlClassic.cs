@@ -24,44 +24,44 @@ namespace PX.Data
 
     // ---- commands ----
     public sealed class Select<Table> : IBqlSelect { }
-    public sealed class Select<Table, Where> : IBqlSelect { }
-    public sealed class Select<Table, Where, OrderBy> : IBqlSelect { }
-    public sealed class Select2<Table, Join> : IBqlSelect { }
-    public sealed class Select2<Table, Join, Where> : IBqlSelect { }
-    public sealed class Select2<Table, Join, Where, OrderBy> : IBqlSelect { }
-    public sealed class Select3<Table, OrderBy> : IBqlSelect { }
-    public sealed class Select3<Table, Join, OrderBy> : IBqlSelect { }
-    public sealed class Select4<Table, Aggregate> : IBqlSelect { }
-    public sealed class Select4<Table, Where, Aggregate> : IBqlSelect { }
-    public sealed class Select4<Table, Where, Aggregate, OrderBy> : IBqlSelect { }
-    public sealed class Select5<Table, Join, Aggregate> : IBqlSelect { }
-    public sealed class Select5<Table, Join, Where, Aggregate> : IBqlSelect { }
-    public sealed class Select5<Table, Join, Where, Aggregate, OrderBy> : IBqlSelect { }
-    public sealed class Select6<Table, Aggregate, OrderBy> : IBqlSelect { }
+    public sealed class Select<Table, Where> : IBqlSelect where Where : IBqlWhere { }
+    public sealed class Select<Table, Where, OrderBy> : IBqlSelect where Where : IBqlWhere where OrderBy : IBqlOrderBy { }
+    public sealed class Select2<Table, Join> : IBqlSelect where Join : IBqlJoin { }
+    public sealed class Select2<Table, Join, Where> : IBqlSelect where Join : IBqlJoin where Where : IBqlWhere { }
+    public sealed class Select2<Table, Join, Where, OrderBy> : IBqlSelect where Join : IBqlJoin where Where : IBqlWhere where OrderBy : IBqlOrderBy { }
+    public sealed class Select3<Table, OrderBy> : IBqlSelect where OrderBy : IBqlOrderBy { }
+    public sealed class Select3<Table, Join, OrderBy> : IBqlSelect where Join : IBqlJoin where OrderBy : IBqlOrderBy { }
+    public sealed class Select4<Table, Aggregate> : IBqlSelect where Aggregate : IBqlAggregate { }
+    public sealed class Select4<Table, Where, Aggregate> : IBqlSelect where Where : IBqlWhere where Aggregate : IBqlAggregate { }
+    public sealed class Select4<Table, Where, Aggregate, OrderBy> : IBqlSelect where Where : IBqlWhere where Aggregate : IBqlAggregate where OrderBy : IBqlOrderBy { }
+    public sealed class Select5<Table, Join, Aggregate> : IBqlSelect where Join : IBqlJoin where Aggregate : IBqlAggregate { }
+    public sealed class Select5<Table, Join, Where, Aggregate> : IBqlSelect where Join : IBqlJoin where Where : IBqlWhere where Aggregate : IBqlAggregate { }
+    public sealed class Select5<Table, Join, Where, Aggregate, OrderBy> : IBqlSelect where Join : IBqlJoin where Where : IBqlWhere where Aggregate : IBqlAggregate where OrderBy : IBqlOrderBy { }
+    public sealed class Select6<Table, Aggregate, OrderBy> : IBqlSelect where Aggregate : IBqlAggregate where OrderBy : IBqlOrderBy { }
 
     public sealed class Search<Field> : IBqlSearch { }
-    public sealed class Search<Field, Where> : IBqlSearch { }
-    public sealed class Search<Field, Where, OrderBy> : IBqlSearch { }
-    public sealed class Search2<Field, Join> : IBqlSearch { }
-    public sealed class Search2<Field, Join, Where> : IBqlSearch { }
-    public sealed class Search2<Field, Join, Where, OrderBy> : IBqlSearch { }
-    public sealed class Search3<Field, OrderBy> : IBqlSearch { }
-    public sealed class Search3<Field, Join, OrderBy> : IBqlSearch { }
-    public sealed class Search4<Field, Aggregate> : IBqlSearch { }
-    public sealed class Search4<Field, Where, Aggregate> : IBqlSearch { }
-    public sealed class Search4<Field, Where, Aggregate, OrderBy> : IBqlSearch { }
-    public sealed class Search5<Field, Join, Aggregate> : IBqlSearch { }
-    public sealed class Search5<Field, Join, Where, Aggregate> : IBqlSearch { }
-    public sealed class Search5<Field, Join, Where, Aggregate, OrderBy> : IBqlSearch { }
-    public sealed class Search6<Field, Aggregate, OrderBy> : IBqlSearch { }
-    public sealed class Search6<Field, Join, Aggregate, OrderBy> : IBqlSearch { }
+    public sealed class Search<Field, Where> : IBqlSearch where Where : IBqlWhere { }
+    public sealed class Search<Field, Where, OrderBy> : IBqlSearch where Where : IBqlWhere where OrderBy : IBqlOrderBy { }
+    public sealed class Search2<Field, Join> : IBqlSearch where Join : IBqlJoin { }
+    public sealed class Search2<Field, Join, Where> : IBqlSearch where Join : IBqlJoin where Where : IBqlWhere { }
+    public sealed class Search2<Field, Join, Where, OrderBy> : IBqlSearch where Join : IBqlJoin where Where : IBqlWhere where OrderBy : IBqlOrderBy { }
+    public sealed class Search3<Field, OrderBy> : IBqlSearch where OrderBy : IBqlOrderBy { }
+    public sealed class Search3<Field, Join, OrderBy> : IBqlSearch where Join : IBqlJoin where OrderBy : IBqlOrderBy { }
+    public sealed class Search4<Field, Aggregate> : IBqlSearch where Aggregate : IBqlAggregate { }
+    public sealed class Search4<Field, Where, Aggregate> : IBqlSearch where Where : IBqlWhere where Aggregate : IBqlAggregate { }
+    public sealed class Search4<Field, Where, Aggregate, OrderBy> : IBqlSearch where Where : IBqlWhere where Aggregate : IBqlAggregate where OrderBy : IBqlOrderBy { }
+    public sealed class Search5<Field, Join, Aggregate> : IBqlSearch where Join : IBqlJoin where Aggregate : IBqlAggregate { }
+    public sealed class Search5<Field, Join, Where, Aggregate> : IBqlSearch where Join : IBqlJoin where Where : IBqlWhere where Aggregate : IBqlAggregate { }
+    public sealed class Search5<Field, Join, Where, Aggregate, OrderBy> : IBqlSearch where Join : IBqlJoin where Where : IBqlWhere where Aggregate : IBqlAggregate where OrderBy : IBqlOrderBy { }
+    public sealed class Search6<Field, Aggregate, OrderBy> : IBqlSearch where Aggregate : IBqlAggregate where OrderBy : IBqlOrderBy { }
+    public sealed class Search6<Field, Join, Aggregate, OrderBy> : IBqlSearch where Join : IBqlJoin where Aggregate : IBqlAggregate where OrderBy : IBqlOrderBy { }
 
     // ---- conditions (classic chains follow SQL precedence: AND before OR; Where2/And2/Or2/Where<Unary> group) ----
-    public sealed class Where<Unary> : IBqlWhere { }
-    public sealed class Where<Operand, Comparison> : IBqlWhere { }
-    public sealed class Where<Operand, Comparison, NextOperator> : IBqlWhere { }
-    public sealed class Where2<Condition, NextOperator> : IBqlWhere { }
-    public sealed class WhereNot<Unary> : IBqlWhere { }
+    public class Where<Unary> : BqlChainableConditionBase<TypeArrayOf<IBqlBinary>.FilledWith<And<Where<Unary>>>>, IBqlWhere { }
+    public class Where<Operand, Comparison> : BqlChainableConditionBase<TypeArrayOf<IBqlBinary>.FilledWith<And<Where<Operand, Comparison>>>>, IBqlWhere { }
+    public class Where<Operand, Comparison, NextOperator> : BqlChainableConditionBase<TypeArrayOf<IBqlBinary>.FilledWith<And<Where<Operand, Comparison, NextOperator>>>>, IBqlWhere { }
+    public class Where2<Condition, NextOperator> : BqlChainableConditionBase<TypeArrayOf<IBqlBinary>.FilledWith<And<Where2<Condition, NextOperator>>>>, IBqlWhere { }
+    public class WhereNot<Unary> : BqlChainableConditionBase<TypeArrayOf<IBqlBinary>.FilledWith<And<WhereNot<Unary>>>>, IBqlWhere { }
     public sealed class Not<Unary> : IBqlUnary { }
     public sealed class And<Unary> : IBqlBinary { }
     public sealed class And<Operand, Comparison> : IBqlBinary { }

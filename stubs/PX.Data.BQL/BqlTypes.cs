@@ -55,7 +55,7 @@ namespace PX.Data.BQL
     {
         public class IsEqual<TOperand> : BqlChainableConditionBase<TypeArrayOf<IBqlBinary>.FilledWith<PX.Data.And<IsEqual<TOperand>>>> { }
         public class Equal<TOperand> : BqlChainableConditionBase<TypeArrayOf<IBqlBinary>.FilledWith<PX.Data.And<Equal<TOperand>>>> { }
-        public new class Equals<TOperand> : BqlChainableConditionBase<TypeArrayOf<IBqlBinary>.FilledWith<PX.Data.And<Equals<TOperand>>>> { }
+        public class Equals<TOperand> : BqlChainableConditionBase<TypeArrayOf<IBqlBinary>.FilledWith<PX.Data.And<Equals<TOperand>>>> { }
         public class IsNotEqual<TOperand> : BqlChainableConditionBase<TypeArrayOf<IBqlBinary>.FilledWith<PX.Data.And<IsNotEqual<TOperand>>>> { }
         public class NotEqual<TOperand> : BqlChainableConditionBase<TypeArrayOf<IBqlBinary>.FilledWith<PX.Data.And<NotEqual<TOperand>>>> { }
         public class IsGreater<TOperand> : BqlChainableConditionBase<TypeArrayOf<IBqlBinary>.FilledWith<PX.Data.And<IsGreater<TOperand>>>> { }

@@ -152,61 +152,61 @@ namespace PX.Data
         public PXSelect(PXGraph graph, Delegate handler) : base(graph, handler) { }
         public sealed class Config : IViewConfig { public Type Command => typeof(Select<Table>); public bool IsReadOnly => false; }
     }
-    public class PXSelect<Table, Where> : PXSelectBase<Table, PXSelect<Table, Where>.Config> where Table : class
+    public class PXSelect<Table, Where> : PXSelectBase<Table, PXSelect<Table, Where>.Config> where Table : class where Where : IBqlWhere
     {
         public PXSelect(PXGraph graph) : base(graph) { }
         public PXSelect(PXGraph graph, Delegate handler) : base(graph, handler) { }
         public sealed class Config : IViewConfig { public Type Command => typeof(Select<Table, Where>); public bool IsReadOnly => false; }
     }
-    public class PXSelect<Table, Where, OrderBy> : PXSelectBase<Table, PXSelect<Table, Where, OrderBy>.Config> where Table : class
+    public class PXSelect<Table, Where, OrderBy> : PXSelectBase<Table, PXSelect<Table, Where, OrderBy>.Config> where Table : class where Where : IBqlWhere where OrderBy : IBqlOrderBy
     {
         public PXSelect(PXGraph graph) : base(graph) { }
         public PXSelect(PXGraph graph, Delegate handler) : base(graph, handler) { }
         public sealed class Config : IViewConfig { public Type Command => typeof(Select<Table, Where, OrderBy>); public bool IsReadOnly => false; }
     }
-    public class PXSelectOrderBy<Table, OrderBy> : PXSelectBase<Table, PXSelectOrderBy<Table, OrderBy>.Config> where Table : class
+    public class PXSelectOrderBy<Table, OrderBy> : PXSelectBase<Table, PXSelectOrderBy<Table, OrderBy>.Config> where Table : class where OrderBy : IBqlOrderBy
     {
         public PXSelectOrderBy(PXGraph graph) : base(graph) { }
         public PXSelectOrderBy(PXGraph graph, Delegate handler) : base(graph, handler) { }
         public sealed class Config : IViewConfig { public Type Command => typeof(Select3<Table, OrderBy>); public bool IsReadOnly => false; }
     }
-    public class PXSelectJoin<Table, Join> : PXSelectBase<Table, PXSelectJoin<Table, Join>.Config> where Table : class
+    public class PXSelectJoin<Table, Join> : PXSelectBase<Table, PXSelectJoin<Table, Join>.Config> where Table : class where Join : IBqlJoin
     {
         public PXSelectJoin(PXGraph graph) : base(graph) { }
         public PXSelectJoin(PXGraph graph, Delegate handler) : base(graph, handler) { }
         public sealed class Config : IViewConfig { public Type Command => typeof(Select2<Table, Join>); public bool IsReadOnly => false; }
     }
-    public class PXSelectJoin<Table, Join, Where> : PXSelectBase<Table, PXSelectJoin<Table, Join, Where>.Config> where Table : class
+    public class PXSelectJoin<Table, Join, Where> : PXSelectBase<Table, PXSelectJoin<Table, Join, Where>.Config> where Table : class where Join : IBqlJoin where Where : IBqlWhere
     {
         public PXSelectJoin(PXGraph graph) : base(graph) { }
         public PXSelectJoin(PXGraph graph, Delegate handler) : base(graph, handler) { }
         public sealed class Config : IViewConfig { public Type Command => typeof(Select2<Table, Join, Where>); public bool IsReadOnly => false; }
     }
-    public class PXSelectJoin<Table, Join, Where, OrderBy> : PXSelectBase<Table, PXSelectJoin<Table, Join, Where, OrderBy>.Config> where Table : class
+    public class PXSelectJoin<Table, Join, Where, OrderBy> : PXSelectBase<Table, PXSelectJoin<Table, Join, Where, OrderBy>.Config> where Table : class where Join : IBqlJoin where Where : IBqlWhere where OrderBy : IBqlOrderBy
     {
         public PXSelectJoin(PXGraph graph) : base(graph) { }
         public PXSelectJoin(PXGraph graph, Delegate handler) : base(graph, handler) { }
         public sealed class Config : IViewConfig { public Type Command => typeof(Select2<Table, Join, Where, OrderBy>); public bool IsReadOnly => false; }
     }
-    public class PXSelectJoinOrderBy<Table, Join, OrderBy> : PXSelectBase<Table, PXSelectJoinOrderBy<Table, Join, OrderBy>.Config> where Table : class
+    public class PXSelectJoinOrderBy<Table, Join, OrderBy> : PXSelectBase<Table, PXSelectJoinOrderBy<Table, Join, OrderBy>.Config> where Table : class where Join : IBqlJoin where OrderBy : IBqlOrderBy
     {
         public PXSelectJoinOrderBy(PXGraph graph) : base(graph) { }
         public PXSelectJoinOrderBy(PXGraph graph, Delegate handler) : base(graph, handler) { }
         public sealed class Config : IViewConfig { public Type Command => typeof(Select3<Table, Join, OrderBy>); public bool IsReadOnly => false; }
     }
-    public class PXSelectGroupBy<Table, Aggregate> : PXSelectBase<Table, PXSelectGroupBy<Table, Aggregate>.Config> where Table : class
+    public class PXSelectGroupBy<Table, Aggregate> : PXSelectBase<Table, PXSelectGroupBy<Table, Aggregate>.Config> where Table : class where Aggregate : IBqlAggregate
     {
         public PXSelectGroupBy(PXGraph graph) : base(graph) { }
         public PXSelectGroupBy(PXGraph graph, Delegate handler) : base(graph, handler) { }
         public sealed class Config : IViewConfig { public Type Command => typeof(Select4<Table, Aggregate>); public bool IsReadOnly => true; }
     }
-    public class PXSelectGroupBy<Table, Where, Aggregate> : PXSelectBase<Table, PXSelectGroupBy<Table, Where, Aggregate>.Config> where Table : class
+    public class PXSelectGroupBy<Table, Where, Aggregate> : PXSelectBase<Table, PXSelectGroupBy<Table, Where, Aggregate>.Config> where Table : class where Where : IBqlWhere where Aggregate : IBqlAggregate
     {
         public PXSelectGroupBy(PXGraph graph) : base(graph) { }
         public PXSelectGroupBy(PXGraph graph, Delegate handler) : base(graph, handler) { }
         public sealed class Config : IViewConfig { public Type Command => typeof(Select4<Table, Where, Aggregate>); public bool IsReadOnly => true; }
     }
-    public class PXSelectJoinGroupBy<Table, Join, Where, Aggregate> : PXSelectBase<Table, PXSelectJoinGroupBy<Table, Join, Where, Aggregate>.Config> where Table : class
+    public class PXSelectJoinGroupBy<Table, Join, Where, Aggregate> : PXSelectBase<Table, PXSelectJoinGroupBy<Table, Join, Where, Aggregate>.Config> where Table : class where Join : IBqlJoin where Where : IBqlWhere where Aggregate : IBqlAggregate
     {
         public PXSelectJoinGroupBy(PXGraph graph) : base(graph) { }
         public PXSelectJoinGroupBy(PXGraph graph, Delegate handler) : base(graph, handler) { }
@@ -218,19 +218,19 @@ namespace PX.Data
         public PXSelectReadonly(PXGraph graph, Delegate handler) : base(graph, handler) { }
         public sealed class Config : IViewConfig { public Type Command => typeof(Select<Table>); public bool IsReadOnly => true; }
     }
-    public class PXSelectReadonly<Table, Where> : PXSelectBase<Table, PXSelectReadonly<Table, Where>.Config> where Table : class
+    public class PXSelectReadonly<Table, Where> : PXSelectBase<Table, PXSelectReadonly<Table, Where>.Config> where Table : class where Where : IBqlWhere
     {
         public PXSelectReadonly(PXGraph graph) : base(graph) { }
         public PXSelectReadonly(PXGraph graph, Delegate handler) : base(graph, handler) { }
         public sealed class Config : IViewConfig { public Type Command => typeof(Select<Table, Where>); public bool IsReadOnly => true; }
     }
-    public class PXSelectReadonly<Table, Where, OrderBy> : PXSelectBase<Table, PXSelectReadonly<Table, Where, OrderBy>.Config> where Table : class
+    public class PXSelectReadonly<Table, Where, OrderBy> : PXSelectBase<Table, PXSelectReadonly<Table, Where, OrderBy>.Config> where Table : class where Where : IBqlWhere where OrderBy : IBqlOrderBy
     {
         public PXSelectReadonly(PXGraph graph) : base(graph) { }
         public PXSelectReadonly(PXGraph graph, Delegate handler) : base(graph, handler) { }
         public sealed class Config : IViewConfig { public Type Command => typeof(Select<Table, Where, OrderBy>); public bool IsReadOnly => true; }
     }
-    public class PXSelectReadonly2<Table, Join, Where> : PXSelectBase<Table, PXSelectReadonly2<Table, Join, Where>.Config> where Table : class
+    public class PXSelectReadonly2<Table, Join, Where> : PXSelectBase<Table, PXSelectReadonly2<Table, Join, Where>.Config> where Table : class where Join : IBqlJoin where Where : IBqlWhere
     {
         public PXSelectReadonly2(PXGraph graph) : base(graph) { }
         public PXSelectReadonly2(PXGraph graph, Delegate handler) : base(graph, handler) { }
@@ -240,6 +240,8 @@ namespace PX.Data
     /// <summary>A one-row filter: Current always holds a row (inserted on first use).</summary>
     public class PXFilter<Table> : PXSelectBase<Table> where Table : class
     {
+        private bool _inserting;
+
         public PXFilter(PXGraph graph)
         {
             View = new PXView(graph, false, BqlCommand.CreateInstance(typeof(Select<Table>)), new Func<IEnumerable>(FilterRows));
@@ -261,11 +263,12 @@ namespace PX.Data
             {
                 var cache = Cache;
                 if (cache.Current is Table current) return current;
-                var row = cache.Insert(cache.CreateInstance()) as Table;
-                if (row == null)
-                {
-                    row = (Table)cache.CreateInstance();
-                }
+                if (_inserting) return null; // read by an event handler of the insert below
+                Table row;
+                _inserting = true;
+                try { row = cache.Insert(cache.CreateInstance()) as Table; }
+                finally { _inserting = false; }
+                if (row == null) row = (Table)cache.CreateInstance();
                 cache.Current = row;
                 return row;
             }

@@ -34,10 +34,12 @@ namespace PX.Data
         public virtual PXCache Cache => Graph.Caches[GetItemType()];
         public virtual Type GetItemType() => BqlSelect.GetFirstTable();
 
-        public bool AllowSelect { get; set; } = true;
-        public bool AllowInsert { get; set; } = true;
-        public bool AllowUpdate { get; set; } = true;
-        public bool AllowDelete { get; set; } = true;
+        // the view's UI rights; setting one also sets the cache's (what the screen shows), code may still write
+        private bool _allowSelect = true, _allowInsert = true, _allowUpdate = true, _allowDelete = true;
+        public bool AllowSelect { get => _allowSelect; set { _allowSelect = value; Cache.AllowSelect = value; } }
+        public bool AllowInsert { get => _allowInsert; set { _allowInsert = value; Cache.AllowInsert = value; } }
+        public bool AllowUpdate { get => _allowUpdate; set { _allowUpdate = value; Cache.AllowUpdate = value; } }
+        public bool AllowDelete { get => _allowDelete; set { _allowDelete = value; Cache.AllowDelete = value; } }
 
         /// <summary>The answer the code gets from Ask/AskExt (set it to answer a dialog).</summary>
         public WebDialogResult Answer { get; set; }
@@ -75,10 +77,21 @@ namespace PX.Data
                     ExceptionDispatchInfo.Capture(e.InnerException).Throw();
                     throw;
                 }
+                // as in the framework, a yielded row whose key is in the view's cache comes back as the cached instance
                 var list = new List<object>();
+                var itemType = GetItemType();
+                PXCache cache = null;
                 if (result is IEnumerable en)
                     foreach (var item in en)
-                        if (item != null) list.Add(item);
+                    {
+                        if (item == null) continue;
+                        if (!(item is PXResult) && itemType.IsInstanceOfType(item))
+                        {
+                            cache = cache ?? Cache;
+                            list.Add(cache.Locate(item) ?? item);
+                        }
+                        else list.Add(item);
+                    }
                 return list;
             }
             finally { _inHandler = false; }

@@ -156,14 +156,37 @@ namespace PX.Data
 
         internal static int Depth(Type t) { int d = 0; while (t != null) { d++; t = t.BaseType; } return d; }
 
-        /// <summary>The table a stored DAC lives in: its concrete DAC base unless [PXBreakInheritance].</summary>
+        private static readonly Dictionary<Type, Type> _tableOf = new Dictionary<Type, Type>();
+
+        /// <summary>
+        /// The table a stored DAC lives in. A DAC derived from a concrete DAC lives in its base's table (whatever
+        /// [PXBreakInheritance] says: that attribute only separates the caches), unless it declares key or identity
+        /// fields of its own, which make it a table of its own. An abstract base is never a table.
+        /// </summary>
         public static Type TableOf(Type t)
         {
             if (PXCacheExtensionHelper.IsExtension(t)) t = PXCacheExtensionHelper.BaseDac(t);
-            while (t.BaseType != null && IsDac(t.BaseType) && !t.BaseType.IsAbstract
-                   && !t.IsDefined(typeof(PXBreakInheritanceAttribute), false))
-                t = t.BaseType;
-            return t;
+            lock (_tableOf)
+            {
+                if (_tableOf.TryGetValue(t, out var r)) return r;
+                var cur = t;
+                while (cur.BaseType != null && IsDac(cur.BaseType) && !cur.BaseType.IsAbstract && !DeclaresOwnKey(cur))
+                    cur = cur.BaseType;
+                _tableOf[t] = cur;
+                return cur;
+            }
+        }
+
+        private static bool DeclaresOwnKey(Type t)
+        {
+            foreach (var p in t.GetProperties(BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly))
+            {
+                var get = p.GetGetMethod();
+                if (get == null || get.GetBaseDefinition() != get || t.BaseType.GetProperty(p.Name) != null) continue;
+                foreach (var a in p.GetCustomAttributes(true))
+                    if (a is PXDBIdentityAttribute || (a is PXDBFieldAttribute db && db.IsKey)) return true;
+            }
+            return false;
         }
 
         private void Build()
@@ -175,7 +198,8 @@ namespace PX.Data
                 .Where(p => p.GetIndexParameters().Length == 0)
                 .GroupBy(p => p.Name, StringComparer.OrdinalIgnoreCase)
                 .Select(g => g.OrderByDescending(p => Depth(p.DeclaringType)).First())
-                .OrderBy(p => Depth(BaseDeclaring(p))).ThenBy(p => p.MetadataToken).ToList();
+                .Select(p => (p, root: RootDeclaration(p)))
+                .OrderBy(x => Depth(x.root.DeclaringType)).ThenBy(x => x.root.MetadataToken).Select(x => x.p).ToList();
             foreach (var p in props) AddField(p, Type, false);
             foreach (var ext in PXCacheExtensionHelper.ExtensionsOf(Type))
             {
@@ -192,6 +216,19 @@ namespace PX.Data
             }
             Keys = Fields.Where(f => f.IsKey).ToList();
             IsStored = !Type.IsDefined(typeof(PXVirtualAttribute), true) && Fields.Any(f => f.IsDB && !f.IsExtension);
+        }
+
+        /// <summary>The first declaration of a property up its override chain (gives the field its place in the row).</summary>
+        private static PropertyInfo RootDeclaration(PropertyInfo p)
+        {
+            var cur = p;
+            for (int guard = 0; guard < 20; guard++)
+            {
+                var b = BasePropertyOf(cur);
+                if (b == null || b == cur) break;
+                cur = b;
+            }
+            return cur;
         }
 
         private static Type BaseDeclaring(PropertyInfo p)

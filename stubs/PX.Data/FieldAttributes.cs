@@ -92,6 +92,11 @@ namespace PX.Data
         public string InputMask { get; set; }
         protected override PXFieldState CreateState(PXCache sender, PXFieldSelectingEventArgs e)
             => PXStringState.CreateInstance(e.ReturnState ?? e.ReturnValue, _Length > 0 ? _Length : (int?)null, IsUnicode, _FieldName, IsKey, null, InputMask);
+        public override void FieldUpdating(PXCache sender, PXFieldUpdatingEventArgs e)
+        {
+            base.FieldUpdating(sender, e);
+            if (e.NewValue is string s && InputMask != null && InputMask.StartsWith(">")) e.NewValue = s.ToUpperInvariant();
+        }
     }
 
     public class PXDBLocalizableStringAttribute : PXDBStringAttribute
@@ -237,6 +242,11 @@ namespace PX.Data
         public string InputMask { get; set; }
         protected override PXFieldState CreateState(PXCache sender, PXFieldSelectingEventArgs e)
             => PXStringState.CreateInstance(e.ReturnState ?? e.ReturnValue, _Length > 0 ? _Length : (int?)null, IsUnicode, _FieldName, IsKey, null, InputMask);
+        public override void FieldUpdating(PXCache sender, PXFieldUpdatingEventArgs e)
+        {
+            base.FieldUpdating(sender, e);
+            if (e.NewValue is string s && InputMask != null && InputMask.StartsWith(">")) e.NewValue = s.ToUpperInvariant();
+        }
     }
     public class PXDecimalAttribute : PXFieldTypeAttribute
     {

@@ -135,6 +135,7 @@ namespace PX.Data
         public PXSave(PXGraph graph, string name) : base(graph, name) { }
         protected override IEnumerable Handler(PXAdapter adapter)
         {
+            if (BoundHandler != null) return BoundHandler(adapter);
             Graph.Persist();
             return adapter.Get();
         }
@@ -146,6 +147,7 @@ namespace PX.Data
         public PXCancel(PXGraph graph, string name) : base(graph, name) { }
         protected override IEnumerable Handler(PXAdapter adapter)
         {
+            if (BoundHandler != null) return BoundHandler(adapter);
             var cache = Graph.Caches[typeof(TNode)];
             var cur = cache.Current;
             var keys = cur == null ? null : cache.KeyValues(cur);
@@ -161,6 +163,7 @@ namespace PX.Data
         public PXInsert(PXGraph graph, string name) : base(graph, name) { }
         protected override IEnumerable Handler(PXAdapter adapter)
         {
+            if (BoundHandler != null) return BoundHandler(adapter);
             Graph.Clear();
             Graph.Caches[typeof(TNode)].Insert();
             return adapter.Get();
@@ -172,6 +175,7 @@ namespace PX.Data
         public PXDelete(PXGraph graph, string name) : base(graph, name) { }
         protected override IEnumerable Handler(PXAdapter adapter)
         {
+            if (BoundHandler != null) return BoundHandler(adapter);
             var cache = Graph.Caches[typeof(TNode)];
             if (cache.Current != null)
             {
@@ -189,6 +193,7 @@ namespace PX.Data
         protected abstract object Pick(List<object> ordered, int currentIndex);
         protected override IEnumerable Handler(PXAdapter adapter)
         {
+            if (BoundHandler != null) return BoundHandler(adapter);
             var cache = Graph.Caches[typeof(TNode)];
             var rows = cache.RowsForSelect().ToList();
             rows = rows.OrderBy(r => string.Join("|", cache.KeyValues(r).Select(v => v is int i ? i.ToString("D10") : v?.ToString()))).ToList();
@@ -217,11 +222,49 @@ namespace PX.Data
         protected override IEnumerable Handler(PXAdapter adapter) => adapter.Get();
     }
 
+    /// <summary>The dialog row of Change ID: the new key value.</summary>
+    [PXVirtual]
+    public class ChangeIDParam : IBqlTable
+    {
+        public abstract class cD : PX.Data.BQL.BqlString.Field<cD> { }
+        [PXString(30, IsKey = true)]
+        [PXUIField(DisplayName = "Specify New ID")]
+        public virtual string CD { get; set; }
+    }
+
+    /// <summary>Change ID: renames the key field of the current primary record (answer the "ChangeIDDialog" view and set its CD).</summary>
     public class PXChangeID<TNode, TField> : PXAction<TNode> where TNode : class, IBqlTable, new()
     {
-        public PXChangeID(PXGraph graph, string name) : base(graph, name) { }
+        public const string DialogViewName = "ChangeIDDialog";
+        public PXChangeID(PXGraph graph, string name) : base(graph, name)
+        {
+            if (!graph.Views.ContainsKey(DialogViewName))
+                graph.Views[DialogViewName] = new PXView(graph, false, BqlCommand.CreateInstance(typeof(Select<ChangeIDParam>)));
+        }
         public bool IgnoreChangeIDEvent { get; set; }
-        protected override IEnumerable Handler(PXAdapter adapter) => adapter.Get();
+
+        protected override IEnumerable Handler(PXAdapter adapter)
+        {
+            var cache = Graph.Caches[typeof(TNode)];
+            var row = cache.Current;
+            if (row == null) return adapter.Get();
+            var dialog = Graph.Views[DialogViewName];
+            var pcache = Graph.Caches[typeof(ChangeIDParam)];
+            string cd = adapter.Arguments.TryGetValue("CD", out var a) ? a as string : null;
+            if (cd == null)
+            {
+                if (pcache.Current == null) pcache.Insert();
+                if (dialog.Answer != WebDialogResult.OK && dialog.Answer != WebDialogResult.Yes)
+                    throw new PXDialogRequiredException(DialogViewName, "Change ID", "Specify New ID");
+                cd = (pcache.Current as ChangeIDParam)?.CD;
+            }
+            if (string.IsNullOrEmpty(cd)) return adapter.Get();
+            cache.SetValueExt(row, PXFieldRef.NameOf(typeof(TField)), cd);
+            cache.RekeyRow(row);
+            cache.MarkUpdated(row);
+            dialog.Answer = WebDialogResult.None;
+            return new List<object> { row };
+        }
     }
 
     public class PXActionCollection : IEnumerable<PXAction>

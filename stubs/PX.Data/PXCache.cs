@@ -17,6 +17,7 @@ namespace PX.Data
             public object Original;     // values as read from the database
             public RowKey Key;
             public object[] DbKey;      // key of the stored row (for updates/deletes)
+            public object StoredRef;    // the stored row itself, for records without keys
             public bool Removed;
         }
 
@@ -479,7 +480,18 @@ namespace PX.Data
         {
             if (row == null) return null;
             if (_byRow.TryGetValue(row, out var e) && !e.Removed) return e;
-            if (Meta.Keys.Count == 0) return null;
+            if (Meta.Keys.Count == 0)
+            {
+                // a record without keys: a copy of the cache's only row stands for that row
+                Entry only = null;
+                foreach (var x in _list)
+                {
+                    if (x.Removed || !x.Row.GetType().IsInstanceOfType(row) && !row.GetType().IsInstanceOfType(x.Row)) continue;
+                    if (only != null) return null;
+                    only = x;
+                }
+                return only;
+            }
             return _byKey.TryGetValue(KeyOf(row), out e) && !e.Removed ? e : null;
         }
 
@@ -509,6 +521,8 @@ namespace PX.Data
             e.Key = nk;
             _byKey[nk] = e;
         }
+
+        internal void RekeyRow(object row) { if (row != null && _byRow.TryGetValue(row, out var e) && !e.Removed) Rekey(e); }
 
         private IEnumerable<Entry> Live => _list.Where(e => !e.Removed);
 
@@ -593,7 +607,7 @@ namespace PX.Data
                     if (!Meta.Type.IsInstanceOfType(stored) && !stored.GetType().IsAssignableFrom(Meta.Type) && DacMeta.TableOf(stored.GetType()) != Meta.TableType) continue;
                     Entry e = null;
                     if (Meta.Keys.Count > 0) _byKey.TryGetValue(new RowKey(Meta.Keys.Select(k => GetRowValue(stored, k.Name)).ToArray()), out e);
-                    else e = _list.FirstOrDefault(x => !x.Removed && ReferenceEquals(x.Original, stored));
+                    else e = _list.FirstOrDefault(x => !x.Removed && ReferenceEquals(x.StoredRef, stored));
                     if (e != null && !e.Removed)
                     {
                         seen.Add(e);
@@ -621,7 +635,8 @@ namespace PX.Data
             var row = CopyTo(stored, GetItemType());
             if (!RaiseRowSelecting(row)) return null;
             var e = AddEntry(row, PXEntryStatus.Notchanged);
-            e.Original = Meta.Keys.Count == 0 ? stored : CopyTo(stored, GetItemType());
+            e.Original = CopyTo(stored, GetItemType());
+            if (Meta.Keys.Count == 0) e.StoredRef = stored;
             e.Snapshot = CreateCopy(row);
             e.DbKey = KeyValues(row);
             return row;
@@ -659,7 +674,7 @@ namespace PX.Data
                 if (existing.Status != PXEntryStatus.Deleted && existing.Status != PXEntryStatus.InsertedDeleted) return null;
                 RemoveEntry(existing);
                 var ne = AddEntry(row, existing.Status == PXEntryStatus.Deleted ? PXEntryStatus.Updated : PXEntryStatus.Inserted);
-                ne.DbKey = existing.DbKey; ne.Original = existing.Original;
+                ne.DbKey = existing.DbKey; ne.Original = existing.Original; ne.StoredRef = existing.StoredRef;
             }
             else
             {
@@ -679,6 +694,7 @@ namespace PX.Data
         {
             if (item == null) return null;
             var entry = FindEntry(item);
+            if (entry == null && Meta.IsStored && Meta.Keys.Count == 0) { RowsForSelect(); entry = FindEntry(item); }
             if (entry == null)
             {
                 var stored = ReadStored(KeyValues(item));
@@ -782,17 +798,24 @@ namespace PX.Data
                     }
                     var acc = Meta.ClassAttributes.OfType<PXAccumulatorAttribute>().FirstOrDefault();
                     if (acc != null) PersistAccumulated(acc, row);
-                    else PXDatabase.InsertRow(GetItemType(), Meta.Keys.Select(k => k.Name).ToArray(), CreateCopy(row));
+                    else
+                    {
+                        var copy = CreateCopy(row);
+                        PXDatabase.InsertRow(GetItemType(), Meta.Keys.Select(k => k.Name).ToArray(), copy);
+                        if (Meta.Keys.Count == 0) entry.StoredRef = copy;
+                    }
                     entry.DbKey = KeyValues(row);
                 }
                 else if (operation == PXDBOperation.Update)
                 {
-                    PXDatabase.UpdateRow(GetItemType(), Meta.Keys.Select(k => k.Name).ToArray(), entry.DbKey ?? KeyValues(row), row);
+                    if (Meta.Keys.Count == 0) entry.StoredRef = PXDatabase.UpdateKeyless(GetItemType(), entry.StoredRef, row);
+                    else PXDatabase.UpdateRow(GetItemType(), Meta.Keys.Select(k => k.Name).ToArray(), entry.DbKey ?? KeyValues(row), row);
                     entry.DbKey = KeyValues(row);
                 }
                 else if (operation == PXDBOperation.Delete)
                 {
-                    PXDatabase.DeleteRow(GetItemType(), Meta.Keys.Select(k => k.Name).ToArray(), entry.DbKey ?? KeyValues(row));
+                    if (Meta.Keys.Count == 0) PXDatabase.DeleteKeyless(GetItemType(), entry.StoredRef);
+                    else PXDatabase.DeleteRow(GetItemType(), Meta.Keys.Select(k => k.Name).ToArray(), entry.DbKey ?? KeyValues(row));
                 }
                 foreach (var kv in before)
                 {

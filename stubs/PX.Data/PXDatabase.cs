@@ -38,6 +38,10 @@ namespace PX.Data
                 _slots.Clear();
             }
             PXTransactionScope.ResetJournal();
+            PXSharedUserSession.Reset();
+            PXLongOperation.Reset();
+            PXProcessing.ResetMessages();
+            PXTrace.Clear();
         }
 
         internal static long NextIdentity(Type table, string field)
@@ -96,6 +100,36 @@ namespace PX.Data
             var backup = PXCache.CopyTo(stored, stored.GetType());
             PXCache.CopyValues(source, stored);
             PXTransactionScope.Journal(() => PXCache.CopyValues(backup, stored));
+            Changed(dac);
+        }
+
+        /// <summary>A record without keys is found by the stored instance it was read from.</summary>
+        internal static object UpdateKeyless(Type dac, object stored, object source)
+        {
+            var list = StoredRows(dac);
+            bool present;
+            lock (_lock) present = stored != null && list.Contains(stored);
+            if (!present)
+            {
+                var copy = PXCache.CopyTo(source, source.GetType());
+                InsertRow(dac, new string[0], copy);
+                return copy;
+            }
+            var backup = PXCache.CopyTo(stored, stored.GetType());
+            PXCache.CopyValues(source, stored);
+            PXTransactionScope.Journal(() => PXCache.CopyValues(backup, stored));
+            Changed(dac);
+            return stored;
+        }
+
+        internal static void DeleteKeyless(Type dac, object stored)
+        {
+            if (stored == null) return;
+            var list = StoredRows(dac);
+            int idx;
+            lock (_lock) { idx = list.IndexOf(stored); if (idx >= 0) list.RemoveAt(idx); }
+            if (idx < 0) return;
+            PXTransactionScope.Journal(() => { lock (_lock) list.Insert(Math.Min(idx, list.Count), stored); });
             Changed(dac);
         }
 

@@ -32,6 +32,15 @@ namespace PX.Data
 
         [ThreadStatic] private static Context _context;
         internal static Context Current { get => _context; set => _context = value; }
+        private static Context _detached = new Context { Items = new List<object>() };
+
+        /// <summary>
+        /// Messages by row index of the running (or last) process. When process code runs outside a
+        /// Process/Process All action (e.g. a test calls a graph's static Process(list) directly), the
+        /// SetError/SetWarning/SetInfo calls are kept here by index.
+        /// </summary>
+        public static IReadOnlyDictionary<int, PXProcessingMessage> Messages => (_context ?? _detached).Results;
+        public static void ResetMessages() { _detached = new Context { Items = new List<object>() }; LastResults = new List<KeyValuePair<object, PXProcessingMessage>>(); }
 
         /// <summary>Results of the last process run: row → message.</summary>
         public static IReadOnlyList<KeyValuePair<object, PXProcessingMessage>> LastResults { get; internal set; } = new List<KeyValuePair<object, PXProcessingMessage>>();
@@ -41,24 +50,30 @@ namespace PX.Data
 
         internal static void Record(int index, PXErrorLevel level, string message, bool processed)
         {
-            var c = _context;
-            if (c == null || index < 0) return;
+            var c = _context ?? _detached;
+            if (index < 0) return;
             if (!processed && c.Results.TryGetValue(index, out var prev) && prev.IsError && !(level == PXErrorLevel.Error || level == PXErrorLevel.RowError)) return;
             c.Results[index] = new PXProcessingMessage(level, message, processed);
         }
 
         internal static int IndexOf(object item)
         {
-            var c = _context;
-            if (c == null) return -1;
+            var c = _context ?? _detached;
+            if (c.Items == null) return -1;
             for (int i = 0; i < c.Items.Count; i++) if (ReferenceEquals(c.Items[i], item)) return i;
             for (int i = 0; i < c.Items.Count; i++) if (Equals(c.Items[i], item)) return i;
             return -1;
         }
 
-        internal static int CurrentIndex => _context?.CurrentIndex ?? -1;
+        internal static int CurrentIndex => (_context ?? _detached).CurrentIndex;
 
-        public static void SetCurrentItem(object item) { if (_context != null) _context.CurrentIndex = IndexOf(item); }
+        public static void SetCurrentItem(object item)
+        {
+            var c = _context ?? _detached;
+            var i = IndexOf(item);
+            if (i < 0 && c == _detached) { c.Items.Add(item); i = c.Items.Count - 1; }
+            c.CurrentIndex = i;
+        }
         public static void SetError(int index, string message) => Record(index, PXErrorLevel.RowError, message, false);
         public static void SetError(int index, Exception e) => Record(index, PXErrorLevel.RowError, e?.Message, false);
         public static void SetError(string message) => Record(CurrentIndex, PXErrorLevel.RowError, message, false);
@@ -115,6 +130,7 @@ namespace PX.Data
             {
                 var r = PXDefaultAttribute.UnwrapResult(o, typeof(Table)) as Table;
                 if (r == null) continue;
+                r = Cache.Locate(r) as Table ?? r;
                 if (!all && !(Cache.GetValue(r, _SelectedField) is bool b && b)) continue;
                 rows.Add(r);
             }

@@ -341,7 +341,8 @@ namespace PX.Data
         public string[] AllowedLabels => _AllowedLabels;
     }
 
-    public class PXUIVerifyAttribute : PXEventSubscriberAttribute
+    /// <summary>A condition on the row (a Where&lt;&gt;) that must hold; checked on insert, select and/or persist.</summary>
+    public class PXUIVerifyAttribute : PXEventSubscriberAttribute, IPXRowInsertedSubscriber, IPXRowSelectedSubscriber, IPXRowPersistingSubscriber
     {
         public PXUIVerifyAttribute(Type formula, PXErrorLevel level, string message, params Type[] args) { Formula = formula; Level = level; Message = message; Args = args; }
         public Type Formula { get; }
@@ -351,7 +352,35 @@ namespace PX.Data
         public bool CheckOnInserted { get; set; } = true;
         public bool CheckOnRowSelected { get; set; } = true;
         public bool CheckOnVerify { get; set; } = true;
-        public bool CheckOnRowPersisting { get; set; }
+        public bool CheckOnRowPersisting { get; set; } = true;
+
+        private bool Holds(PXCache sender, object row)
+        {
+            try
+            {
+                var cmd = BqlCommand.CreateInstance(typeof(Select<,>).MakeGenericType(sender.GetItemType(), Formula));
+                return cmd.Meet(sender, row);
+            }
+            catch (Exception) { return true; }
+        }
+
+        private bool Check(PXCache sender, object row)
+        {
+            if (row == null) return true;
+            bool ok = Holds(sender, row);
+            var value = sender.GetValue(row, _FieldName);
+            sender.RaiseExceptionHandling(_FieldName, row, value, ok ? null : new PXSetPropertyException(Message, Level));
+            return ok;
+        }
+
+        public void RowInserted(PXCache sender, PXRowInsertedEventArgs e) { if (CheckOnInserted) Check(sender, e.Row); }
+        public void RowSelected(PXCache sender, PXRowSelectedEventArgs e) { if (CheckOnRowSelected) Check(sender, e.Row); }
+        public void RowPersisting(PXCache sender, PXRowPersistingEventArgs e)
+        {
+            if (!CheckOnRowPersisting || (e.Operation != PXDBOperation.Insert && e.Operation != PXDBOperation.Update)) return;
+            if (!Check(sender, e.Row) && (Level == PXErrorLevel.Error || Level == PXErrorLevel.RowError))
+                throw new PXRowPersistingException(_FieldName, sender.GetValue(e.Row, _FieldName), Message);
+        }
     }
 
     public class PXForeignReferenceAttribute : PXEventSubscriberAttribute

@@ -251,8 +251,8 @@ namespace AdvancedBudget.Plugins
             {
                 item.Type = "DEC";
                 item.DecimalPlaces = defaultDecimalPlaces;
-                item.NValue = item.Value.ToString();
-                cache.Update(item);
+                // NValue's formula resets it when Type changes, so the text goes on the updated row.
+                ((CWABVariableAssumption)cache.Update(item)).NValue = item.Value.ToString();
             }
 
             cache.Persist(PXDBOperation.Update);

@@ -42,16 +42,11 @@ namespace PX.Objects.Common
             IsSuccess = false;
         }
 
-        public void AddMessage(string format, params object[] args)
-            => Messages.Add(args == null || args.Length == 0 ? format : string.Format(format, args));
-
         public void Aggregate(ProcessingResult other)
         {
             if (other == null) return;
             Messages.AddRange(other.Messages);
             IsSuccess &= other.IsSuccess;
         }
-
-        public string GeneralMessage => string.Join(Environment.NewLine, Messages);
     }
 }

@@ -339,7 +339,7 @@ namespace AdvancedBudget.CW.Graphs
 
         private MasterFinYear GetMasterFinYear()
         {
-            var masterFinYear = PXSelect<MasterFinYear,
+            var masterFinYear = PXSelectOrderBy<MasterFinYear,
                    OrderBy<Desc<MasterFinYear.finPeriods>>>
                    .Select(this);
             return masterFinYear;
