@@ -528,8 +528,16 @@ namespace PX.Data
     public class Default<Field1, Field2> { }
     public class Default<Field1, Field2, Field3> { }
 
-    public class PXFormulaAttribute : PXEventSubscriberAttribute, IPXFieldDefaultingSubscriber
+    public class PXFormulaAttribute : PXEventSubscriberAttribute, IPXFieldDefaultingSubscriber, IPXRowSelectingSubscriber
     {
+        /// <summary>An unbound field with a Selector formula gets its value when the row is read.</summary>
+        public void RowSelecting(PXCache sender, PXRowSelectingEventArgs e)
+        {
+            if (e.Row == null || !IsSelector || sender.Graph == null) return;
+            if (sender.GetAttributes(_FieldName).Any(a => a.IsDBField)) return;
+            try { sender.SetValue(e.Row, _FieldName, Evaluate(sender, e.Row)); } catch (Exception) { }
+        }
+
         protected Type _Formula;
         protected Type _Aggregate;
         public PXFormulaAttribute(Type formulaType) { _Formula = formulaType; }

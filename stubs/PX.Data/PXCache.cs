@@ -551,6 +551,21 @@ namespace PX.Data
             DacExtensions.CopyAll(source, target);
         }
 
+        /// <summary>What the database keeps of a row: its bound (PXDB*) fields only; unbound values are not saved.</summary>
+        internal object StorageCopy(object row)
+        {
+            var copy = Activator.CreateInstance(row.GetType());
+            foreach (var f in Meta.Fields)
+                if (f.IsDB && (f.IsExtension || f.Owner.IsInstanceOfType(row))) f.Set(copy, f.Get(row));
+            if (!Meta.Type.IsInstanceOfType(row) || row.GetType() != Meta.Type)
+            {
+                // a row of a derived type: keep its own bound fields too
+                var rm = DacMeta.Get(row.GetType());
+                foreach (var f in rm.Fields) if (f.IsDB && Meta.Field(f.Name) == null) f.Set(copy, f.Get(row));
+            }
+            return copy;
+        }
+
         public virtual object CreateCopy(object item) => item == null ? null : CopyTo(item, item.GetType());
         public virtual void RestoreCopy(object item, object copy) { if (item != null && copy != null) CopyValues(copy, item); }
 
@@ -800,7 +815,7 @@ namespace PX.Data
                     if (acc != null) PersistAccumulated(acc, row);
                     else
                     {
-                        var copy = CreateCopy(row);
+                        var copy = StorageCopy(row);
                         PXDatabase.InsertRow(GetItemType(), Meta.Keys.Select(k => k.Name).ToArray(), copy);
                         if (Meta.Keys.Count == 0) entry.StoredRef = copy;
                     }
@@ -808,8 +823,8 @@ namespace PX.Data
                 }
                 else if (operation == PXDBOperation.Update)
                 {
-                    if (Meta.Keys.Count == 0) entry.StoredRef = PXDatabase.UpdateKeyless(GetItemType(), entry.StoredRef, row);
-                    else PXDatabase.UpdateRow(GetItemType(), Meta.Keys.Select(k => k.Name).ToArray(), entry.DbKey ?? KeyValues(row), row);
+                    if (Meta.Keys.Count == 0) entry.StoredRef = PXDatabase.UpdateKeyless(GetItemType(), entry.StoredRef, StorageCopy(row));
+                    else PXDatabase.UpdateRow(GetItemType(), Meta.Keys.Select(k => k.Name).ToArray(), entry.DbKey ?? KeyValues(row), StorageCopy(row));
                     entry.DbKey = KeyValues(row);
                 }
                 else if (operation == PXDBOperation.Delete)
@@ -842,7 +857,7 @@ namespace PX.Data
             if (!acc.RunPrepareInsert(this, row, columns)) return;
             var keys = Meta.Keys.Select(k => k.Name).ToArray();
             var existing = PXDatabase.Find(GetItemType(), keys, KeyValues(row));
-            if (existing == null) { PXDatabase.InsertRow(GetItemType(), keys, CreateCopy(row)); return; }
+            if (existing == null) { PXDatabase.InsertRow(GetItemType(), keys, StorageCopy(row)); return; }
             var merged = CopyTo(existing, existing.GetType());
             foreach (var f in Meta.Fields.Where(f => f.IsDB && !f.IsKey && !f.IsIdentity))
             {
