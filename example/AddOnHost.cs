@@ -46,6 +46,8 @@ namespace AdvancedBudget.Example
         public static IContainer Start()
         {
             var builder = new ContainerBuilder();
+            // The ERP's own services, then the add-on's module.
+            builder.RegisterType<CurrentUserInformationProvider>().As<ICurrentUserInformationProvider>();
             builder.RegisterModule<AdvancedBudgetRegistration>();
             Container = builder.Build();
             var locator = new AutofacServiceLocator(Container);

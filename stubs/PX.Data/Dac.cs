@@ -114,7 +114,8 @@ namespace PX.Data
 
         public Type Type;
         public Type TableType;
-        public bool IsStored;
+        public bool IsStored;   // rows are written to the database (bound fields, not [PXVirtual])
+        public bool HasTable;   // rows are read from a table (bound fields; a [PXVirtual] DAC reads its base's rows but never writes)
         public List<DacField> Fields = new List<DacField>();
         public Dictionary<string, DacField> ByName = new Dictionary<string, DacField>(StringComparer.OrdinalIgnoreCase);
         public List<DacField> Keys = new List<DacField>();
@@ -215,7 +216,8 @@ namespace PX.Data
                 }
             }
             Keys = Fields.Where(f => f.IsKey).ToList();
-            IsStored = !Type.IsDefined(typeof(PXVirtualAttribute), true) && Fields.Any(f => f.IsDB && !f.IsExtension);
+            HasTable = Fields.Any(f => f.IsDB && !f.IsExtension);
+            IsStored = HasTable && !Type.IsDefined(typeof(PXVirtualAttribute), true);
         }
 
         /// <summary>The first declaration of a property up its override chain (gives the field its place in the row).</summary>

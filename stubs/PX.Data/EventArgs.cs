@@ -48,13 +48,26 @@ namespace PX.Data
         public bool ExternalCall { get; }
     }
 
+    /// <summary>ReturnValue and ReturnState share one slot, as in the framework: once a field state is set,
+    /// ReturnValue reads and writes the state's Value; before that, ReturnState reads the plain value.</summary>
     public class PXFieldSelectingEventArgs : EventArgs
     {
+        private object _value;
+        private object _state;
         public PXFieldSelectingEventArgs(object row, object returnValue, bool isAltered, bool externalCall)
-        { Row = row; ReturnValue = returnValue; IsAltered = isAltered; ExternalCall = externalCall; }
+        { Row = row; _value = returnValue; IsAltered = isAltered; ExternalCall = externalCall; }
         public object Row { get; }
-        public object ReturnValue { get; set; }
-        public object ReturnState { get; set; }
+        public object ReturnValue
+        {
+            get => _state is PXFieldState s ? s.Value : _value;
+            set { _value = value; if (_state is PXFieldState s) s.Value = value; }
+        }
+        public object ReturnState
+        {
+            get => _state ?? _value;
+            set { _state = value is PXFieldState ? value : null; if (!(value is PXFieldState)) _value = value; }
+        }
+        internal PXFieldState State => _state as PXFieldState;
         public bool IsAltered { get; set; }
         public bool ExternalCall { get; }
         public bool Cancel { get; set; }

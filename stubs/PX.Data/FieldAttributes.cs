@@ -110,6 +110,7 @@ namespace PX.Data
         public PXDBDecimalAttribute() { }
         public PXDBDecimalAttribute(int precision) { _Precision = precision; }
         public override Type DataType => typeof(decimal);
+        public int? Precision => _Precision;
         public double MinValue { get; set; } = double.MinValue;
         public double MaxValue { get; set; } = double.MaxValue;
         protected override PXFieldState CreateState(PXCache sender, PXFieldSelectingEventArgs e)

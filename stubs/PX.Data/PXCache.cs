@@ -149,6 +149,7 @@ namespace PX.Data
 
         public virtual object GetValue(object data, string fieldName)
         {
+            data = Unwrap(data);
             if (data == null) return null;
             var f = Meta.Field(fieldName);
             if (f != null && f.Owner.IsInstanceOfType(data) | f.IsExtension) return f.Get(data);
@@ -158,6 +159,7 @@ namespace PX.Data
 
         public virtual void SetValue(object data, string fieldName, object value)
         {
+            data = Unwrap(data);
             if (data == null) return;
             var f = Meta.Field(fieldName);
             if (f != null) f.Set(data, value); else SetRowValue(data, fieldName, value);
@@ -171,8 +173,7 @@ namespace PX.Data
         {
             var e = new PXFieldSelectingEventArgs(data, GetValue(data, fieldName), false, false);
             RaiseFieldSelectingImpl(fieldName, e);
-            if (e.ReturnState is PXFieldState st) { if (!ReferenceEquals(st.Value, e.ReturnValue) && e.ReturnValue != null && !(e.ReturnValue is PXFieldState)) st.Value = e.ReturnValue; return st; }
-            return e.ReturnValue;
+            return e.ReturnState;
         }
         public object GetValueExt<Field>(object data) => GetValueExt(data, PXFieldRef.NameOf(typeof(Field)));
 
@@ -180,8 +181,7 @@ namespace PX.Data
         {
             var e = new PXFieldSelectingEventArgs(data, GetValue(data, fieldName), true, false);
             RaiseFieldSelectingImpl(fieldName, e);
-            var st = e.ReturnState as PXFieldState ?? PXFieldState.CreateInstance(e.ReturnValue, GetFieldType(fieldName), null, null, null, null, null, null, fieldName);
-            if (!(e.ReturnValue is PXFieldState)) st.Value = e.ReturnValue;
+            var st = e.State ?? PXFieldState.CreateInstance(e.ReturnValue, GetFieldType(fieldName), null, null, null, null, null, null, fieldName);
             if (st.Name == null) st.Name = fieldName;
             ApplyUIState(data, fieldName, st);
             return st;
@@ -252,6 +252,30 @@ namespace PX.Data
         }
         internal PXPersistingCheck? GetPersistingCheck(object row, string field) => row == null ? null : UIStateIfAny(row, field)?.PersistingCheck;
         internal void SetPersistingCheck(object row, string field, PXPersistingCheck check) => UIState(row, field).PersistingCheck = check;
+
+        /// <summary>Field states recorded on a working copy during Update move to the cached row.</summary>
+        private void CopyStates(object from, object to)
+        {
+            if (!_rowStates.TryGetValue(from, out var d)) return;
+            var target = _rowStates.GetValue(to, _ => new Dictionary<string, PXUIState>(StringComparer.OrdinalIgnoreCase));
+            foreach (var kv in d)
+            {
+                if (!target.TryGetValue(kv.Key, out var t)) target[kv.Key] = t = new PXUIState();
+                var s = kv.Value;
+                if (s.Enabled != null) t.Enabled = s.Enabled;
+                if (s.Visible != null) t.Visible = s.Visible;
+                if (s.PersistingCheck != null) t.PersistingCheck = s.PersistingCheck;
+                if (s.AllowedValues != null) { t.AllowedValues = s.AllowedValues; t.AllowedLabels = s.AllowedLabels; }
+                t.Error = s.Error; t.ErrorLevel = s.ErrorLevel; t.ErrorValue = s.ErrorValue; t.FromVerifying = s.FromVerifying;
+            }
+        }
+
+        private void CopyState(object newRow, object cached, string field)
+        {
+            // the rejected value is not applied: the working copy keeps the cached value
+            var f = Meta.Field(field);
+            f?.Set(newRow, f.Get(cached));
+        }
 
         public bool RaiseExceptionHandling(string name, object row, object newValue, Exception exception)
         {
@@ -352,21 +376,42 @@ namespace PX.Data
         }
         public bool RaiseFieldVerifying<Field>(object data, ref object newValue) => RaiseFieldVerifying(PXFieldRef.NameOf(typeof(Field)), data, ref newValue);
 
-        /// <summary>FieldVerifying with the framework's handling: a warning is recorded and the value kept; an error is recorded and thrown.</summary>
+        /// <summary>
+        /// FieldVerifying with the framework's handling of PXSetPropertyException: the message is recorded on the field
+        /// (ExceptionHandling); a warning keeps the value; an error rejects it (returns false) when the field has a
+        /// PXUIField to show it, and is thrown otherwise.
+        /// </summary>
         private bool VerifyValue(string name, object data, ref object value)
         {
             try
             {
                 RaiseFieldVerifying(name, data, ref value);
-                if (data != null) { var st = UIStateIfAny(data, name); if (st?.Error != null && st.ErrorLevel == PXErrorLevel.Error && ReferenceEquals(st.ErrorValue, null)) { } }
+                if (data != null)
+                {
+                    var st = UIStateIfAny(data, name);
+                    if (st?.Error != null && (st.ErrorLevel == PXErrorLevel.Error || st.ErrorLevel == PXErrorLevel.Undefined) && st.FromVerifying)
+                    { st.Error = null; st.ErrorLevel = PXErrorLevel.Undefined; st.ErrorValue = null; st.FromVerifying = false; }
+                }
                 return true;
             }
             catch (PXSetPropertyException ex)
             {
-                RaiseExceptionHandling(name, data, value, ex);
+                bool unhandled = RaiseExceptionHandling(name, data, value, ex);
+                if (data != null) { var st = UIStateIfAny(data, name); if (st != null) st.FromVerifying = true; }
                 if (ex.ErrorLevel == PXErrorLevel.Warning || ex.ErrorLevel == PXErrorLevel.RowWarning || ex.ErrorLevel == PXErrorLevel.RowInfo) return true;
-                throw;
+                if (unhandled) throw;
+                return false;
             }
+        }
+
+        /// <summary>Error-level messages recorded on the row's fields (a row with any cannot be saved).</summary>
+        internal List<string> RowErrors(object row)
+        {
+            var list = new List<string>();
+            foreach (var kv in UIStates(row))
+                if (kv.Value.Error != null && (kv.Value.ErrorLevel == PXErrorLevel.Error || kv.Value.ErrorLevel == PXErrorLevel.RowError))
+                    list.Add(kv.Value.Error);
+            return list;
         }
 
         public void RaiseFieldUpdated(string name, object data, object oldValue)
@@ -395,7 +440,7 @@ namespace PX.Data
         {
             var e = new PXFieldSelectingEventArgs(data, returnValue, forceState, false);
             RaiseFieldSelectingImpl(name, e);
-            returnValue = e.ReturnState ?? e.ReturnValue;
+            returnValue = e.ReturnState;
         }
         public void RaiseFieldSelecting<Field>(object data, ref object returnValue, bool forceState) => RaiseFieldSelecting(PXFieldRef.NameOf(typeof(Field)), data, ref returnValue, forceState);
 
@@ -471,6 +516,13 @@ namespace PX.Data
         // ------------------------------------------------------------ rows, keys, entries
 
         public virtual object CreateInstance() => Activator.CreateInstance(GetItemType());
+
+        /// <summary>A query result (PXResult) given where a row is expected stands for its row of this cache's type.</summary>
+        protected object Unwrap(object row)
+        {
+            if (row is PXResult pr) return pr[GetItemType()] ?? pr[0];
+            return row;
+        }
 
         internal object[] KeyValues(object row) => Meta.Keys.Select(k => GetValue(row, k.Name)).ToArray();
 
@@ -556,7 +608,7 @@ namespace PX.Data
         {
             var copy = Activator.CreateInstance(row.GetType());
             foreach (var f in Meta.Fields)
-                if (f.IsDB && (f.IsExtension || f.Owner.IsInstanceOfType(row))) f.Set(copy, f.Get(row));
+                if (f.IsDB && (f.IsExtension || f.Owner.IsInstanceOfType(row))) f.Set(copy, ColumnValue(f, f.Get(row)));
             if (!Meta.Type.IsInstanceOfType(row) || row.GetType() != Meta.Type)
             {
                 // a row of a derived type: keep its own bound fields too
@@ -566,7 +618,31 @@ namespace PX.Data
             return copy;
         }
 
-        public virtual object CreateCopy(object item) => item == null ? null : CopyTo(item, item.GetType());
+        /// <summary>The bound fields whose value differs from the row as read (an update writes only those; null = all).</summary>
+        private Dictionary<string, object> ChangedColumns(object row, object original)
+        {
+            if (original == null) return null;
+            var d = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
+            foreach (var f in Meta.Fields)
+            {
+                if (!f.IsDB || !(f.IsExtension || f.Owner.IsInstanceOfType(row))) continue;
+                var v = ColumnValue(f, f.Get(row));
+                var o = f.IsExtension || f.Owner.IsInstanceOfType(original) ? f.Get(original) : GetRowValue(original, f.Name);
+                if (!ValuesEqual(v, ColumnValue(f, o)) || (v is string vs && o is string os && vs != os)) d[f.Name] = v;
+            }
+            return d;
+        }
+
+        /// <summary>A decimal column keeps a fixed scale: the field's precision, at least 4 (6 when none is given).</summary>
+        private object ColumnValue(DacField f, object v)
+        {
+            if (!(v is decimal d)) return v;
+            int? prec = null;
+            foreach (var a in GetAttributes(f.Name)) if (a is PXDBDecimalAttribute dd) prec = dd.Precision;
+            return Math.Round(d, Math.Max(prec ?? 6, 4), MidpointRounding.AwayFromZero);
+        }
+
+        public virtual object CreateCopy(object item) { item = Unwrap(item); return item == null ? null : CopyTo(item, item.GetType()); }
         public virtual void RestoreCopy(object item, object copy) { if (item != null && copy != null) CopyValues(copy, item); }
 
         public Extension GetExtension<Extension>(object item) where Extension : PXCacheExtension => (Extension)DacExtensions.Get(item, typeof(Extension));
@@ -581,12 +657,13 @@ namespace PX.Data
             set => _current = value;
         }
 
-        public object Locate(object item) => FindEntry(item)?.Row;
+        public object Locate(object item) => FindEntry(Unwrap(item))?.Row;
 
-        public PXEntryStatus GetStatus(object item) => FindEntry(item)?.Status ?? PXEntryStatus.Notchanged;
+        public PXEntryStatus GetStatus(object item) => FindEntry(Unwrap(item))?.Status ?? PXEntryStatus.Notchanged;
 
         public void SetStatus(object item, PXEntryStatus status)
         {
+            item = Unwrap(item);
             if (item == null) return;
             var e = FindEntry(item);
             if (e == null) { e = AddEntry(item, status); e.Snapshot = CreateCopy(item); }
@@ -596,16 +673,19 @@ namespace PX.Data
 
         public void MarkUpdated(object row)
         {
+            row = Unwrap(row);
             var e = FindEntry(row);
             if (e == null) { SetStatus(row, PXEntryStatus.Updated); return; }
             if (e.Status == PXEntryStatus.Notchanged || e.Status == PXEntryStatus.Held) e.Status = PXEntryStatus.Updated;
             _isDirty = true;
         }
 
-        public IEnumerable Cached => Live.Select(e => e.Row).ToList();
-        public IEnumerable Inserted => Live.Where(e => e.Status == PXEntryStatus.Inserted).Select(e => e.Row).ToList();
-        public IEnumerable Updated => Live.Where(e => e.Status == PXEntryStatus.Updated).Select(e => e.Row).ToList();
-        public IEnumerable Deleted => Live.Where(e => e.Status == PXEntryStatus.Deleted).Select(e => e.Row).ToList();
+        /// <summary>The row collections are typed lists (List&lt;TNode&gt;), as code casts them to IEnumerable&lt;TNode&gt;.</summary>
+        protected virtual IEnumerable TypedList(IEnumerable<object> rows) => rows.ToList();
+        public IEnumerable Cached => TypedList(Live.Select(e => e.Row));
+        public IEnumerable Inserted => TypedList(Live.Where(e => e.Status == PXEntryStatus.Inserted).Select(e => e.Row));
+        public IEnumerable Updated => TypedList(Live.Where(e => e.Status == PXEntryStatus.Updated).Select(e => e.Row));
+        public IEnumerable Deleted => TypedList(Live.Where(e => e.Status == PXEntryStatus.Deleted).Select(e => e.Row));
         public bool IsInsertedUpdatedDeleted => Live.Any(e => e.Status == PXEntryStatus.Inserted || e.Status == PXEntryStatus.Updated || e.Status == PXEntryStatus.Deleted);
         public bool IsDirty { get => Meta.IsStored && (_isDirty || IsInsertedUpdatedDeleted); set => _isDirty = value; }
 
@@ -614,7 +694,7 @@ namespace PX.Data
         {
             var result = new List<object>();
             var seen = new HashSet<Entry>();
-            if (Meta.IsStored)
+            if (Meta.HasTable)
             {
                 var type = GetItemType();
                 foreach (var stored in PXDatabase.StoredRows(type).ToArray())
@@ -638,7 +718,7 @@ namespace PX.Data
             {
                 if (seen.Contains(e)) continue;
                 if (e.Status == PXEntryStatus.Deleted || e.Status == PXEntryStatus.InsertedDeleted) continue;
-                if (Meta.IsStored && e.Status == PXEntryStatus.Notchanged) continue;
+                if (Meta.HasTable && e.Status == PXEntryStatus.Notchanged) continue;
                 result.Add(e.Row);
             }
             return result;
@@ -659,7 +739,7 @@ namespace PX.Data
 
         private object ReadStored(object[] key)
         {
-            if (!Meta.IsStored || Meta.Keys.Count == 0 || key.Any(k => k == null)) return null;
+            if (!Meta.HasTable || Meta.Keys.Count == 0 || key.Any(k => k == null)) return null;
             return PXDatabase.Find(GetItemType(), Meta.Keys.Select(k => k.Name).ToArray(), key);
         }
 
@@ -669,6 +749,7 @@ namespace PX.Data
 
         public virtual object Insert(object item)
         {
+            item = Unwrap(item);
             var row = CreateInstance();
             var fieldNames = new HashSet<string>(Meta.Fields.Select(f => f.Name), StringComparer.OrdinalIgnoreCase);
             if (item != null)
@@ -679,8 +760,7 @@ namespace PX.Data
                 object v = item == null ? null : (f.IsExtension || f.Owner.IsInstanceOfType(item) ? f.Get(item) : GetRowValue(item, f.Name));
                 if (v == null) RaiseFieldDefaulting(f.Name, row, out v);
                 RaiseFieldUpdating(f.Name, row, ref v);
-                VerifyValue(f.Name, row, ref v);
-                f.Set(row, v);
+                if (VerifyValue(f.Name, row, ref v)) f.Set(row, v);
             }
             if (!RaiseRowInserting(row)) return null;
             var key = KeyOf(row);
@@ -707,9 +787,10 @@ namespace PX.Data
 
         public virtual object Update(object item)
         {
+            item = Unwrap(item);
             if (item == null) return null;
             var entry = FindEntry(item);
-            if (entry == null && Meta.IsStored && Meta.Keys.Count == 0) { RowsForSelect(); entry = FindEntry(item); }
+            if (entry == null && Meta.HasTable && Meta.Keys.Count == 0) { RowsForSelect(); entry = FindEntry(item); }
             if (entry == null)
             {
                 var stored = ReadStored(KeyValues(item));
@@ -736,12 +817,13 @@ namespace PX.Data
                     var ov = f.Get(cached);
                     if (ValuesEqual(nv, ov) && (nv == null || nv.GetType() == ov?.GetType() || nv is string)) { if (!ReferenceEquals(nv, ov)) f.Set(newRow, nv); continue; }
                     RaiseFieldUpdating(f.Name, newRow, ref nv);
-                    VerifyValue(f.Name, newRow, ref nv);
+                    if (!VerifyValue(f.Name, newRow, ref nv)) { CopyState(newRow, cached, f.Name); continue; }
                     f.Set(newRow, nv);
                     if (!ValuesEqual(nv, ov)) changed.Add((f.Name, ov));
                 }
             }
             if (!RaiseRowUpdating(cached, newRow)) return null;
+            if (!same) CopyStates(newRow, cached);
             if (!same) CopyValues(newRow, cached);
             if (entry.Status == PXEntryStatus.Notchanged || entry.Status == PXEntryStatus.Held) entry.Status = PXEntryStatus.Updated;
             Rekey(entry);
@@ -756,6 +838,7 @@ namespace PX.Data
 
         public virtual object Delete(object item)
         {
+            item = Unwrap(item);
             if (item == null) return null;
             var entry = FindEntry(item);
             if (entry == null)
@@ -792,11 +875,15 @@ namespace PX.Data
 
         public virtual void Persist(object row, PXDBOperation operation)
         {
+            row = Unwrap(row);
             var entry = FindEntry(row);
             if (entry == null || !Meta.IsStored) return;
             row = entry.Row;
             var before = Meta.Fields.Where(f => f.IsKey || f.IsIdentity).ToDictionary(f => f.Name, f => f.Get(row), StringComparer.OrdinalIgnoreCase);
             var pending = new Pending { Row = row, Op = operation, PrevStatus = entry.Status, Before = before };
+            if (operation != PXDBOperation.Delete && RowErrors(row).Count > 0)
+                throw new PXException("{0} '{1}' record raised at least one error. Please review the errors.",
+                    operation == PXDBOperation.Insert ? "Inserting" : "Updating", DisplayName);
             if (!RaiseRowPersisting(row, operation))
             {
                 pending.Skipped = true;
@@ -823,8 +910,9 @@ namespace PX.Data
                 }
                 else if (operation == PXDBOperation.Update)
                 {
-                    if (Meta.Keys.Count == 0) entry.StoredRef = PXDatabase.UpdateKeyless(GetItemType(), entry.StoredRef, StorageCopy(row));
-                    else PXDatabase.UpdateRow(GetItemType(), Meta.Keys.Select(k => k.Name).ToArray(), entry.DbKey ?? KeyValues(row), StorageCopy(row));
+                    var changed = ChangedColumns(row, entry.Original);
+                    if (Meta.Keys.Count == 0) entry.StoredRef = PXDatabase.UpdateKeyless(GetItemType(), entry.StoredRef, StorageCopy(row), changed);
+                    else PXDatabase.UpdateRow(GetItemType(), Meta.Keys.Select(k => k.Name).ToArray(), entry.DbKey ?? KeyValues(row), StorageCopy(row), changed);
                     entry.DbKey = KeyValues(row);
                 }
                 else if (operation == PXDBOperation.Delete)
@@ -917,6 +1005,7 @@ namespace PX.Data
     {
         public PXCache(PXGraph graph) : base(graph, typeof(TNode)) { }
         public override Type GetItemType() => typeof(TNode);
+        protected override IEnumerable TypedList(IEnumerable<object> rows) => rows.OfType<TNode>().ToList();
         public static TNode CreateCopy(TNode item) => item == null ? null : (TNode)CopyTo(item, item.GetType());
         public static Extension GetExtension<Extension>(TNode item) where Extension : PXCacheExtension => (Extension)DacExtensions.Get(item, typeof(Extension));
         public override object Insert(object item) => base.Insert(item);

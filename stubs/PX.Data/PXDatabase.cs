@@ -87,7 +87,10 @@ namespace PX.Data
             Changed(dac);
         }
 
-        internal static void UpdateRow(Type dac, string[] keys, object[] keyValues, object source)
+        internal static void UpdateRow(Type dac, string[] keys, object[] keyValues, object source) => UpdateRow(dac, keys, keyValues, source, null);
+
+        /// <summary>Writes the given columns (all when null) of the source into the stored row with the key.</summary>
+        internal static void UpdateRow(Type dac, string[] keys, object[] keyValues, object source, Dictionary<string, object> columns)
         {
             var list = StoredRows(dac);
             object stored;
@@ -98,13 +101,19 @@ namespace PX.Data
                 return;
             }
             var backup = PXCache.CopyTo(stored, stored.GetType());
-            PXCache.CopyValues(source, stored);
+            Apply(source, stored, columns);
             PXTransactionScope.Journal(() => PXCache.CopyValues(backup, stored));
             Changed(dac);
         }
 
+        private static void Apply(object source, object stored, Dictionary<string, object> columns)
+        {
+            if (columns == null) { PXCache.CopyValues(source, stored); return; }
+            foreach (var kv in columns) PXCache.SetRowValue(stored, kv.Key, kv.Value);
+        }
+
         /// <summary>A record without keys is found by the stored instance it was read from.</summary>
-        internal static object UpdateKeyless(Type dac, object stored, object source)
+        internal static object UpdateKeyless(Type dac, object stored, object source, Dictionary<string, object> columns = null)
         {
             var list = StoredRows(dac);
             bool present;
@@ -116,7 +125,7 @@ namespace PX.Data
                 return copy;
             }
             var backup = PXCache.CopyTo(stored, stored.GetType());
-            PXCache.CopyValues(source, stored);
+            Apply(source, stored, columns);
             PXTransactionScope.Journal(() => PXCache.CopyValues(backup, stored));
             Changed(dac);
             return stored;

@@ -19,6 +19,7 @@ namespace PX.Data
         public string[] AllowedValues;
         public string[] AllowedLabels;
         public PXPersistingCheck? PersistingCheck;
+        public bool FromVerifying;
     }
 
     public class PXUIFieldAttribute : PXEventSubscriberAttribute, IPXFieldSelectingSubscriber, IPXExceptionHandlingSubscriber

@@ -1,9 +1,8 @@
 namespace AdvancedBudget.CW.DataTransferObjects
 {
     /// <summary>
-    /// Account, subaccount, branch and ledger that together identify a budget line. The class
-    /// defines no Equals or GetHashCode, so two keys with equal fields are still different
-    /// dictionary keys.
+    /// Account, subaccount, branch and ledger that together identify a budget line. Two keys with
+    /// equal fields are equal, so they can group or index rows.
     /// </summary>
     public class BudgetLineKey
     {
@@ -19,5 +18,9 @@ namespace AdvancedBudget.CW.DataTransferObjects
             BranchID = branchId;
             LedgerID = ledgerId;
         }
+
+        public override bool Equals(object obj) => obj is BudgetLineKey key && key.AccountID == AccountID && key.SubID == SubID && key.BranchID == BranchID && key.LedgerID == LedgerID;
+
+        public override int GetHashCode() => (AccountID, SubID, BranchID, LedgerID).GetHashCode();
     }
 }

@@ -174,7 +174,7 @@ namespace AdvancedBudget.CW.GraphExtensions
       // mapping's ref note, so that dependent rows are removed with it.
       list.ForEach((Action<CWABBudgetDistributionMapping>) (line => deletedMappings.AddRange((IEnumerable<CWABBudgetDistributionMapping>) this.GetBudgetDistributionMappingsBySourceNote(line.RefNoteId))));
       deletedMappings.AddRange((IEnumerable<CWABBudgetDistributionMapping>) list);
-      list.ForEach((Action<CWABBudgetDistributionMapping>) (deletedLine => this.CleanExistingMapping(budgetLine, budgetGraph, (IEnumerable<CWABBudgetDistributionMapping>) list)));
+      list.ForEach((Action<CWABBudgetDistributionMapping>) (deletedLine => this.CleanExistingMapping(budgetLine, budgetGraph, (IEnumerable<CWABBudgetDistributionMapping>) new[] { deletedLine })));
       ((PXSelectBase) this.CWABBudgetDistributionMapping).Cache.DeleteAll(deletedMappings);
       ((PXSelectBase) this.CWABBudgetDistributionMapping).Cache.Persist(PXDBOperation.Delete);
     }

@@ -295,11 +295,10 @@ namespace AdvancedBudget.CW.GraphExtensions
             // event alone is deleted with its details.
             if (DoesAnyMappingExist(line.NoteID, @event.NoteId))
             {
-                // The amount to take back is rebuilt from the rounded per-period value times the
-                // number of matching detail rows, not from the stored total, so it matches what
-                // was spread per period. Example: PeriodValue 33.333 over 3 details gives 33.33 *
-                // 3 = 99.99.
-                decimal totalValue = DecimalHelper.Round(currentEventMapping.PeriodValue, 2) * details.Count;
+                // The amount to take back is the stored total; the cents it leaves over the rounded
+                // per-period value go back on the periods as loading put them. Example: 100 over 3
+                // details takes back 33.34, 33.33 and 33.33.
+                decimal totalValue = DecimalHelper.Round(currentEventMapping.Value, 2);
                 decimal periodAmount = DecimalHelper.Round(currentEventMapping.PeriodValue, 2);
                 int remainder = PeriodRounder.GetPeriodRemainder(totalValue, periodAmount, details.Count);
                

@@ -330,7 +330,7 @@ public class CWABBusinessAccountSubledgerBudgetMaint : PXGraph<CWABBusinessAccou
 	private void ValidateViewDetailAmounts(CWABBusinessAccountViewDetail viewDetail)
 	{
 		decimal? viewDetailAmount = viewDetail.Amount;
-		decimal roundedAllocatedAmount = DecimalHelper.Round(viewDetail.AllocatedAmount);
+		decimal roundedAllocatedAmount = DecimalHelper.Round(viewDetail.AllocatedAmount, 2);
 		if (viewDetailAmount != roundedAllocatedAmount)
 		{
 			BusinessAccountViewDetails.Cache.RaiseException<CWABBusinessAccountViewDetail.accountId>(viewDetail, "Distributed Amount is not equal to Amount.", null, PXErrorLevel.RowWarning);
@@ -514,7 +514,7 @@ public class CWABBusinessAccountSubledgerBudgetMaint : PXGraph<CWABBusinessAccou
 
 		foreach (var detail in enumeratedDetails)
 		{
-			decimal amount = DecimalHelper.Round(detail.Value);
+			decimal amount = DecimalHelper.Round(detail.Value, 2);
 			PeriodRounder.SetPeriodAmountAccordingRemainder(ref amount, ref remainingAmount);
 
 			UpdateAccountDetail(detail, amount);
@@ -530,7 +530,7 @@ public class CWABBusinessAccountSubledgerBudgetMaint : PXGraph<CWABBusinessAccou
 	{
 		List<CWABBusinessAccountDetail> viewDetailsAPeriod = GetBusinessAccountDetails(viewDetail?.NoteId).ToList();
 		// With no period details the per-period amount is 0, which avoids dividing by zero.
-		decimal amount = viewDetailsAPeriod.Count == 0 ? 0 : DecimalHelper.Round((viewDetail?.Amount / viewDetailsAPeriod.Count).GetValueOrDefault());
+		decimal amount = viewDetailsAPeriod.Count == 0 ? 0 : DecimalHelper.Round((viewDetail?.Amount / viewDetailsAPeriod.Count).GetValueOrDefault(), 2);
 		int itemRemainingAmount = PeriodRounder.GetPeriodRemainder((viewDetail?.Amount).GetValueOrDefault(), amount, viewDetailsAPeriod.Count);
 
 		var enumeratedList = itemRemainingAmount < 0
@@ -539,7 +539,7 @@ public class CWABBusinessAccountSubledgerBudgetMaint : PXGraph<CWABBusinessAccou
 
 		foreach (var detail in enumeratedList)
 		{
-			decimal updatedAmount = DecimalHelper.Round(amount);
+			decimal updatedAmount = DecimalHelper.Round(amount, 2);
 			PeriodRounder.SetPeriodAmountAccordingRemainder(ref updatedAmount, ref itemRemainingAmount);
 			UpdateAccountDetail(detail, updatedAmount);
 		}

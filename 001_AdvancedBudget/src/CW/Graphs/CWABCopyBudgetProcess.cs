@@ -97,8 +97,8 @@ namespace AdvancedBudget.CW.Graphs
             CWABBudgetLineFilter filter = this.Filter.Current;
 
             // The filter object and the licence result are captured here and handed to the static
-            // Process method.
-            this.BudgetArticles.SetProcessDelegate(lines => global::AdvancedBudget.CW.Graphs.CWABCopyBudgetProcess.Process(lines, filter, isLicenseValid));
+            // Process method, with the underlying-data answer as it stands when the process runs.
+            this.BudgetArticles.SetProcessDelegate(lines => global::AdvancedBudget.CW.Graphs.CWABCopyBudgetProcess.Process(lines, filter, isLicenseValid, IsNeedCopyUnderlyingData));
 
             loadToBudgetService = new LoadToBudgetService(this);
         }
@@ -311,11 +311,11 @@ namespace AdvancedBudget.CW.Graphs
         }
 
         /// <summary>
-        /// Runs inside the processing operation on a new graph instance, so any state on the
-        /// calling graph is not visible here. The filter passed in is the one captured when the
-        /// screen graph was constructed.
+        /// Runs inside the processing operation on a new graph instance, so the state it needs from
+        /// the calling graph is passed in: the filter captured when the screen graph was constructed
+        /// and the user's answer about underlying data.
         /// </summary>
-        private static void Process(IReadOnlyList<GLBudgetLine> budgetAllocations, CWABBudgetLineFilter filter, bool isTheLicenseValid)
+        private static void Process(IReadOnlyList<GLBudgetLine> budgetAllocations, CWABBudgetLineFilter filter, bool isTheLicenseValid, bool isNeedCopyUnderlyingData)
         {
             // The licence result is evaluated once, when the graph is constructed. It is passed in
             // here so the check does not depend on the processing graph.
@@ -326,6 +326,7 @@ namespace AdvancedBudget.CW.Graphs
 
             var graph = CreateInstance<CWABCopyBudgetProcess>();
             graph.Filter.Current = filter;
+            graph.IsNeedCopyUnderlyingData = isNeedCopyUnderlyingData;
             try
             {
                 CalculateBudgetLine(budgetAllocations, graph);
@@ -697,7 +698,7 @@ namespace AdvancedBudget.CW.Graphs
         }
 
         /// <summary>
-        /// Looks up a budget for the same employee in the target ledger and year. Future employees
+        /// Looks up a budget for the same employee, branch and company in the target ledger and year. Future employees
         /// are matched on FutureEmployee and the rest on InternalEmployee. A null source budget
         /// returns null.
         /// </summary>
@@ -712,9 +713,9 @@ namespace AdvancedBudget.CW.Graphs
 
             return employeeBudget.FutureEmployee != null
                 ? employeeBudgetSelector.FirstOrDefault(budget => budget.FutureEmployee == employeeBudget.FutureEmployee
-                    && DoesEmployeeEqual(budget, ledgerId, finYear, budget.BranchId, budget.OrganizationId))
+                    && DoesEmployeeEqual(budget, ledgerId, finYear, employeeBudget.BranchId, employeeBudget.OrganizationId))
                 : employeeBudgetSelector.FirstOrDefault(budget => budget.InternalEmployee == employeeBudget.InternalEmployee
-                    && DoesEmployeeEqual(budget, ledgerId, finYear, budget.BranchId, budget.OrganizationId));
+                    && DoesEmployeeEqual(budget, ledgerId, finYear, employeeBudget.BranchId, employeeBudget.OrganizationId));
         }
 
         /// <summary>

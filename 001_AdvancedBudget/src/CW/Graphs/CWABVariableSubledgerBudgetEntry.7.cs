@@ -195,14 +195,14 @@ namespace AdvancedBudget.CW.Graphs
 
         /// <summary>
         /// Period values are stored as strings, so each one is parsed before it is added. An empty
-        /// value leaves the result null rather than zero, and a value that does not parse as a
-        /// decimal throws.
+        /// value leaves the running total unchanged (null only while no variable had a value), and
+        /// a value that does not parse as a decimal throws.
         /// </summary>
         private decimal? CalculateVariablePeriod(decimal? periodTotal, string varPeriodAmt)
         {
             if (string.IsNullOrEmpty(varPeriodAmt))
             {
-                return null;
+                return periodTotal;
             }
             decimal amount = decimal.Parse(varPeriodAmt);
             if (periodTotal == null)

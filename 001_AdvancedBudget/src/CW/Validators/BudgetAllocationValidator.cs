@@ -106,7 +106,7 @@ namespace AdvancedBudget.CW.Validators
         {
             if (graph.HasErrors())
             {
-                string message = string.Format("{0} record raised at least one error. Please review the errors.", "Employee Subledger Budgets");
+                string message = string.Format("{0} record raised at least one error. Please review the errors.", "Budget Allocation");
                 throw new PXException(message);
             }
         }

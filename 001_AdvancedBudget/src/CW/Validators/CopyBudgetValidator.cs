@@ -52,7 +52,7 @@ namespace AdvancedBudget.CW.Validators
                 throw new PXException("The record already exists. The line couldn't be copied.");
             }
 
-            var links = GetLedgerLink(graph, budgetLine.LedgerID).Select(x => x.OrganizationID).ToList();
+            var links = GetLedgerLink(graph, graph.Filter.Current.CopyLedgerId ?? budgetLine.LedgerID).Select(x => x.OrganizationID).ToList();
 
             // The target ledger must be linked to the filter's company. A ledger with no links
             // always fails.
@@ -64,10 +64,11 @@ namespace AdvancedBudget.CW.Validators
 
         public void ValidateCopyToYear(CWABCopyBudgetProcess graph, GLBudgetLine budgetLine)
         {
-            // The year needs a row on the Preferences screen before lines can be copied.
-            if (GetHoursPerYear(graph, budgetLine.FinYear) == null)
+            // The target year needs a row on the Preferences screen before lines can be copied.
+            var copyYear = graph.Filter.Current.CopyFiscalYear ?? budgetLine.FinYear;
+            if (GetHoursPerYear(graph, copyYear) == null)
             {
-                var error = $"Year {budgetLine.FinYear} firstly must be specified on Preferences screen.";
+                var error = $"Year {copyYear} firstly must be specified on Preferences screen.";
                 throw new PXException(error);
             }
 

@@ -173,9 +173,9 @@ namespace AdvancedBudget.CW.Validators
         private void VerifySalarySplitTotalHours(IEnumerable<CWABEmployeeBudgetSalarySplit> salarySplits,
             CWABEmployeeBudget employeeBudget, PXCache cache)
         {
-            // This compares the budget's own remaining hours with the expected hours. It does not
-            // sum the splits.
-            if (employeeBudget.RemainingHours > employeeBudget.ExpectedHours)
+            // The hours used by the splits (expected minus remaining) must not exceed the expected
+            // hours.
+            if (employeeBudget.ExpectedHours - employeeBudget.RemainingHours > employeeBudget.ExpectedHours)
             {
                 cache.RaiseException<CWABEmployeeBudget.remainingHours>(
                     employeeBudget,

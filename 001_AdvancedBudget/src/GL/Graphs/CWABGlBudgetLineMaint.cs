@@ -161,6 +161,7 @@ namespace AdvancedBudget.GL.Graphs
                 GLBudgetRelease.Approve(budgetLine.SingleToList());
                 var budgetLineExt = Lines.Current.GetExtension<CWABGLBudgetLineExt>();
                 budgetLineExt.UsrCWABStatus = "Released";
+                Lines.Update(Lines.Current);
                 Actions.PressSave();
             }
             return adapter.Get();
