@@ -157,6 +157,23 @@ namespace PX.Data
 
         internal static int Depth(Type t) { int d = 0; while (t != null) { d++; t = t.BaseType; } return d; }
 
+        /// <summary>
+        /// The DAC and the base DACs it inherits graph behaviour from: handlers, CacheAttached and the cache itself
+        /// (graph.Caches[base] is the derived DAC's cache) — up the chain until a class carrying [PXBreakInheritance].
+        /// Abstract bases are always included.
+        /// </summary>
+        public static List<Type> InheritanceChain(Type t)
+        {
+            var list = new List<Type> { t };
+            bool broken = t.IsDefined(typeof(PXBreakInheritanceAttribute), false);
+            for (var b = t.BaseType; b != null && IsDac(b); b = b.BaseType)
+            {
+                if (b.IsAbstract || !broken) list.Add(b);
+                if (b.IsDefined(typeof(PXBreakInheritanceAttribute), false)) broken = true;
+            }
+            return list;
+        }
+
         private static readonly Dictionary<Type, Type> _tableOf = new Dictionary<Type, Type>();
 
         /// <summary>

@@ -356,7 +356,7 @@ namespace PX.Data
             {
                 var dac = PXFieldRef.DacOf(source);
                 if (graph == null) return null;
-                var cache = dac.IsAssignableFrom(sender.GetItemType()) && row != null && dac == sender.GetItemType() ? graph.Caches[dac] : graph.Caches[dac];
+                var cache = graph.Caches[dac];
                 var cur = cache.Current;
                 return cur == null ? null : cache.GetValue(cur, PXFieldRef.NameOf(source));
             }

@@ -50,6 +50,14 @@ namespace PX.Data
         public object Value { get; }
     }
 
+    /// <summary>A save refused because a row carries field errors; InnerMessages are those errors.</summary>
+    public class PXOuterException : PXException
+    {
+        public PXOuterException(IEnumerable<string> innerMessages, string format, params object[] args) : base(format, args)
+        { InnerMessages = innerMessages?.ToArray() ?? new string[0]; }
+        public string[] InnerMessages { get; }
+    }
+
     public class PXOperationCompletedException : PXException
     {
         public PXOperationCompletedException(string message) : base(message) { }

@@ -79,9 +79,7 @@ namespace PX.Data
             Graph = graph;
             Meta = DacMeta.Get(itemType);
             Fields = Meta.Fields.Select(f => f.Name).ToList();
-            var ht = new List<Type> { itemType };
-            for (var b = itemType.BaseType; b != null && DacMeta.IsDac(b); b = b.BaseType) if (b.IsAbstract) ht.Add(b);
-            _handlerTypes = ht.ToArray();
+            _handlerTypes = DacMeta.InheritanceChain(itemType).ToArray();
             foreach (var f in Meta.Fields)
                 _attrs[f.Name] = f.Attributes.Select(a => a.Clone(PXAttributeLevel.Cache)).ToList();
             graph?.ApplyCacheAttached(itemType, _attrs, Meta);
@@ -285,6 +283,7 @@ namespace PX.Data
             if (row != null)
             {
                 var st = UIState(row, name);
+                st.FromProcessing = false;
                 if (exception == null) { st.Error = null; st.ErrorLevel = PXErrorLevel.Undefined; st.ErrorValue = null; }
                 else
                 {
@@ -409,7 +408,7 @@ namespace PX.Data
         {
             var list = new List<string>();
             foreach (var kv in UIStates(row))
-                if (kv.Value.Error != null && (kv.Value.ErrorLevel == PXErrorLevel.Error || kv.Value.ErrorLevel == PXErrorLevel.RowError))
+                if (kv.Value.Error != null && !kv.Value.FromProcessing && (kv.Value.ErrorLevel == PXErrorLevel.Error || kv.Value.ErrorLevel == PXErrorLevel.RowError))
                     list.Add(kv.Value.Error);
             return list;
         }
@@ -810,10 +809,12 @@ namespace PX.Data
                 var fieldNames = new HashSet<string>(Meta.Fields.Select(f => f.Name), StringComparer.OrdinalIgnoreCase);
                 foreach (var p in DacMeta.RwProps(newRow.GetType()))
                     if (!fieldNames.Contains(p.Name) && p.DeclaringType.IsInstanceOfType(item)) p.SetValue(newRow, p.GetValue(item));
+                var itemMeta = DacMeta.IsDac(item.GetType()) ? DacMeta.Get(item.GetType()) : null;
                 foreach (var f in Meta.Fields)
                 {
-                    if (!f.IsExtension && !f.Owner.IsInstanceOfType(item)) continue;
-                    var nv = f.Get(item);
+                    bool own = f.IsExtension || f.Owner.IsInstanceOfType(item);
+                    if (!own && itemMeta?.Field(f.Name) == null) continue;   // a base-type row lacks the derived fields
+                    var nv = own ? f.Get(item) : GetRowValue(item, f.Name);
                     var ov = f.Get(cached);
                     if (ValuesEqual(nv, ov) && (nv == null || nv.GetType() == ov?.GetType() || nv is string)) { if (!ReferenceEquals(nv, ov)) f.Set(newRow, nv); continue; }
                     RaiseFieldUpdating(f.Name, newRow, ref nv);
@@ -854,10 +855,10 @@ namespace PX.Data
             if (!RaiseRowDeleting(row)) return null;
             var children = Graph?.FindChildren(this, row) ?? new List<(PXCache, object)>();
             entry.Status = entry.Status == PXEntryStatus.Inserted ? PXEntryStatus.InsertedDeleted : PXEntryStatus.Deleted;
-            if (ReferenceEquals(_current, row)) _current = null;
             _isDirty = true;
             QueryVersion++;
             RaiseRowDeleted(row);
+            if (ReferenceEquals(_current, row)) _current = null;
             foreach (var (cache, child) in children) cache.Delete(child);
             return row;
         }
@@ -881,10 +882,11 @@ namespace PX.Data
             row = entry.Row;
             var before = Meta.Fields.Where(f => f.IsKey || f.IsIdentity).ToDictionary(f => f.Name, f => f.Get(row), StringComparer.OrdinalIgnoreCase);
             var pending = new Pending { Row = row, Op = operation, PrevStatus = entry.Status, Before = before };
+            bool go = RaiseRowPersisting(row, operation);
             if (operation != PXDBOperation.Delete && RowErrors(row).Count > 0)
-                throw new PXException("{0} '{1}' record raised at least one error. Please review the errors.",
+                throw new PXOuterException(RowErrors(row), "{0} '{1}' record raised at least one error. Please review the errors.",
                     operation == PXDBOperation.Insert ? "Inserting" : "Updating", DisplayName);
-            if (!RaiseRowPersisting(row, operation))
+            if (!go)
             {
                 pending.Skipped = true;
             }

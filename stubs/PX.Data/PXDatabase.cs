@@ -203,15 +203,15 @@ namespace PX.Data
     /// <summary>A database transaction: writes are undone on Dispose unless Complete() was called.</summary>
     public class PXTransactionScope : IDisposable
     {
-        [ThreadStatic] private static List<Action> _journal;
-        [ThreadStatic] private static int _depth;
+        // process-wide (not per thread): an async long operation may continue on another thread inside its scope
+        private static List<Action> _journal = new List<Action>();
+        private static int _depth;
         private readonly int _start;
         private bool _completed;
         private bool _disposed;
 
         public PXTransactionScope()
         {
-            if (_journal == null) _journal = new List<Action>();
             _start = _journal.Count;
             _depth++;
         }
@@ -223,7 +223,7 @@ namespace PX.Data
             if (_depth > 0) _journal.Add(undo);
         }
 
-        internal static void ResetJournal() { _journal?.Clear(); }
+        internal static void ResetJournal() { _journal.Clear(); _depth = 0; }
 
         public void Complete() { _completed = true; }
         public void Complete(PXGraph graph) { _completed = true; }

@@ -130,8 +130,7 @@ namespace PX.Data
         /// <summary>Applies CacheAttached attribute overrides (Replace by default, or PXMergeAttributes Merge/Append, PXCustomizeBaseAttribute, PXRemoveBaseAttribute).</summary>
         internal void ApplyCacheAttached(Type itemType, Dictionary<string, List<PXEventSubscriberAttribute>> attrs, DacMeta meta)
         {
-            var types = new List<Type>();
-            for (var t = itemType; t != null && DacMeta.IsDac(t); t = t.BaseType) if (t == itemType || t.IsAbstract) types.Add(t);
+            var types = DacMeta.InheritanceChain(itemType);
             foreach (var t in types.AsEnumerable().Reverse())
             {
                 if (!_cacheAttached.TryGetValue(t, out var list)) continue;
@@ -402,6 +401,14 @@ namespace PX.Data
             {
                 itemType = Normalize(itemType);
                 if (_caches.TryGetValue(itemType, out var c)) return c;
+                // a derived DAC's cache (no [PXBreakInheritance] between) serves as the cache of its base DAC
+                foreach (var t in _order)
+                    if (t != itemType && itemType.IsAssignableFrom(t) && DacMeta.InheritanceChain(t).Contains(itemType) && !itemType.IsAbstract)
+                    {
+                        c = _caches[t];
+                        _caches[itemType] = c;
+                        return c;
+                    }
                 c = (PXCache)Activator.CreateInstance(typeof(PXCache<>).MakeGenericType(itemType), _graph);
                 if (!_caches.ContainsKey(itemType)) { _caches[itemType] = c; _order.Add(itemType); }
                 if (itemType == typeof(AccessInfo)) c.Current = _graph.Accessinfo;
@@ -415,7 +422,7 @@ namespace PX.Data
             }
         }
 
-        public IEnumerable<PXCache> Values => _order.Select(t => _caches[t]).ToList();
+        public IEnumerable<PXCache> Values => _order.Select(t => _caches[t]).Distinct().ToList();
         public IEnumerable<Type> Keys => _order.ToList();
         public int Count => _caches.Count;
         public bool ContainsKey(Type t) => _caches.ContainsKey(Normalize(t));

@@ -129,7 +129,7 @@ namespace PX.Data
         private static void BindMethods(PXGraph graph, object owner, HashSet<Type> viewTypes)
         {
             bool isExt = owner is PXGraphExtension;
-            foreach (var m in Methods(owner.GetType()).Reverse().ToList().AsEnumerable().Reverse())
+            foreach (var m in Methods(owner.GetType()).ToList())
             {
                 var ps = m.GetParameters();
                 if (isExt && m.IsDefined(typeof(PXOverrideAttribute), true))

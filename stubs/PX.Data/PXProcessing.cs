@@ -30,7 +30,7 @@ namespace PX.Data
             public readonly Dictionary<int, PXProcessingMessage> Results = new Dictionary<int, PXProcessingMessage>();
         }
 
-        [ThreadStatic] private static Context _context;
+        private static Context _context;   // process-wide: an async process may continue on another thread
         internal static Context Current { get => _context; set => _context = value; }
         private static Context _detached = new Context { Items = new List<object>() };
 
@@ -177,7 +177,10 @@ namespace PX.Data
                 PXProcessing.LastResults = results;
                 foreach (var kv in results)
                     if (kv.Value.Message != null)
+                    {
                         Cache.RaiseExceptionHandling(_SelectedField, kv.Key, true, new PXSetPropertyException(kv.Value.Message, kv.Value.ErrorLevel));
+                        Cache.UIState(kv.Key, _SelectedField).FromProcessing = true;
+                    }
             }
             if (failure != null) System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(failure).Throw();
             if (ctx.Results.Values.Any(m => m.IsError))

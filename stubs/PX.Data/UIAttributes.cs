@@ -20,6 +20,7 @@ namespace PX.Data
         public string[] AllowedLabels;
         public PXPersistingCheck? PersistingCheck;
         public bool FromVerifying;
+        public bool FromProcessing;   // a process result shown on the row: does not stop a save
     }
 
     public class PXUIFieldAttribute : PXEventSubscriberAttribute, IPXFieldSelectingSubscriber, IPXExceptionHandlingSubscriber
@@ -472,6 +473,65 @@ namespace PX.Data
         public class ImportMode
         {
             public enum Value { UpdateExisting, BypassExisting, InsertAllRecords }
+        }
+
+        /// <summary>
+        /// Runs an import into a view as the import scenario does: per row, keys (the cache's key fields) and values
+        /// go through IPXPrepareItems.PrepareImportRow / RowImporting; the row is inserted (or the existing one
+        /// updated) with each value set by SetValueExt (virtual period columns reach their FieldUpdating handlers);
+        /// then RowImported; at the end IPXProcess.ImportDone.
+        /// </summary>
+        public static void Import(PXGraph graph, string viewName, IEnumerable<IDictionary> rows, ImportMode.Value mode = ImportMode.Value.UpdateExisting)
+        {
+            var view = graph.Views[viewName];
+            var cache = view.Cache;
+            var prep = graph as IPXPrepareItems;
+            var list = rows.ToList();
+            prep?.PrepareItems(viewName, list);
+            var keyNames = new HashSet<string>(cache.Keys, StringComparer.OrdinalIgnoreCase);
+            foreach (var r in list)
+            {
+                var keys = new System.Collections.Specialized.OrderedDictionary(StringComparer.OrdinalIgnoreCase);
+                var values = new System.Collections.Specialized.OrderedDictionary(StringComparer.OrdinalIgnoreCase);
+                foreach (DictionaryEntry de in r)
+                {
+                    if (keyNames.Contains(de.Key.ToString())) keys[de.Key] = de.Value; else values[de.Key] = de.Value;
+                }
+                if (prep != null && !prep.PrepareImportRow(viewName, keys, values)) continue;
+                object existing = null;
+                if (keys.Count > 0 && keys.Count == keyNames.Count)
+                {
+                    var probe = cache.CreateInstance();
+                    foreach (DictionaryEntry k in keys) cache.SetValue(probe, k.Key.ToString(), k.Value);
+                    existing = cache.Locate(probe) ?? cache.RowsForSelect().FirstOrDefault(x => keyNames.All(n => PXCache.ValuesEqual(cache.GetValue(x, n), cache.GetValue(probe, n))));
+                }
+                if (prep != null && !prep.RowImporting(viewName, existing)) continue;
+                object row;
+                if (existing != null && mode != ImportMode.Value.InsertAllRecords)
+                {
+                    if (mode == ImportMode.Value.BypassExisting) continue;
+                    row = existing;
+                }
+                else
+                {
+                    var inst = cache.CreateInstance();
+                    foreach (DictionaryEntry k in keys) cache.SetValue(inst, k.Key.ToString(), k.Value);
+                    row = cache.Insert(inst);
+                    if (row == null) continue;
+                }
+                foreach (DictionaryEntry v in values)
+                {
+                    // cells come as text: converted to the type the field's state declares (as the import does)
+                    var name = v.Key.ToString();
+                    var value = v.Value;
+                    if (value is string text && (cache.GetStateExt(row, name) as PXFieldState)?.DataType is Type dt && dt != typeof(string) && dt != typeof(object))
+                        value = DacMeta.ConvertTo(text, dt);
+                    cache.SetValueExt(row, name, value);
+                }
+                row = cache.Update(row) ?? row;
+                prep?.RowImported(viewName, row, existing);
+            }
+            (graph as IPXProcess)?.ImportDone(mode);
         }
     }
     public interface IPXImportWizard { }

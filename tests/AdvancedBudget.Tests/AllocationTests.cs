@@ -239,5 +239,22 @@ namespace AdvancedBudget.Tests
             Assert.Contains("to use this screen", PXProcessing.Messages[1].Message);
             Assert.Equal(new[] { (a6100, alloc, 200m) }, ApproveRows());
         }
+
+        [Fact]
+        public void J23_DeletingAnAllocationRemovesItsPendingApproveRows()
+        {
+            Line(budget, a5000, 1000m);
+            Save(Enter("C", 100m, 1));
+            Save(Enter("C", 100m, 2));
+            CWABBudgetAllocationProcess.Process(PXGraph.CreateInstance<CWABBudgetAllocationProcess>().BudgetAllocations.SelectMain().ToList(), true);
+
+            var graph = PXGraph.CreateInstance<CWABBudgetAllocationMaint>();
+            graph.BudgetAllocations.Current = graph.BudgetAllocations.SelectMain().Single(a => a.SortOrder == 1);
+            graph.BudgetAllocations.Delete(graph.BudgetAllocations.Current);
+            graph.Actions.PressSave();
+
+            string kept = PXSelect<CWABBudgetAllocation>.Select(PXGraph.CreateInstance<PXGraph>()).RowCast<CWABBudgetAllocation>().Single().BudgetAllocationCd;
+            Assert.Equal(new[] { kept, kept, kept }, PXSelect<CWABBudgetAllocationApprove>.Select(PXGraph.CreateInstance<PXGraph>()).RowCast<CWABBudgetAllocationApprove>().Select(r => r.BudgetAllocationCd));
+        }
     }
 }

@@ -1,5 +1,5 @@
 using System;
-using System.Collections.Generic;
+using System.Collections;
 using System.Linq;
 using AdvancedBudget.CW.DAC;
 using AdvancedBudget.CW.Graphs;
@@ -292,16 +292,10 @@ namespace AdvancedBudget.Tests
             AddRate(graph, 52000m, Jan1, Dec31);
             graph.Actions.PressSave();
 
-            // The framework's import of one row into the SalarySplits grid.
-            var keys = new Dictionary<string, object>();
-            var values = new Dictionary<string, object> { ["SubaccountId"] = SubA(graph), ["BranchId"] = graph.EmployeeBudgets.Current.BranchId, ["Split1"] = "50" };
-            Assert.True(graph.PrepareImportRow(nameof(graph.SalarySplits), keys, values));
-            Assert.True(graph.RowImporting(nameof(graph.SalarySplits), null));
-            var split = graph.SalarySplits.Insert(new CWABEmployeeBudgetSalarySplit());
-            foreach (var value in values)
-                graph.SalarySplits.Cache.SetValueExt(split, value.Key, value.Value);
-            graph.ImportDone(PXImportAttribute.ImportMode.Value.InsertAllRecords);
+            var row = new Hashtable { ["SubaccountId"] = SubA(graph), ["BranchId"] = graph.EmployeeBudgets.Current.BranchId, ["Split1"] = "50" };
+            PXImportAttribute.Import(graph, nameof(graph.SalarySplits), new IDictionary[] { row });
 
+            var split = Assert.Single(graph.SalarySplits.Select().RowCast<CWABEmployeeBudgetSalarySplit>());
             var detail = Assert.Single(graph.DistributionsDetails.Select().RowCast<CWABEmployeeBudgetDistributionDetail>(), d => d.RefNoteId == split.NoteId);
             Assert.Equal(("202501", 50.00m), (detail.FinPeriodId, detail.Value));
             Assert.Equal(0.0425m, Math.Round(split.FteAmount.Value, 4));                      // 1.0 / 365 × 31 × 50 %

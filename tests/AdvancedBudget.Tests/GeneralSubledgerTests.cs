@@ -273,6 +273,8 @@ namespace AdvancedBudget.Tests
             graph.Events.Current = graph.Events.Select().RowCast<CWABEvent>().Single();
             ext.CWABRescheduleFilter.Current.StartFinPeriodId = "202504";
             ext.CWABRescheduleFilter.Current.EndFinPeriodId = "202506";
+            ext.CWABRescheduleFilter.View.Answer = WebDialogResult.Cancel;
+            ext.CWABRescheduleEvent.Press();    // only a positive answer does anything
             ext.CWABRescheduleFilter.View.Answer = WebDialogResult.OK;
             Assert.Equal(Refused, Assert.ThrowsAny<Exception>(() => ext.CWABRescheduleEvent.Press()).Message);
 
