@@ -150,13 +150,10 @@ namespace AdvancedBudget.Tests
             var sub = AddOnHost.Save(new Sub { SubCD = "A", Description = "Sub A", Active = true });
             var budgetGraph = PXGraph.CreateInstance<CWABEmployeeBudgetMaint>();
             var budget = budgetGraph.EmployeeBudgets.Insert(new CWABEmployeeBudget());
-            budget.FutureEmployee = "New hire";
-            budget.EmploymentType = "Salary";
-            budget.FiscalYear = "2025";
+            (budget.FutureEmployee, budget.EmploymentType, budget.FiscalYear, budget.ContractedFte) = ("New hire", "Salary", "2025", 1m);
             budget.LedgerId = PXSelect<Ledger>.Select(budgetGraph).RowCast<Ledger>().Single().LedgerID;
             budget.OrganizationId = PXAccess.GetParentOrganizationID(PXAccessInfoDefaults.BranchID);
             budget.BranchId = PXAccessInfoDefaults.BranchID;
-            budget.ContractedFte = 1m;
             budget.PayRateAccountId = PXSelect<Account>.Select(budgetGraph).RowCast<Account>().Single().AccountID;
             budgetGraph.EmployeeBudgets.Update(budget);
             var rate = budgetGraph.PayRateDetail.Insert(new CWABEmployeeBudgetPayRate { StartDate = new DateTime(2025, 1, 1), EndDate = new DateTime(2025, 12, 31) });
@@ -170,27 +167,26 @@ namespace AdvancedBudget.Tests
                 PXSelect<CWABEmployeeBudgetSalarySplit>.Select(PXGraph.CreateInstance<PXGraph>()).RowCast<CWABEmployeeBudgetSalarySplit>().Single().Hours);
             Assert.Equal((2080, 2080), expectedHours());
 
-            var setup = PXGraph.CreateInstance<CWABAssumptionSetupMaint>();
-            var hours = setup.HoursPerYear.Select().RowCast<CWABHoursPerYear>().Single();
-            hours.Hours = 2000;
-            setup.HoursPerYear.Update(hours);
-            setup.HoursPerYear.View.Answer = WebDialogResult.No;
-            setup.Save.Press();
+            void ChangeHours(WebDialogResult answer)
+            {
+                var setup = PXGraph.CreateInstance<CWABAssumptionSetupMaint>();
+                var hours = (CWABHoursPerYear)setup.HoursPerYear.Cache.CreateCopy(setup.HoursPerYear.Select().RowCast<CWABHoursPerYear>().Single());
+                hours.Hours = 2000;
+                setup.HoursPerYear.Update(hours);
+                setup.HoursPerYear.View.Answer = answer;
+                setup.Save.Press();
+            }
+            ChangeHours(WebDialogResult.No);
             Assert.Equal(2080, PXSelect<CWABHoursPerYear>.Select(PXGraph.CreateInstance<PXGraph>()).RowCast<CWABHoursPerYear>().Single().Hours);
-
-            setup = PXGraph.CreateInstance<CWABAssumptionSetupMaint>();
-            hours = setup.HoursPerYear.Select().RowCast<CWABHoursPerYear>().Single();
-            hours.Hours = 2000;
-            setup.HoursPerYear.Update(hours);
-            setup.HoursPerYear.View.Answer = WebDialogResult.Yes;
-            setup.Save.Press();
+            ChangeHours(WebDialogResult.Yes);
             Assert.Equal((2000, 2000), expectedHours());
 
             var duplicate = PXGraph.CreateInstance<CWABAssumptionSetupMaint>();
             var again = duplicate.HoursPerYear.Insert(new CWABHoursPerYear { Year = "2025", Hours = 1900, Days = 365 });
             duplicate.HoursPerYear.View.Answer = WebDialogResult.Yes;
-            try { duplicate.Save.Press(); } catch (PXException) { }
+            Assert.ThrowsAny<PXException>(() => duplicate.Save.Press());
             Assert.Equal("Year 2025 has already been added", PXUIFieldAttribute.GetError<CWABHoursPerYear.year>(duplicate.HoursPerYear.Cache, again));
+            Assert.Single(PXSelect<CWABHoursPerYear>.Select(PXGraph.CreateInstance<PXGraph>()));
         }
 
         [Fact]
