@@ -21,7 +21,7 @@ namespace AdvancedBudget.Tests
             var graph = PXGraph.CreateInstance<PXGraph>();
             hq = PXAccessInfoDefaults.BranchID.Value;
             budget = PXSelect<Ledger, Where<Ledger.ledgerCD, Equal<Required<Ledger.ledgerCD>>>>.Select(graph, "BUDGET").RowCast<Ledger>().Single().LedgerID.Value;
-            int main = PXSelect<Organization>.Select(graph).RowCast<Organization>().Single().OrganizationID.Value;
+            int main = OrganizationId;
             alloc = AddOnHost.Save(new Ledger { LedgerCD = "ALLOC", Descr = "Allocated", BalanceType = LedgerBalanceType.Budget, BaseCuryID = "USD" }).LedgerID.Value;
             AddOnHost.Save(new OrganizationLedgerLink { OrganizationID = main, LedgerID = alloc });
             sub = AddOnHost.Save(new Sub { SubCD = "000", Description = "Default" }).SubID.Value;

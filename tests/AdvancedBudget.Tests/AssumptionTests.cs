@@ -151,10 +151,10 @@ namespace AdvancedBudget.Tests
             var budgetGraph = PXGraph.CreateInstance<CWABEmployeeBudgetMaint>();
             var budget = budgetGraph.EmployeeBudgets.Insert(new CWABEmployeeBudget());
             (budget.FutureEmployee, budget.EmploymentType, budget.FiscalYear, budget.ContractedFte) = ("New hire", "Salary", "2025", 1m);
-            budget.LedgerId = PXSelect<Ledger>.Select(budgetGraph).RowCast<Ledger>().Single().LedgerID;
+            budget.LedgerId = LedgerId;
             budget.OrganizationId = PXAccess.GetParentOrganizationID(PXAccessInfoDefaults.BranchID);
             budget.BranchId = PXAccessInfoDefaults.BranchID;
-            budget.PayRateAccountId = PXSelect<Account>.Select(budgetGraph).RowCast<Account>().Single().AccountID;
+            budget.PayRateAccountId = PayRateAccountId;
             budgetGraph.EmployeeBudgets.Update(budget);
             var rate = budgetGraph.PayRateDetail.Insert(new CWABEmployeeBudgetPayRate { StartDate = new DateTime(2025, 1, 1), EndDate = new DateTime(2025, 12, 31) });
             rate.AnnualAmount = 52000m;

@@ -21,12 +21,12 @@ namespace AdvancedBudget.Tests
         {
             var graph = PXGraph.CreateInstance<PXGraph>();
             hq = PXAccessInfoDefaults.BranchID.Value;
-            main = PXSelect<Organization>.Select(graph).RowCast<Organization>().Single().OrganizationID.Value;
-            budget = PXSelect<Ledger>.Select(graph).RowCast<Ledger>().Single().LedgerID.Value;
+            main = OrganizationId;
+            budget = LedgerId;
             actual = AddOnHost.Save(new Ledger { LedgerCD = "ACTUAL", Descr = "Actual", BalanceType = LedgerBalanceType.Actual, BaseCuryID = "USD" }).LedgerID.Value;
             AddOnHost.Save(new OrganizationLedgerLink { OrganizationID = main, LedgerID = actual });
             sub = AddOnHost.Save(new Sub { SubCD = "000", Description = "Default" }).SubID.Value;
-            a6000 = PXSelect<Account>.Select(graph).RowCast<Account>().Single().AccountID.Value;
+            a6000 = PayRateAccountId;
         }
 
         private void Posted(string batchNbr, string period, decimal debit, decimal credit = 0m, string status = BatchStatus.Posted)

@@ -26,8 +26,8 @@ namespace AdvancedBudget.Tests
         {
             var graph = PXGraph.CreateInstance<PXGraph>();
             hq = PXAccessInfoDefaults.BranchID.Value;
-            ledger = PXSelect<Ledger>.Select(graph).RowCast<Ledger>().Single().LedgerID.Value;
-            a6000 = PXSelect<Account>.Select(graph).RowCast<Account>().Single().AccountID.Value;
+            ledger = LedgerId;
+            a6000 = PayRateAccountId;
             sub = AddOnHost.Save(new Sub { SubCD = "A", Description = "Sub A" }).SubID.Value;
         }
 

@@ -20,8 +20,8 @@ namespace AdvancedBudget.Tests
         {
             var graph = PXGraph.CreateInstance<PXGraph>();
             hq = PXAccessInfoDefaults.BranchID.Value;
-            ledger = PXSelect<Ledger>.Select(graph).RowCast<Ledger>().Single().LedgerID.Value;
-            a6000 = PXSelect<Account>.Select(graph).RowCast<Account>().Single().AccountID.Value;
+            ledger = LedgerId;
+            a6000 = PayRateAccountId;
             a6100 = AddOnHost.Save(new Account { AccountCD = "6100", Description = "Overtime", Type = AccountType.Expense }).AccountID.Value;
         }
 

@@ -23,7 +23,7 @@ namespace AdvancedBudget.Tests
             mult = Variable("MULT", "NUM");
             g1 = Group("G1");
             g2 = Group("G2");
-            account = PXSelect<Account>.Select(PXGraph.CreateInstance<PXGraph>()).RowCast<Account>().Single().AccountID;
+            account = PayRateAccountId;
             sub = AddOnHost.Save(new Sub { SubCD = "A", Description = "Sub A", Active = true }).SubID;
         }
 

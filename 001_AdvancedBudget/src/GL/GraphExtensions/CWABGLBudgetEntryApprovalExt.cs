@@ -366,12 +366,13 @@ namespace AdvancedBudget.GL.GraphExtensions
         }
 
         /// <summary>
-        /// One slot per ledger and financial year, keyed as the type name, year and ledger id
-        /// joined together; a missing ledger id becomes 0.
+        /// One slot per user, ledger and financial year, keyed as the grid keys it: the type name,
+        /// year and ledger id joined together, then "|" and the user name; a missing ledger id
+        /// becomes 0.
         /// </summary>
         private string GetDatabaseSlotKey(int ledgerId, string yearId)
         {
-            return $"{nameof(GLBudgetLine)}{yearId}{ledgerId}";
+            return $"{nameof(GLBudgetLine)}{yearId}{ledgerId}|{PXAccess.GetUserName()}";
         }
 
         private BudgetLineDatabaseSlot GetDatabaseSlot()

@@ -858,7 +858,7 @@ namespace AdvancedBudget.GL.GraphExtensions
 		private string GetDatabaseSlotKey(int ledgerId, string yearId)
 		{
 			var key = nameof(GLBudgetLine);
-			return $"{key}{yearId}{ledgerId}";
+			return $"{key}{yearId}{ledgerId}|{PXAccess.GetUserName()}";
 		}
 
 		/// <summary>
