@@ -56,9 +56,9 @@ namespace AdvancedBudget.Example
         }
 
         /// <summary>
-        /// What an install holds before the add-on is published: the common settings, a company with one branch (the user's), a budget
-        /// ledger, a pay-rate account, a fiscal year of open periods, and the add-on's setup row as an older version
-        /// saved it (the fields the plugin fills still empty).
+        /// What an install holds before the add-on is published: the common settings, a company with one branch
+        /// (the user's), a budget ledger, a pay-rate account, a fiscal year of open periods, and the add-on's setup row
+        /// as an older version saved it (the fields the plugin fills still empty).
         /// </summary>
         public static void SeedInstall(int year = 2025)
         {
@@ -90,7 +90,7 @@ namespace AdvancedBudget.Example
             });
         }
 
-        /// <summary>Saves one row as its maintenance screen would, and returns it as stored.</summary>
+        /// <summary>Saves one row through a graph's cache, with its defaults and events, and returns it as stored.</summary>
         public static T Save<T>(T row) where T : class, IBqlTable, new()
         {
             var graph = PXGraph.CreateInstance<PXGraph>();
