@@ -285,6 +285,9 @@ namespace PX.Data
         {
             var cmd = BqlCommand.CreateInstance(typeof(Select<Table>));
             View = handler == null ? new PXView(graph, true, cmd) : new PXView(graph, true, cmd, handler);
+            // the setup row is the cache's default Current (Current<Setup.field> and PXDefault(typeof(Setup.field)))
+            var view = View;
+            graph.Defaults[typeof(Table)] = () => view.SelectMulti().Select(r => r is PXResult res ? res[0] : r).OfType<Table>().FirstOrDefault();
         }
 
         public override Table Current

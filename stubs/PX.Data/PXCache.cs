@@ -646,11 +646,24 @@ namespace PX.Data
 
         public Extension GetExtension<Extension>(object item) where Extension : PXCacheExtension => (Extension)DacExtensions.Get(item, typeof(Extension));
 
+        private bool _loadingDefault;
+
         public object Current
         {
             get
             {
                 if (_current != null && _byRow.TryGetValue(_current, out var e) && e.Removed) _current = null;
+                if (_current == null && !_loadingDefault && Graph != null)
+                {
+                    foreach (var t in _handlerTypes)
+                    {
+                        if (!Graph.Defaults.TryGetValue(t, out var d) || d == null) continue;
+                        _loadingDefault = true;
+                        try { _current = d(); }
+                        finally { _loadingDefault = false; }
+                        break;
+                    }
+                }
                 return _current;
             }
             set => _current = value;

@@ -20,6 +20,10 @@ namespace PX.Data
         private Type _primaryItemType;
 
         public PXEventRegistry EventRegistry { get; } = new PXEventRegistry();
+
+        public delegate object GetDefaultDelegate();
+        /// <summary>Default Current of a cache (e.g. the setup row of a PXSetup view): loaded when the cache's Current is read while null.</summary>
+        public Dictionary<Type, GetDefaultDelegate> Defaults { get; } = new Dictionary<Type, GetDefaultDelegate>();
         public PXCacheCollection Caches { get; }
         public PXViewCollection Views { get; } = new PXViewCollection();
         public PXActionCollection Actions { get; }
