@@ -86,7 +86,7 @@ namespace AdvancedBudget.Example
             {
                 EventColumnNumberingSequenceId = "EVENTCOL", EmployeeBudgetNumberingSequenceId = "EMPLBUDG",
                 BudgetAllocationNumberingSequenceId = "BUDGALLC", VariableSubledgerBudgetNumberingSequenceID = "VARSBUDG",
-                DefaultPayrateAccountID = payRateAccount.AccountID, EnableSubAcctVisibilyRestrictions = true,
+                DefaultPayrateAccountID = payRateAccount.AccountID,
             });
         }
 

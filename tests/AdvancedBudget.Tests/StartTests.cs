@@ -60,6 +60,7 @@ namespace AdvancedBudget.Tests
             CWABAssumptionSetup setup = PXSelect<CWABAssumptionSetup>.Select(graph);
             Assert.Equal(4, setup.DecimalPlaces);    // CommonSetup.DecPlPrcCst
             Assert.False(setup.LockSubmittedBudgetLines);
+            Assert.True(setup.EnableSubAcctVisibilyRestrictions);
             CWABVariableAssumption currency = PXSelect<CWABVariableAssumption, Where<CWABVariableAssumption.assumptionId, Equal<Required<CWABVariableAssumption.assumptionId>>>>.Select(graph, setup.DefaultCurrencyVariableID);
             CWABVariableAssumption number = PXSelect<CWABVariableAssumption, Where<CWABVariableAssumption.assumptionId, Equal<Required<CWABVariableAssumption.assumptionId>>>>.Select(graph, setup.DefaultNumberVariableID);
             Assert.Equal(("GALVATEC_SCD", "CUR", "2025"), (currency.Code, currency.Type, currency.FiscalYear));

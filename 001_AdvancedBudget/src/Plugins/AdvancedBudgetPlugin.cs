@@ -44,11 +44,12 @@ namespace AdvancedBudget.Plugins
             CreateNumberingSequences();
             UpdateOldVariablesToDecimalVariables();
 
-            UpdateDefaultSetupValues();
             var graph = PXGraph.CreateInstance<CWABAssumptionSetupMaint>();
             UpdateBudgetLineStatusForReleasedLines(graph);
             UpdateBudgetSubGroupIsDefault(graph);
             UpdateEnableSubAcctVisibilyRestrictionsDefaultValue(graph);
+            // Saving the setup row checks its required fields, so the flag above is filled first.
+            UpdateDefaultSetupValues();
         }
 
         private void UpdateEnableSubAcctVisibilyRestrictionsDefaultValue(PXGraph graph)
