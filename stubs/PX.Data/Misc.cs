@@ -208,18 +208,12 @@ namespace PX.Data
     public interface ICurrentUserInformationProvider
     {
         Guid GetUserIdAccountingForImpersonationOrDefault();
-        Guid? GetUserId();
-        string GetUserName();
-        int? GetBranchId();
     }
 
     /// <summary>The current user as the stand-in knows it (AccessInfo defaults).</summary>
     public class CurrentUserInformationProvider : ICurrentUserInformationProvider
     {
         public Guid GetUserIdAccountingForImpersonationOrDefault() => PXAccessInfoDefaults.UserID;
-        public Guid? GetUserId() => PXAccessInfoDefaults.UserID;
-        public string GetUserName() => PXAccessInfoDefaults.UserName;
-        public int? GetBranchId() => PXAccessInfoDefaults.BranchID;
     }
 
     public static class PXContext
