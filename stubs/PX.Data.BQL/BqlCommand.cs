@@ -320,7 +320,11 @@ namespace PX.Data
 
         public object FieldValue(Type field)
         {
-            int slot = SlotOf(BqlCommand.GetItemType(field));
+            var dac = BqlCommand.GetItemType(field);
+            // a field of a table outside the query reads the row it is computed for, as a scalar sub-query's outer row
+            if (Currents != null && Currents.Any(c => dac.IsInstanceOfType(c)) && !Tables.Any(t => t == dac || t.IsSubclassOf(dac) || dac.IsSubclassOf(t)))
+                return CurrentValue(field);
+            int slot = SlotOf(dac);
             if (slot < 0 || Tuple == null || Tuple[slot] == null) return null;
             return PXCache.GetRowValue(Tuple[slot], BqlCommand.GetFieldName(field));
         }

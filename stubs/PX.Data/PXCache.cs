@@ -385,12 +385,7 @@ namespace PX.Data
             try
             {
                 RaiseFieldVerifying(name, data, ref value);
-                if (data != null)
-                {
-                    var st = UIStateIfAny(data, name);
-                    if (st?.Error != null && (st.ErrorLevel == PXErrorLevel.Error || st.ErrorLevel == PXErrorLevel.Undefined) && st.FromVerifying)
-                    { st.Error = null; st.ErrorLevel = PXErrorLevel.Undefined; st.ErrorValue = null; st.FromVerifying = false; }
-                }
+                ClearFieldError(data, name);
                 return true;
             }
             catch (PXSetPropertyException ex)
@@ -401,6 +396,14 @@ namespace PX.Data
                 if (unhandled) throw;
                 return false;
             }
+        }
+
+        /// <summary>An accepted new value clears the field's error (a process result stays); a handler may raise it again.</summary>
+        private void ClearFieldError(object row, string name)
+        {
+            var st = row == null ? null : UIStateIfAny(row, name);
+            if (st?.Error != null && !st.FromProcessing && (st.ErrorLevel == PXErrorLevel.Error || st.ErrorLevel == PXErrorLevel.Undefined))
+            { st.Error = null; st.ErrorLevel = PXErrorLevel.Undefined; st.ErrorValue = null; st.FromVerifying = false; }
         }
 
         /// <summary>Error-level messages recorded on the row's fields (a row with any cannot be saved).</summary>
@@ -832,6 +835,7 @@ namespace PX.Data
                     if (ValuesEqual(nv, ov) && (nv == null || nv.GetType() == ov?.GetType() || nv is string)) { if (!ReferenceEquals(nv, ov)) f.Set(newRow, nv); continue; }
                     RaiseFieldUpdating(f.Name, newRow, ref nv);
                     if (!VerifyValue(f.Name, newRow, ref nv)) { CopyState(newRow, cached, f.Name); continue; }
+                    if (!same) ClearFieldError(cached, f.Name);
                     f.Set(newRow, nv);
                     if (!ValuesEqual(nv, ov)) changed.Add((f.Name, ov));
                 }

@@ -18,11 +18,11 @@ namespace AdvancedBudget.Tests
     public class AssumptionTests : AddOnTest
     {
         /// <summary>A further fiscal year of twelve open periods for the seeded company.</summary>
-        internal static void SeedYear(int year)
+        internal static void SeedYear(int year, short periods = 12)
         {
             var organization = PXSelect<Organization>.Select(PXGraph.CreateInstance<PXGraph>()).RowCast<Organization>().Single();
-            AddOnHost.Save(new MasterFinYear { Year = year.ToString(), FinPeriods = 12 });
-            for (int month = 1; month <= 12; month++)
+            AddOnHost.Save(new MasterFinYear { Year = year.ToString(), FinPeriods = periods });
+            for (int month = 1; month <= periods; month++)
             {
                 var start = new DateTime(year, month, 1);
                 string id = $"{year}{month:00}";

@@ -20,15 +20,17 @@ namespace AdvancedBudget.Tests
         private Account account;
         private Sub sub;
 
-        /// <summary>Account 6100, sub 000000 and view BA1/2025 with one detail per default amount (6100/000000/HQ), saved on the configuration screen.</summary>
-        private CWABSubledgerBusinessAccountMaint SaveView(params decimal[] defaultAmounts)
+        private CWABSubledgerBusinessAccountMaint SaveView(params decimal[] defaultAmounts) => SaveView("2025", defaultAmounts);
+
+        /// <summary>Account 6100, sub 000000 and view BA1 of the year with one detail per default amount (6100/000000/HQ), saved on the configuration screen.</summary>
+        private CWABSubledgerBusinessAccountMaint SaveView(string year, params decimal[] defaultAmounts)
         {
             account = new Account { AccountCD = "6100", Description = "Services", Type = AccountType.Expense };
             account.GetExtension<CWABAccountExt>().UsrCWABBudgetSubledgerType = CWABBudgetSubledgerTypeAttribute.BusinessAccount;
             account = AddOnHost.Save(account);
             sub = AddOnHost.Save(new Sub { SubCD = "000000", Description = "Default" });
             var graph = PXGraph.CreateInstance<CWABSubledgerBusinessAccountMaint>();
-            graph.BusinessAccountViews.Current = graph.BusinessAccountViews.Insert(new CWABBusinessAccountView { ViewId = "BA1", FiscalYear = "2025", Description = "Customers" });
+            graph.BusinessAccountViews.Current = graph.BusinessAccountViews.Insert(new CWABBusinessAccountView { ViewId = "BA1", FiscalYear = year, Description = "Customers" });
             foreach (decimal amount in defaultAmounts)
                 graph.BusinessAccountViewDetails.Insert(new CWABBusinessAccountViewDetail { AccountId = account.AccountID, SubId = sub.SubID, BranchId = PXAccessInfoDefaults.BranchID, DefaultAmount = amount });
             graph.Actions.PressSave();
@@ -86,6 +88,17 @@ namespace AdvancedBudget.Tests
                 .Select(PXGraph.CreateInstance<PXGraph>(), "BA2").RowCast<CWABBusinessAccountViewDetail>().Single();
             Assert.Equal((account.AccountID, sub.SubID, PXAccessInfoDefaults.BranchID, 1200m, 1200m), (pasted.AccountId, pasted.SubId, pasted.BranchId, pasted.DefaultAmount, pasted.Amount));
             Assert.Equal(12, StoredPeriods(pasted.NoteId).Length);
+        }
+
+        [Fact]
+        public void J10_AYearShorterThanTheLongestGetsAZeroDetailForEachOfItsPeriods()
+        {
+            AssumptionTests.SeedYear(2024, periods: 6);
+            SaveView("2024", 600m);
+
+            var periods = PXSelect<CWABBusinessAccountDetail>.Select(PXGraph.CreateInstance<PXGraph>()).RowCast<CWABBusinessAccountDetail>().OrderBy(d => d.FinPeriodId).ToList();
+            Assert.Equal(Enumerable.Range(1, 6).Select(m => $"2024{m:00}"), periods.Select(d => d.FinPeriodId));
+            Assert.All(periods, d => Assert.Equal((StoredDetail().NoteId, 0m), (d.RefNoteId, d.Value)));
         }
 
         [Fact]

@@ -162,6 +162,24 @@ namespace AdvancedBudget.Tests
             Assert.Equal(52000m, distributions[Account(graph, "6000")].Distribution.Amount);
         }
 
+        [Fact]
+        public void J1_OvertimeIsPricedAtThePayRateOfItsOwnPeriod()
+        {
+            var graph = NewBudget(type: "Hourly");
+            var budget = Edit(graph.EmployeeBudgets, graph.EmployeeBudgets.Current, b =>
+            {
+                b.OvertimeAccountId = Account(graph, "6200");
+                b.OvertimeHourlyAmount = 1.5m;
+            });
+            AddRate(graph, null, new DateTime(2025, 4, 1), Dec31, hourly: 24m);    // entered first: starts on P03's end date
+            AddRate(graph, null, Jan1, new DateTime(2025, 3, 31), hourly: 22m);
+            var overtime = graph.OvertimeSplits.Insert(new CWABEmployeeBudgetOvertimeSplit { SubaccountId = SubA(graph), BranchId = budget.BranchId });
+            foreach (var (period, hours) in new[] { (1, 8m), (3, 5m), (4, 6m) })
+                graph.OvertimeSplits.Cache.SetValueExt(overtime, "Hours" + period, hours);
+
+            Assert.Equal(645m, graph.EmployeeBudgets.Current.OvertimeAnnualAmount);    // (8 + 5) × 22 × 1.5 + 6 × 24 × 1.5
+        }
+
         /// <summary>Saves a budget with the given rates (100 % split) and adds a deduction with the formula.</summary>
         private static CWABEmployeeBudgetMaint BudgetWithDeduction(string formula, params (decimal Annual, DateTime Start, DateTime End)[] rates)
         {
@@ -192,6 +210,34 @@ namespace AdvancedBudget.Tests
             graph.Actions.PressSave();
             var (distribution, periods) = Assert.Single(Distributions(graph.EmployeeBudgets.Current.EmployeeBudgetCd), d => d.Distribution.AccountId == Account(graph, "6100"));
             Assert.Equal((expected, expected, expectedP01), (distribution.Amount, periods.Sum(), periods[0]));
+        }
+
+        [Fact]
+        public void J2_CalculatedResultsAreSavedWithWhatWasTypedBefore()
+        {
+            var graph = BudgetWithDeduction("=[PayRate.AnnualAmount]*0.0145", (48000m, Jan1, Dec31));
+            Edit(graph.Deductions, graph.Deductions.Insert(new CWABEmployeeBudgetDeduction()), deduction =>
+            {
+                deduction.DeductionAccount = Account(graph, "6100");
+                deduction.Value = "=[PayRate.AnnualAmount]*0.05";
+            });
+            string cd = graph.EmployeeBudgets.Current.EmployeeBudgetCd;
+            decimal?[] StoredResults() => PXSelect<CWABEmployeeBudgetDeduction>.Select(PXGraph.CreateInstance<PXGraph>()).RowCast<CWABEmployeeBudgetDeduction>()
+                .OrderBy(d => d.DeductionId).Select(d => d.Result).ToArray();
+            graph.CaclulateDeduction.Press();
+            graph.Actions.PressSave();
+            Assert.Equal(new decimal?[] { 696.00m, 2400.00m }, StoredResults());
+
+            graph = PXGraph.CreateInstance<CWABEmployeeBudgetMaint>();
+            graph.EmployeeBudgets.Current = Reread(cd);
+            Edit(graph.PayRateDetail, graph.PayRateDetail.Select().RowCast<CWABEmployeeBudgetPayRate>().Single(), rate => rate.AnnualAmount = 60000m);
+            graph.Actions.PressSave();
+            Edit(graph.EmployeeBudgets, graph.EmployeeBudgets.Current, budget => budget.FutureEmployee = "Renamed");
+            graph.CaclulateDeduction.Press();
+            Assert.True(graph.IsDirty);
+            graph.Actions.PressSave();
+            Assert.Equal(new decimal?[] { 870.00m, 3000.00m }, StoredResults());
+            Assert.Equal("Renamed", Reread(cd).FutureEmployee);
         }
 
         /// <summary>Every error and warning message held on a row of the graph's caches.</summary>

@@ -178,6 +178,19 @@ namespace AdvancedBudget.Tests
         }
 
         [Fact]
+        public void J28_EachLineReadsItsOwnAccountsClass()
+        {
+            // Behind the licence check: the GL Budget screen's account-class filter compares each line's class.
+            var lines = new[] { ("4110", "SALES"), ("4120", "SERVICE"), ("5110", "OPEX") }.Select(a =>
+            {
+                var account = AddOnHost.Save(new Account { AccountCD = a.Item1, Description = a.Item2, Type = AccountType.Income, AccountClassID = a.Item2 });
+                return AddOnHost.Save(new GLBudgetLine { BranchID = hq, LedgerID = ledger, FinYear = "2025", GroupID = Guid.NewGuid(), AccountID = account.AccountID, SubID = sub }).NoteID;
+            }).ToList();
+
+            Assert.Equal(new[] { "SALES", "SERVICE", "OPEX" }, lines.Select(note => Reread(new GLBudgetLine { NoteID = note }).GetExtension<CWABGLBudgetLineExt>().UsrCWABAccountClassID));
+        }
+
+        [Fact]
         public void J28_FreshGridSlotHoldsNothingCached()
         {
             // Behind the licence check: the grouped grid composes its lines (subtotals, totals) only while its

@@ -87,6 +87,16 @@ namespace AdvancedBudget.Tests
             Assert.Equal((g1, 200m, 100m, 300m), (line.BudgetGroupId, Value(line.Period1), Value(line.Period2), Value(line.Amount)));    // P2: 500 × 20% × (empty multiplier = 1)
             Assert.Null(Value(line.Period3));
             Assert.Equal("C", Open(cd).VariableBudgets.Current.CalculationStatus);
+
+            // Calculating again replaces the line's periods and its Amount.
+            graph = Open(cd);
+            var x = (CWABVariableSubledgerBudgetDetailX)graph.XVariables.Cache.CreateCopy(graph.XVariables.Select().RowCast<CWABVariableSubledgerBudgetDetailX>().Single());
+            x.Period1 = "1500";
+            graph.XVariables.Update(x);
+            graph.Actions.PressSave();
+            graph.CalculateBudget.Press();
+            line = Assert.Single(Projection(cd));
+            Assert.Equal((300m, 100m, 400m), (Value(line.Period1), Value(line.Period2), Value(line.Amount)));
         }
 
         [Fact]
@@ -149,6 +159,23 @@ namespace AdvancedBudget.Tests
         }
 
         [Fact]
+        public void J17_PeriodCaptionsOfEveryGridFollowTheStartPeriod()
+        {
+            var graph = NewBudget("202503");
+            var budget = graph.VariableBudgets.Current;
+            string[] Captions()
+            {
+                graph.VariableBudgets.Cache.RaiseRowSelected(budget);
+                return new PXCache[] { graph.XVariables.Cache, graph.YVariables.Cache, graph.BudgetGroupMultiplierVariables.Cache, graph.BudgetProjection.Cache }
+                    .Select(cache => PXUIFieldAttribute.GetDisplayName(cache, "Period1")).Distinct().ToArray();
+            }
+            Assert.NotEqual("Period 01", Assert.Single(Captions()));
+
+            graph.VariableBudgets.Cache.SetValueExt<CWABVariableSubledgerBudget.startPeriod>(budget, null);
+            Assert.Equal(new[] { "Period 01" }, Captions());
+        }
+
+        [Fact]
         public void J18_DuplicateCopiesTheSelectedVariableWithItsPeriods()
         {
             var graph = NewBudget();
@@ -158,6 +185,14 @@ namespace AdvancedBudget.Tests
             var lines = graph.XVariables.Select().RowCast<CWABVariableSubledgerBudgetDetailX>().OrderBy(l => l.LineNbr).ToList();
             Assert.Equal(2, lines.Count);
             Assert.Equal((2, sales, "1000", "", "250", 1250m), (lines[1].LineNbr, lines[1].VariableAssumptionId, lines[1].Period1, lines[1].Period2, lines[1].Period3, Value(lines[1].Amount)));
+
+            // The copy has no group yet: the save is refused until the user enters it.
+            Assert.Equal("'Budget Group' cannot be empty.", Assert.ThrowsAny<PXException>(() => graph.Actions.PressSave()).Message);
+            var duplicate = (CWABVariableSubledgerBudgetDetailX)graph.XVariables.Cache.CreateCopy(lines[1]);
+            (duplicate.BudgetGroupId, duplicate.AccountId, duplicate.SubaccountId) = (g1, account, sub);
+            graph.XVariables.Update(duplicate);
+            graph.Actions.PressSave();
+            Assert.Equal(2, Open(graph.VariableBudgets.Current.VariableSubledgerBudgetCD).XVariables.Select().Count);
 
             var saved = Open(graph.VariableBudgets.Current.VariableSubledgerBudgetCD);
             foreach (PXAction action in new PXAction[] { saved.XDuplicateSelectedVar, saved.YDuplicateSelectedVar, saved.BgmDuplicateSelectedVar })

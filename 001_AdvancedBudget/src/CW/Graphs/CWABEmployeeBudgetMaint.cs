@@ -125,12 +125,11 @@ namespace AdvancedBudget.CW.Graphs
                 var deductionResult = formulaList.Sum(formula => GetTargetValue(BudgetExpressionParser.Parse(formula, deduction)));
 
                 Deductions.Cache.SetValue<CWABEmployeeBudgetDeduction.result>(deduction, deductionResult);
+                Deductions.Cache.MarkUpdated(deduction);
             }
 
-            // The current rows are marked Held and the cache is flagged dirty, so the calculated
-            // results stay in the cache and the screen treats the budget as changed.
-            Deductions.Cache.SetStatus(Deductions.Current, PXEntryStatus.Held);
-            EmployeeBudgets.Cache.SetStatus(EmployeeBudgets.Current, PXEntryStatus.Held);
+            // The calculated results are saved with the next save, and the cache is flagged
+            // dirty, so the screen treats the budget as changed.
             Deductions.Cache.IsDirty = true;
             
             return adapter.Get();

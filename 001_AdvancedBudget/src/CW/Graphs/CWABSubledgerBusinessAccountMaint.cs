@@ -257,7 +257,7 @@ namespace AdvancedBudget.CW.Graphs
 
         private void InsertDetails(CWABBusinessAccountViewDetail viewDetail)
         {
-            var numberOfPeriods = GetNumberOfPeriods();
+            var numberOfPeriods = GetNumberOfPeriods(BusinessAccountViews.Current.FiscalYear);
             for (int fiscalPeriod = 1; fiscalPeriod <= numberOfPeriods; fiscalPeriod++)
             {
                 // The loop counter is also the period number; GetFinPeriod formats it as two

@@ -228,8 +228,8 @@ namespace AdvancedBudget.CW.Graphs
 
             if (args.Row.StartPeriod != null)
             {
-                // Period column headers follow the start period; without one the X, Y and
-                // projection grids fall back to their default captions.
+                // Period column headers follow the start period; without one the X, Y,
+                // multiplier and projection grids fall back to their default captions.
                 SetVarPeriodsDisplayName(args.Row, XVariables.Cache);
                 SetVarPeriodsDisplayName(args.Row, YVariables.Cache);
                 SetVarPeriodsDisplayName(args.Row, BudgetGroupMultiplierVariables.Cache);
@@ -239,7 +239,7 @@ namespace AdvancedBudget.CW.Graphs
             {
                 ResetVarPeriodsDisplayName(XVariables.Cache);
                 ResetVarPeriodsDisplayName(YVariables.Cache);
-                SetVarPeriodsDisplayName(args.Row, BudgetGroupMultiplierVariables.Cache);
+                ResetVarPeriodsDisplayName(BudgetGroupMultiplierVariables.Cache);
                 ResetVarPeriodsDisplayName(BudgetProjection.Cache);
             }
 

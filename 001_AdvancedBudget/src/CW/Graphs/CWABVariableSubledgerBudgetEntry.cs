@@ -219,9 +219,10 @@ namespace AdvancedBudget.CW.Graphs
 							}
 							else
 							{
-								// Existing lines keep their Amount and assumption; only the period
-								// amounts are replaced.
+								// Existing lines keep their assumption; the period amounts are
+								// replaced and Amount is derived from them again.
 								projectionLine = (CWABVariableSubledgerBudgetDetailP)CopyPeriodAmounts(projectionLine, budgetProjectionGroup);
+								projectionLine.Amount = CalculateAmount(projectionLine, BudgetProjection.Cache);
 							}
 
 							BudgetProjection.Cache.Update(projectionLine);

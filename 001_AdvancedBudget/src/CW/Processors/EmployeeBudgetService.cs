@@ -337,8 +337,8 @@ namespace AdvancedBudget.CW.Processors
             // not blended.
             var payRate = payRates.FirstOrDefault(
                 rate => DateTimeHelper.DoPeriodsIntersect(
-                    finPeriod?.StartDate,
-                    finPeriod?.EndDate,
+                    finPeriod?.StartDateUI,
+                    finPeriod?.EndDateUI,
                     rate.StartDate,
                     rate.EndDate));
             decimal? result = 0;
