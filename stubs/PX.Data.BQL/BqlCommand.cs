@@ -313,18 +313,19 @@ namespace PX.Data
             s = Array.IndexOf(Tables, dac);
             if (s < 0) s = Array.FindIndex(Tables, t => t.IsSubclassOf(dac));
             if (s < 0) s = Array.FindIndex(Tables, t => dac.IsSubclassOf(t));
-            if (s < 0 && Tables.Length == 1) s = 0;
+            if (s < 0 && Tables.Length == 1 && !IsBound(dac)) s = 0;
             _slots[dac] = s;
             return s;
         }
 
+        private bool IsBound(Type dac) => Currents != null && Currents.Any(c => dac.IsInstanceOfType(c));
+
         public object FieldValue(Type field)
         {
             var dac = BqlCommand.GetItemType(field);
-            // a field of a table outside the query reads the row it is computed for, as a scalar sub-query's outer row
-            if (Currents != null && Currents.Any(c => dac.IsInstanceOfType(c)) && !Tables.Any(t => t == dac || t.IsSubclassOf(dac) || dac.IsSubclassOf(t)))
-                return CurrentValue(field);
             int slot = SlotOf(dac);
+            // a field of a table outside the query reads the row it is computed for, as a scalar sub-query's outer row
+            if (slot < 0 && IsBound(dac)) return CurrentValue(field);
             if (slot < 0 || Tuple == null || Tuple[slot] == null) return null;
             return PXCache.GetRowValue(Tuple[slot], BqlCommand.GetFieldName(field));
         }
