@@ -73,14 +73,7 @@ namespace AdvancedBudget.Example
             payRateAccount.GetExtension<CWABAccountExt>().UsrCWABBudgetSubledgerType = CWABBudgetSubledgerTypeAttribute.Employee;
             payRateAccount = Save(payRateAccount);
 
-            Save(new MasterFinYear { Year = year.ToString(), FinPeriods = 12 });
-            for (int month = 1; month <= 12; month++)
-            {
-                var start = new DateTime(year, month, 1);
-                string id = $"{year}{month:00}";
-                Save(new MasterFinPeriod { FinPeriodID = id, FinYear = year.ToString(), PeriodNbr = $"{month:00}", StartDate = start, EndDate = start.AddMonths(1) });
-                Save(new FinPeriod { FinPeriodID = id, OrganizationID = organization.OrganizationID, FinYear = year.ToString(), PeriodNbr = $"{month:00}", Status = FinPeriod.status.Open, StartDate = start, EndDate = start.AddMonths(1), Descr = start.ToString("MMMM") });
-            }
+            SeedYear(organization.OrganizationID, year);
 
             PXDatabase.StoredRows(typeof(CWABAssumptionSetup)).Add(new CWABAssumptionSetup
             {
@@ -88,6 +81,19 @@ namespace AdvancedBudget.Example
                 BudgetAllocationNumberingSequenceId = "BUDGALLC", VariableSubledgerBudgetNumberingSequenceID = "VARSBUDG",
                 DefaultPayrateAccountID = payRateAccount.AccountID,
             });
+        }
+
+        /// <summary>A fiscal year of monthly open periods, in the master calendar and the company's.</summary>
+        public static void SeedYear(int? organizationId, int year, short periods = 12)
+        {
+            Save(new MasterFinYear { Year = year.ToString(), FinPeriods = periods });
+            for (int month = 1; month <= periods; month++)
+            {
+                var start = new DateTime(year, month, 1);
+                string id = $"{year}{month:00}";
+                Save(new MasterFinPeriod { FinPeriodID = id, FinYear = year.ToString(), PeriodNbr = $"{month:00}", StartDate = start, EndDate = start.AddMonths(1) });
+                Save(new FinPeriod { FinPeriodID = id, OrganizationID = organizationId, FinYear = year.ToString(), PeriodNbr = $"{month:00}", Status = FinPeriod.status.Open, StartDate = start, EndDate = start.AddMonths(1), Descr = start.ToString("MMMM") });
+            }
         }
 
         /// <summary>Saves one row through a graph's cache, with its defaults and events, and returns it as stored.</summary>

@@ -7,9 +7,6 @@ using AdvancedBudget.CW.Graphs;
 using AdvancedBudget.Example;
 using PX.Data;
 using PX.Objects.GL;
-using PX.Objects.GL.DAC;
-using PX.Objects.GL.FinPeriods;
-using PX.Objects.GL.FinPeriods.TableDefinition;
 using Xunit;
 
 namespace AdvancedBudget.Tests
@@ -17,20 +14,6 @@ namespace AdvancedBudget.Tests
     /// <summary>J13–J16: distribution and variable assumptions, preferences with hours per year, budget groups.</summary>
     public class AssumptionTests : AddOnTest
     {
-        /// <summary>A further fiscal year of twelve open periods for the seeded company.</summary>
-        internal static void SeedYear(int year, short periods = 12)
-        {
-            var organization = PXSelect<Organization>.Select(PXGraph.CreateInstance<PXGraph>()).RowCast<Organization>().Single();
-            AddOnHost.Save(new MasterFinYear { Year = year.ToString(), FinPeriods = periods });
-            for (int month = 1; month <= periods; month++)
-            {
-                var start = new DateTime(year, month, 1);
-                string id = $"{year}{month:00}";
-                AddOnHost.Save(new MasterFinPeriod { FinPeriodID = id, FinYear = year.ToString(), PeriodNbr = $"{month:00}", StartDate = start, EndDate = start.AddMonths(1) });
-                AddOnHost.Save(new FinPeriod { FinPeriodID = id, OrganizationID = organization.OrganizationID, FinYear = year.ToString(), PeriodNbr = $"{month:00}", Status = FinPeriod.status.Open, StartDate = start, EndDate = start.AddMonths(1), Descr = start.ToString("MMMM") });
-            }
-        }
-
         private static T OnYear<T>(string year) where T : PXGraph, new()
         {
             var graph = PXGraph.CreateInstance<T>();
@@ -61,7 +44,7 @@ namespace AdvancedBudget.Tests
         [Fact]
         public void J13_PatternPerPeriodCopiedToAnotherYearAndDeletedWithItsYear()
         {
-            SeedYear(2026);
+            AddOnHost.SeedYear(OrganizationId, 2026);
             var graph = OnYear<CWABDistributionAssumptionsMaint>("2025");
             var season = graph.Assumptions.Insert(new CWABDistributionAssumption { Code = "SEASON", Description = "Seasonal" });
             graph.Assumptions.Cache.SetValueExt(season, "Period1", 10m);

@@ -93,12 +93,13 @@ namespace AdvancedBudget.Tests
         [Fact]
         public void J10_AYearShorterThanTheLongestGetsAZeroDetailForEachOfItsPeriods()
         {
-            AssumptionTests.SeedYear(2024, periods: 6);
+            AddOnHost.SeedYear(OrganizationId, 2024, periods: 6);
             SaveView("2024", 600m);
 
+            var saved = StoredDetail();
             var periods = PXSelect<CWABBusinessAccountDetail>.Select(PXGraph.CreateInstance<PXGraph>()).RowCast<CWABBusinessAccountDetail>().OrderBy(d => d.FinPeriodId).ToList();
             Assert.Equal(Enumerable.Range(1, 6).Select(m => $"2024{m:00}"), periods.Select(d => d.FinPeriodId));
-            Assert.All(periods, d => Assert.Equal((StoredDetail().NoteId, 0m), (d.RefNoteId, d.Value)));
+            Assert.All(periods, d => Assert.Equal((saved.NoteId, 0m), (d.RefNoteId, d.Value)));
         }
 
         [Fact]

@@ -184,10 +184,10 @@ namespace AdvancedBudget.Tests
             var lines = new[] { ("4110", "SALES"), ("4120", "SERVICE"), ("5110", "OPEX") }.Select(a =>
             {
                 var account = AddOnHost.Save(new Account { AccountCD = a.Item1, Description = a.Item2, Type = AccountType.Income, AccountClassID = a.Item2 });
-                return AddOnHost.Save(new GLBudgetLine { BranchID = hq, LedgerID = ledger, FinYear = "2025", GroupID = Guid.NewGuid(), AccountID = account.AccountID, SubID = sub }).NoteID;
+                return AddOnHost.Save(new GLBudgetLine { BranchID = hq, LedgerID = ledger, FinYear = "2025", GroupID = Guid.NewGuid(), AccountID = account.AccountID, SubID = sub });
             }).ToList();
 
-            Assert.Equal(new[] { "SALES", "SERVICE", "OPEX" }, lines.Select(note => Reread(new GLBudgetLine { NoteID = note }).GetExtension<CWABGLBudgetLineExt>().UsrCWABAccountClassID));
+            Assert.Equal(new[] { "SALES", "SERVICE", "OPEX" }, lines.Select(line => Reread(line).GetExtension<CWABGLBudgetLineExt>().UsrCWABAccountClassID));
         }
 
         [Fact]

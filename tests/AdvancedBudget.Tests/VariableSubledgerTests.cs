@@ -16,7 +16,7 @@ namespace AdvancedBudget.Tests
 
         public VariableSubledgerTests()
         {
-            AssumptionTests.SeedYear(2026);    // the 12 periods after 202501 reach into 2026
+            AddOnHost.SeedYear(OrganizationId, 2026);    // the 12 periods after 202501 reach into 2026
             sales = Variable("SALES", "CUR");
             units = Variable("UNITS", "NUM");
             rate = Variable("RATE", "PER");
