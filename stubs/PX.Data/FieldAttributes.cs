@@ -414,7 +414,6 @@ namespace PX.Data
     public class PXDBDefaultAttribute : PXEventSubscriberAttribute, IPXFieldDefaultingSubscriber, IPXRowPersistingSubscriber
     {
         protected Type _SourceType;
-        public PXDBDefaultAttribute() { }
         public PXDBDefaultAttribute(Type sourceType) { _SourceType = sourceType; }
         public Type SourceType => _SourceType;
         public PXPersistingCheck PersistingCheck { get; set; } = PXPersistingCheck.Null;

@@ -27,7 +27,7 @@ namespace AdvancedBudget.CW.DAC
             /// Links each destination to its parent allocation; the foreign reference attribute
             /// blocks deleting an allocation that still has destinations.
             /// </summary>
-            public class BudgetAllocationId : PrimaryKeyOf<CWABBudgetAllocation>.By<CWABBudgetAllocation.budgetAllocationId>.ForeignKeyOf<CWABBudgetAllocation>.By<budgetAllocationId> { }
+            public class BudgetAllocationId : PrimaryKeyOf<CWABBudgetAllocation>.By<CWABBudgetAllocation.budgetAllocationId>.ForeignKeyOf<CWABBudgetAllocationDestination>.By<budgetAllocationId> { }
         }
         #endregion
 
@@ -53,7 +53,7 @@ namespace AdvancedBudget.CW.DAC
         /// <summary>
         /// No default value is given, so a weight must be entered before the row can be saved.
         /// </summary>
-        [PXDBDefault()]
+        [PXDefault()]
         [PXDBDecimal(6)]
         [PXUIField(DisplayName = "Weight/Percent")]
         public virtual decimal? Weight { get; set; }
