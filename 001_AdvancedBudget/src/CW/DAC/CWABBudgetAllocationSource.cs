@@ -24,7 +24,7 @@ namespace AdvancedBudget.CW.DAC
         }
         public static class FK
         {
-            public class BudgetAllocationId : PrimaryKeyOf<CWABBudgetAllocation>.By<CWABBudgetAllocation.budgetAllocationId>.ForeignKeyOf<CWABBudgetAllocation>.By<budgetAllocationId> { }
+            public class BudgetAllocationId : PrimaryKeyOf<CWABBudgetAllocation>.By<CWABBudgetAllocation.budgetAllocationId>.ForeignKeyOf<CWABBudgetAllocationSource>.By<budgetAllocationId> { }
         }
         #endregion
 
