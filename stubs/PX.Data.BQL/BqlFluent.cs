@@ -93,8 +93,6 @@ namespace PX.Data.BQL.Fluent
     /// <summary>Grouped conditions produced by Where&lt;A&gt;.And&lt;B&gt; / .Or&lt;B&gt; on a select.</summary>
     public sealed class FbqlAnd<TCondition1, TCondition2> : IBqlUnary { }
     public sealed class FbqlOr<TCondition1, TCondition2> : IBqlUnary { }
-    /// <summary>Parentheses around a fluent condition.</summary>
-    public class Brackets<TCondition> : BqlChainableConditionBase<TypeArrayOf<IBqlBinary>.FilledWith<PX.Data.And<Brackets<TCondition>>>> { }
 
     public class SearchFor<TField>
     {

@@ -99,6 +99,9 @@ namespace PX.Data.BQL
         public class And<TCondition> : BqlChainableConditionBase<TypeArrayOf<IBqlBinary>.FilledWith<PX.Data.And<And<TCondition>>>> { }
         public class Or<TCondition> : BqlChainableConditionBase<TypeArrayOf<IBqlBinary>.FilledWith<PX.Data.And<Or<TCondition>>>> { }
     }
+
+    /// <summary>Parentheses around a fluent condition.</summary>
+    public class Brackets<TCondition> : BqlChainableConditionBase<TypeArrayOf<IBqlBinary>.FilledWith<PX.Data.And<Brackets<TCondition>>>> { }
 }
 
 // Reachable both from files that import only PX.Data and from files that import PX.Data.BQL (host-surface §1.2).

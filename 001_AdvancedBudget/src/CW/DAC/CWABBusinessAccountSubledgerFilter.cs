@@ -88,10 +88,10 @@ namespace AdvancedBudget.CW.DAC
 			typeof(SelectFromBase<Branch, TypeArrayOf<IFbqlJoin>.Empty>
 			.InnerJoin<Organization>.On<Organization.organizationID.IsEqual<Branch.organizationID>>
 			.InnerJoin<OrganizationLedgerLink>.On<OrganizationLedgerLink.organizationID.IsEqual<Branch.organizationID>>
-			.Where<OrganizationLedgerLink.ledgerID.IsEqual<ledgerId.FromCurrent>
-				.Or<Current<ledgerId>.IsNull>
-			.And<Branch.organizationID.IsEqual<organizationId.FromCurrent>
-				.Or<Current<organizationId>.IsNull>>>
+			.Where<PX.Data.BQL.Brackets<OrganizationLedgerLink.ledgerID.IsEqual<ledgerId.FromCurrent>
+				.Or<Current<ledgerId>.IsNull>>
+			.And<PX.Data.BQL.Brackets<Branch.organizationID.IsEqual<organizationId.FromCurrent>
+				.Or<Current<organizationId>.IsNull>>>>
 			.Aggregate<To<GroupBy<Branch.branchID>>>
 			.SearchFor<Branch.branchID>
 			)
