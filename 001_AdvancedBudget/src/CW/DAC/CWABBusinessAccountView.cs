@@ -63,7 +63,7 @@ namespace AdvancedBudget.CW.DAC
 			/// Finds the specified DAC in the database using its primary key fields. Returns null if nothing is found.
 			/// </summary>
 			/// <param name="graph">The graph.</param>
-			public static CWABBusinessAccountView Find(PXGraph graph, int? viewId) => FindBy(graph, viewId);
+			public static CWABBusinessAccountView Find(PXGraph graph, int? viewId) => FindBy(graph, viewId?.ToString());
 		}
 		#endregion
 	}
