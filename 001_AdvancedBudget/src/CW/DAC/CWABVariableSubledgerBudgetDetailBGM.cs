@@ -297,8 +297,8 @@ namespace AdvancedBudget.CW.DAC
     /// </summary>
     public static class FK
     {
-      public class VariableAssumption : CWABVariableAssumption.PK.ForeignKeyOf<CWABVariableAssumption>.By<variableAssumptionId> { }
-      public class VariableBudgetDetail : CWABVariableAssumption.PK.ForeignKeyOf<CWABVariableSubledgerBudgetDetailBase>.By<originVariableBudgetDetailId> { };
+      public class VariableAssumption : CWABVariableAssumption.PK.ForeignKeyOf<CWABVariableSubledgerBudgetDetailBGM>.By<variableAssumptionId> { }
+      public class VariableBudgetDetail : PrimaryKeyOf<CWABVariableSubledgerBudgetDetailBase>.By<CWABVariableSubledgerBudgetDetailBase.variableBudgetDetailId>.ForeignKeyOf<CWABVariableSubledgerBudgetDetailBGM>.By<originVariableBudgetDetailId> { };
     }
   }
 }
