@@ -469,12 +469,12 @@ namespace AdvancedBudget.CW.DAC
             /// Used by PXForeignReference on VariableAssumptionId, so an assumption that is still
             /// referenced by lines cannot be deleted.
             /// </summary>
-            public class VariableAssumption : CWABVariableAssumption.PK.ForeignKeyOf<CWABVariableAssumption>.By<variableAssumptionId> { }
+            public class VariableAssumption : CWABVariableAssumption.PK.ForeignKeyOf<CWABVariableSubledgerBudgetDetailX>.By<variableAssumptionId> { }
             /// <summary>
             /// Used by PXForeignReference on OriginVariableBudgetDetailId to tie a row to its
             /// origin detail line.
             /// </summary>
-            public class VariableBudgetDetail : CWABVariableAssumption.PK.ForeignKeyOf<CWABVariableSubledgerBudgetDetailBase>.By<originVariableBudgetDetailId> { }
+            public class VariableBudgetDetail : PrimaryKeyOf<CWABVariableSubledgerBudgetDetailBase>.By<CWABVariableSubledgerBudgetDetailBase.variableBudgetDetailId>.ForeignKeyOf<CWABVariableSubledgerBudgetDetailX>.By<originVariableBudgetDetailId> { }
         }
         #endregion
     }
