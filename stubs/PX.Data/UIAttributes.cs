@@ -555,7 +555,7 @@ namespace PX.Data
         public Type AttributeType { get; }
     }
 
-    [AttributeUsage(AttributeTargets.All)] public class PXOverrideAttribute : Attribute { }
+    [AttributeUsage(AttributeTargets.Method)] public class PXOverrideAttribute : Attribute { }
     [AttributeUsage(AttributeTargets.Property | AttributeTargets.Field)] public class InjectDependencyAttribute : Attribute { }
     [AttributeUsage(AttributeTargets.Class)] public class PXProtectedAccessAttribute : Attribute { }
 

@@ -212,7 +212,6 @@ namespace AdvancedBudget.CW.DAC
         /// <c><see cref="CWABVariableBudgetTypeAttribute.varY"/></c> - Y <br/>
         /// </summary>
         [PXString]
-        [PXOverride]
         [CWABVariableBudgetType]
         [PXUIField(DisplayName = "Origin Variable Budget Type", Enabled = false, Visible = false)]
         [PXFormula(typeof(Selector<originVariableBudgetDetailId, CWABVariableSubledgerBudgetDetailBase.variableBudgetType>))]
@@ -404,10 +403,10 @@ namespace AdvancedBudget.CW.DAC
         public static class FK
         {
             /// <inheritdoc cref="VariableAssumptionId" />
-            public class VariableAssumption : CWABVariableAssumption.PK.ForeignKeyOf<CWABVariableAssumption>.By<variableAssumptionId> { }
+            public class VariableAssumption : CWABVariableAssumption.PK.ForeignKeyOf<CWABVariableSubledgerBudgetDetailY>.By<variableAssumptionId> { }
 
             /// <inheritdoc cref="CWABVariableSubledgerBudgetDetailBase.OriginVariableBudgetDetailId" />
-            public class VariableBudgetDetail : CWABVariableAssumption.PK.ForeignKeyOf<CWABVariableSubledgerBudgetDetailBase>.By<originVariableBudgetDetailId> { }
+            public class VariableBudgetDetail : PrimaryKeyOf<CWABVariableSubledgerBudgetDetailBase>.By<CWABVariableSubledgerBudgetDetailBase.variableBudgetDetailId>.ForeignKeyOf<CWABVariableSubledgerBudgetDetailY>.By<originVariableBudgetDetailId> { }
         }
         #endregion
     }
