@@ -46,7 +46,7 @@ namespace AdvancedBudget.CW.DAC
         /// </summary>
         public class PK : PrimaryKeyOf<CWABView>.By<viewId>
         {
-            public static CWABView Find(PXGraph graph, int? viewId) => FindBy(graph, viewId);
+            public static CWABView Find(PXGraph graph, int? viewId) => FindBy(graph, viewId?.ToString());
         }
     }
 }
