@@ -155,6 +155,18 @@ namespace AdvancedBudget.Tests
         }
 
         [Fact]
+        public void J11_AnAssumptionCodedEvenlyLeavesOneEvenlyChoice()
+        {
+            SaveView(0m);
+            AddOnHost.Save(new CWABDistributionAssumption { Code = "Evenly", FiscalYear = "2025", Description = "Named like the fixed entry" });
+
+            var graph = OpenBudget();
+            graph.DistributeFilter.Cache.RaiseRowSelected(graph.DistributeFilter.Current);
+            var state = (PXStringState)graph.DistributeFilter.Cache.GetStateExt<CWABBusinessAccountDistributeFilter.method>(graph.DistributeFilter.Current);
+            Assert.Equal(new[] { "Evenly" }, state.AllowedValues);
+        }
+
+        [Fact]
         public void J11_WarnsWhenTheDistributedAmountDiffersFromTheAmount()
         {
             SaveView(100.50m);

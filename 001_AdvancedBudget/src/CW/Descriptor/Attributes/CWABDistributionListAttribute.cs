@@ -23,16 +23,17 @@ namespace AdvancedBudget.CW.Descriptor.Attributes
 
             // Without a current filter the list is not rebuilt and the slot's last contents are
             // shown as they are.
+            Dictionary<string, string> list = assumptionMethodsDefinition.List;
             if (sender.Graph.Caches[typeof(CWABBusinessAccountSubledgerFilter)].Current is CWABBusinessAccountSubledgerFilter filter)
             {
-                assumptionMethodsDefinition.List = GetDistributionAssumptionValues(filter.FiscalYear, sender.Graph);
-                // Dictionary.Add throws if an assumption code trimmed to "Evenly" already sits in
-                // the list.
-                assumptionMethodsDefinition.List.Add("Evenly", "Evenly");
+                list = GetDistributionAssumptionValues(filter.FiscalYear, sender.Graph);
+                // An assumption code trimmed to "Evenly" shares the single Evenly entry.
+                list["Evenly"] = "Evenly";
+                assumptionMethodsDefinition.List = list;
             }
 
-            SetList(sender, e.Row, _FieldName, assumptionMethodsDefinition.List.Keys.ToArray(),
-                assumptionMethodsDefinition.List.Values.ToArray());
+            SetList(sender, e.Row, _FieldName, list.Keys.ToArray(),
+                list.Values.ToArray());
         }
 
         public class AssumptionMethodsDefinition : IPrefetchable, IPXCompanyDependent
