@@ -378,7 +378,7 @@ namespace AdvancedBudget.CW.GraphExtensions
             var existingValues = GetExistingValues(budgetLineDetail, sourceMappings)
                 .Where(value => value.SourceNoteId != accountDetail?.RefNoteId);
 
-            return (existingValues.Sum(mapping => mapping.Value) + accountDetail?.Value).GetValueOrDefault();
+            return (existingValues.Sum(mapping => mapping.Value) + (accountDetail?.Value ?? 0)).GetValueOrDefault();
         }
 
         private void ReplaceBudgetLine(GLBudgetLine budgetLine, CWABBusinessAccountViewDetail viewDetail, GLBudgetEntry budgetGraph, ICollection<GLBudgetLine> budgetLines)
