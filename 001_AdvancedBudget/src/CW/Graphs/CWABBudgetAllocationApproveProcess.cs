@@ -157,6 +157,8 @@ namespace AdvancedBudget.CW.Graphs
 			}
 			catch (Exception exception)
 			{
+				Clear();
+
 				// The index must match the position in the list the processing framework passed
 				// in, or the error lands on the wrong row.
 				PXProcessing<CWABBudgetAllocationApprove>.SetError(index, exception.Message);
