@@ -229,7 +229,7 @@ namespace AdvancedBudget.CW.Graphs
 
         private bool IsWeightValidationRequired()
         {
-            return CurrentBudgetAllocation.Current.DistributionMethod == "C";
+            return CurrentBudgetAllocation.Current?.DistributionMethod == "C";
         }
 
         private void RecalculateWeightTotal()
