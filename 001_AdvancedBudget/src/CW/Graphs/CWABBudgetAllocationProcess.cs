@@ -130,6 +130,8 @@ namespace AdvancedBudget.CW.Graphs
 			}
 			catch (Exception exception)
 			{
+				BudgetAllocationApprove.Cache.Clear();
+				BudgetAllocationApprove.Cache.ClearQueryCache();
 				PXProcessing<CWABBudgetAllocation>.SetError(index, exception.Message);
 			}
 		}
