@@ -304,7 +304,7 @@ namespace AdvancedBudget.CW.Graphs
 
         private static PXDecimalState CreatePeriodFieldState(PXFieldSelectingEventArgs args, string fieldName)
         {
-            return (PXDecimalState)PXDecimalState.CreateInstance(args.ReturnState, 2, $"Period{fieldName}", false, 0, decimal.MinValue, decimal.MaxValue);
+            return (PXDecimalState)PXDecimalState.CreateInstance(args.ReturnState, 2, fieldName, false, 0, decimal.MinValue, decimal.MaxValue);
         }
 
         private void InsertDetail(Guid? refNoteId, decimal? newValue, int fieldNbr)
