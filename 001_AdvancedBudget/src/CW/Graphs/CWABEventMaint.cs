@@ -328,6 +328,7 @@ namespace AdvancedBudget.CW.Graphs
         private decimal? GetDefaultAmount(int? item, string type)
         {
             var inventoryItem = GetInventoryItem(item);
+            if (inventoryItem == null) return null;
             // Prices and costs are read for the base currency of the current company.
             var inventoryItemCurySetting = InventoryItemCurySettings.PK.Find(this, inventoryItem.InventoryID, Accessinfo.BaseCuryID);
             // Income accounts default to the item's base price, which is null when the item has no
@@ -385,7 +386,7 @@ namespace AdvancedBudget.CW.Graphs
             // Changing Rate multiplies by the stored Quantity, and any other type multiplies by
             // the stored Rate. For example, a rate of 12.5 with a quantity of 4 gives an extended
             // amount of 50.
-            var fieldType = updatedFieldType == "Rate" ? "Quantity" : "Rate";
+            var fieldType = updatedFieldType?.TrimEnd() == "Rate" ? "Quantity" : "Rate";
             var detail = GetDetail(assumption.NoteId, accountCd, fieldType);
 
             // If the counterpart detail does not exist yet, the product is null, and the extended
