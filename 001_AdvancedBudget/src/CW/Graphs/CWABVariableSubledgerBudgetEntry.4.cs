@@ -307,7 +307,10 @@ namespace AdvancedBudget.CW.Graphs
                 // when at least one projection line exists. With no projection lines the status is
                 // left unchanged.
                 if (BudgetProjection.Select().Count > 0)
+                {
                     VariableBudgets.Current.CalculationStatus = "O";
+                    VariableBudgets.Cache.PersistUpdated(VariableBudgets.Current);
+                }
             }
         }
 
