@@ -181,6 +181,27 @@ namespace AdvancedBudget.CW.Graphs
             }
         }
 
+        protected virtual void _(PX.Data.Events.RowDeleted<CWABVariableSubledgerBudgetDetailP> args)
+        {
+            if (args.Row == null)
+            {
+                return;
+            }
+
+            // When the last projection line is removed, the header status is reset in the cache
+            // so that it is saved together with the header.
+            if (BudgetProjection.Select().Count == 0
+                && VariableBudgets.Current != null)
+            {
+                PXEntryStatus headerStatus = VariableBudgets.Cache.GetStatus(VariableBudgets.Current);
+                if (headerStatus != PXEntryStatus.Deleted && headerStatus != PXEntryStatus.InsertedDeleted)
+                {
+                    VariableBudgets.Current.CalculationStatus = "N";
+                    VariableBudgets.Update(VariableBudgets.Current);
+                }
+            }
+        }
+
         protected virtual void _(PX.Data.Events.RowPersisted<CWABVariableSubledgerBudgetDetailP> args)
         {
             if (args.Row == null)
