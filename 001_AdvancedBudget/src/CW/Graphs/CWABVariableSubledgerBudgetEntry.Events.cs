@@ -301,6 +301,7 @@ namespace AdvancedBudget.CW.Graphs
                 // outdated. VariableBudgets.Current must be set when rows persist, otherwise this
                 // line throws.
                 VariableBudgets.Current.CalculationStatus = "O";
+                VariableBudgets.Cache.PersistUpdated(VariableBudgets.Current);
             }
 
             // Cannot assing two different variable types in the same group key
