@@ -241,6 +241,7 @@ namespace AdvancedBudget.CW.Graphs
 					// Marked calculated only when a projection line was written. The following
 					// save persists it.
 					VariableBudgets.Current.CalculationStatus = "C";
+					VariableBudgets.Update(VariableBudgets.Current);
 				}
 
 				// Persists the projection lines and the status together. If any step before
