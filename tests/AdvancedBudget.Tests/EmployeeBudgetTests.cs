@@ -1,6 +1,8 @@
 using System;
 using System.Collections;
+using System.Globalization;
 using System.Linq;
+using System.Threading;
 using AdvancedBudget.CW.DAC;
 using AdvancedBudget.CW.Graphs;
 using AdvancedBudget.CW.GraphExtensions;
@@ -210,6 +212,23 @@ namespace AdvancedBudget.Tests
             graph.Actions.PressSave();
             var (distribution, periods) = Assert.Single(Distributions(graph.EmployeeBudgets.Current.EmployeeBudgetCd), d => d.Distribution.AccountId == Account(graph, "6100"));
             Assert.Equal((expected, expected, expectedP01), (distribution.Amount, periods.Sum(), periods[0]));
+        }
+
+        [Fact]
+        public void J2_CalculateReadsAFractionalAmountOnAServerWithADecimalComma()
+        {
+            var culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                var graph = BudgetWithDeduction("=[PayRate.AnnualAmount]*0.1", (52000.50m, Jan1, Dec31));
+                graph.CaclulateDeduction.Press();
+                Assert.Equal(5200.05m, graph.Deductions.Select().RowCast<CWABEmployeeBudgetDeduction>().Single().Result);
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
         }
 
         [Fact]

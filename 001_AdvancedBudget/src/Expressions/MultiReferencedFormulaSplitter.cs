@@ -101,7 +101,7 @@ namespace AdvancedBudget.Expressions
                 // Numeric values go in bare and anything else goes quoted: 12.5 gives 12.5 and
                 // "Sales" gives 'Sales'. A null value becomes ''.
                 string formattedValue = decimal.TryParse(value?.ToString(), out var decimalValue)
-                    ? $"{decimalValue}"
+                    ? decimalValue.ToString(System.Globalization.CultureInfo.InvariantCulture)
                     : $"'{value}'";
                 // Replace is plain text, so every occurrence of the field token in the formula is
                 // substituted.
