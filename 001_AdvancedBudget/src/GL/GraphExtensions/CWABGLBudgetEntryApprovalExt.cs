@@ -190,9 +190,12 @@ namespace AdvancedBudget.GL.GraphExtensions
             {
                 var storedLines = cache.Caches.ToList();
                 // Lines are matched by NoteID; a line absent from the slot gives index -1, and
-                // indexing with it throws.
+                // the list is then left as it is.
                 var updatedLinesIndex = storedLines.FindIndex(line => line.NoteID == glLine.NoteID);
-                storedLines.Remove(storedLines[updatedLinesIndex]);
+                if (updatedLinesIndex >= 0)
+                {
+                    storedLines.RemoveAt(updatedLinesIndex);
+                }
                 cache.Caches = storedLines;
             }
         }
