@@ -904,10 +904,13 @@ namespace AdvancedBudget.GL.GraphExtensions
 		private void LockUnlockBudgetDetailLine(PXCache cache, GLBudgetLine article)
 		{
 			// Released lines become read-only only when the setup option to lock submitted lines
-			// is on. The flag is set on the whole cache for the row being selected.
+			// is on. Only the fields of the row being selected are disabled.
 			bool isLocked = article.Released == true
 			                && CWABAdvancedBudgetingSetup.Current?.LockSubmittedBudgetLines == true;
-			cache.AllowUpdate = !isLocked;
+			if (isLocked)
+			{
+				PXUIFieldAttribute.SetEnabled(cache, article, false);
+			}
 		}
 	}
 }
