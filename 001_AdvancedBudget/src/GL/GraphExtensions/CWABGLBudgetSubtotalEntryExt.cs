@@ -248,8 +248,8 @@ namespace AdvancedBudget.GL.GraphExtensions
 
         /// <summary>
         /// The cache is reset only when a field that changes the line set differs. These fields are
-        /// ledger, year, compare-to ledger and year, sub filter and account class. A branch change
-        /// alone keeps the cached lines.
+        /// ledger, year, branch, organization, compare-to branch, ledger and year, sub filter and
+        /// account class.
         /// </summary>
         protected virtual void _(Events.RowUpdated<BudgetFilter> args)
         {
@@ -261,6 +261,9 @@ namespace AdvancedBudget.GL.GraphExtensions
                 if (args.OldRow == null
                     || (args.Row.LedgerID == args.OldRow.LedgerID
                                && args.Row.FinYear == args.OldRow.FinYear
+                               && args.Row.BranchID == args.OldRow.BranchID
+                               && args.Row.CompareToBranchID == args.OldRow.CompareToBranchID
+                               && oldExtension.UsrCWABOrganizationId == newExtension.UsrCWABOrganizationId
                                && args.Row.CompareToLedgerId == args.OldRow.CompareToLedgerId
                                && args.Row.CompareToFinYear == args.OldRow.CompareToFinYear
                                && args.Row.SubIDFilter == args.OldRow.SubIDFilter
