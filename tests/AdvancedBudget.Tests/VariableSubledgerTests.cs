@@ -322,12 +322,13 @@ namespace AdvancedBudget.Tests
             var current = edit.VariableBudgets.Current;
             edit.VariableBudgets.Cache.RaiseRowSelected(current);
             Assert.Equal("O", current.CalculationStatus);
+            Assert.Equal("O", Open(cd).VariableBudgets.Current.CalculationStatus);
             Assert.Equal("They were changes on the variables that might left current projection outdated. Please calculate again to get the latest projection",
                 PXUIFieldAttribute.GetWarning<CWABVariableSubledgerBudget.calculationStatus>(edit.VariableBudgets.Cache, current));
 
             edit.BudgetProjection.Delete(edit.BudgetProjection.Select().RowCast<CWABVariableSubledgerBudgetDetailP>().Single());
             edit.Actions.PressSave();
-            Assert.Equal("N", edit.VariableBudgets.Current.CalculationStatus);
+            Assert.Equal("N", Open(cd).VariableBudgets.Current.CalculationStatus);
         }
     }
 }

@@ -232,6 +232,7 @@ namespace AdvancedBudget.CW.Graphs
             if (ShouldCalculationStatusChange(args.Operation, variablesCount))
             {
                 VariableBudgets.Current.CalculationStatus = "O";
+                VariableBudgets.Cache.PersistUpdated(VariableBudgets.Current);
             }
 
             // Deleted rows skip the group type check, because removing a variable can never
