@@ -303,9 +303,9 @@ public class CWABBusinessAccountSubledgerBudgetMaint : PXGraph<CWABBusinessAccou
 			// Period lookups across this class use the same source.
 			int? organizationId = PXAccess.GetParentOrganizationID(Accessinfo.BranchID);
 
-			for (int num = 1; num <= numberOfPeriods; num++)
+			for (int fieldNbr = 1; fieldNbr <= numberOfPeriods; fieldNbr++)
 			{
-				InsertAccountDetail(num, Filter.Current.FiscalYear, organizationId, args.Row.NoteId);
+				InsertAccountDetail(fieldNbr, Filter.Current.FiscalYear, organizationId, args.Row.NoteId);
 			}
 		}
 	}

@@ -1554,7 +1554,7 @@ namespace AdvancedBudget.CW.Graphs
         /// </summary>
         private static PXDecimalState CreatePeriodFieldState(PXFieldSelectingEventArgs args, IYear finYear)
         {
-            return (PXDecimalState)PXDecimalState.CreateInstance(args.ReturnState, 2, "Period" + finYear.FinPeriods, (bool?)false, 0, (Decimal?)decimal.MinValue, (Decimal?)decimal.MaxValue);
+            return (PXDecimalState)PXDecimalState.CreateInstance(args.ReturnState, 2, "Period" + finYear.FinPeriods, false, 0, decimal.MinValue, decimal.MaxValue);
         }
 
         private IEnumerable<Account> GetAccessedAccounts()

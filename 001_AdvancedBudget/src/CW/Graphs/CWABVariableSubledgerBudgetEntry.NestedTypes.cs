@@ -19,19 +19,18 @@ namespace AdvancedBudget.CW.Graphs
             /// </summary>
             public void DevideAllPeriodsBy100()
             {
-                int num = 100;
-                P1 = P1 / num;
-                P2 = P2 / num;
-                P3 = P3 / num;
-                P4 = P4 / num;
-                P5 = P5 / num;
-                P6 = P6 / num;
-                P7 = P7 / num;
-                P8 = P8 / num;
-                P9 = P9 / num;
-                P10 = P10 / num;
-                P11 = P11 / num;
-                P12 = P12 / num;
+                P1 = P1 / 100;
+                P2 = P2 / 100;
+                P3 = P3 / 100;
+                P4 = P4 / 100;
+                P5 = P5 / 100;
+                P6 = P6 / 100;
+                P7 = P7 / 100;
+                P8 = P8 / 100;
+                P9 = P9 / 100;
+                P10 = P10 / 100;
+                P11 = P11 / 100;
+                P12 = P12 / 100;
             }
         }
 
