@@ -11,7 +11,7 @@ using Xunit;
 
 namespace AdvancedBudget.Tests
 {
-    /// <summary>J23-J25: budget allocation rules, their calculation and the approval into GL budget lines.</summary>
+    /// <summary>Budget allocation rules, their calculation and the approval into GL budget lines.</summary>
     public class AllocationTests : AddOnTest
     {
         private readonly int hq, budget, alloc, sub, a5000, a6000, a6100;
@@ -73,7 +73,7 @@ namespace AdvancedBudget.Tests
             string.Join(" | ", cache.Cached.Cast<object>().SelectMany(row => PXUIFieldAttribute.GetErrors(cache, row).Values).Distinct());
 
         [Fact]
-        public void J23_AllocationWithSourceOnBudgetAndDestinationsOf100PercentIsSaved()
+        public void AllocationWithSourceOnBudgetAndDestinationsOf100PercentIsSaved()
         {
             Line(budget, a5000, 1000m);
             var graph = Enter("C", 100m);
@@ -105,7 +105,7 @@ namespace AdvancedBudget.Tests
         [InlineData("weight 150", "Weight value must be in the range of 0-100.")]
         [InlineData("underlying data", "Account-Subaccount pair has an underlying data on Budgets. Allocation is not possible.")]
         [InlineData("weights 150/50", null)]
-        public void J23_RulesRefuseTheSave(string input, string message)
+        public void RulesRefuseTheSave(string input, string message)
         {
             if (input != "not on budgets")
                 Line(budget, a5000, 1000m, input == "underlying data" ? "EmployeeBudget" : null);
@@ -146,7 +146,7 @@ namespace AdvancedBudget.Tests
                 .Select(r => (r.AccountId.Value, r.LedgerId.Value, r.AllocationAmount.Value)).OrderBy(r => r).ToArray();
 
         [Fact]
-        public void J24_CalculationGivesSourceRemainderAndWeightedDestinationShares()
+        public void CalculationGivesSourceRemainderAndWeightedDestinationShares()
         {
             Line(budget, a5000, 1000m);
             Line(alloc, a6000, 100m);
@@ -169,7 +169,7 @@ namespace AdvancedBudget.Tests
         }
 
         [Fact]
-        public void J24_AmountLimitDistributesAtMostTheSourceLine()
+        public void AmountLimitDistributesAtMostTheSourceLine()
         {
             Line(budget, a5000, 1000m);
             var entry = Enter("C", 100m);
@@ -185,7 +185,7 @@ namespace AdvancedBudget.Tests
         [InlineData("higher priority not selected", "This Budget Allocation cannot be processed. There are Budget Allocations with higher priority that must be executed first.")]
         [InlineData("underlying data", "Source or Destination Account-Subaccount pairs defined in this Allocation cannot be modified. They are dependent on underlying information.")]
         [InlineData("both priorities selected", null)]
-        public void J24_RowsThatCannotBeCalculatedGetTheirErrorOnTheGrid(string input, string error)
+        public void RowsThatCannotBeCalculatedGetTheirErrorOnTheGrid(string input, string error)
         {
             var line = Line(budget, a5000, 1000m);
             Save(Enter("C", 100m, 1));
@@ -209,7 +209,7 @@ namespace AdvancedBudget.Tests
         }
 
         [Fact]
-        public void J25_ApprovalWritesTheAllocatedAmountsIntoTheGlBudgetLines()
+        public void ApprovalWritesTheAllocatedAmountsIntoTheGlBudgetLines()
         {
             Line(budget, a5000, 1000m);
             Line(alloc, a6000, 100m, null, 60m, 40m);
@@ -241,7 +241,7 @@ namespace AdvancedBudget.Tests
         }
 
         [Fact]
-        public void J23_DeletingAnAllocationRemovesItsPendingApproveRows()
+        public void DeletingAnAllocationRemovesItsPendingApproveRows()
         {
             Line(budget, a5000, 1000m);
             Save(Enter("C", 100m, 1));

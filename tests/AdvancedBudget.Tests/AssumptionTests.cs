@@ -11,7 +11,7 @@ using Xunit;
 
 namespace AdvancedBudget.Tests
 {
-    /// <summary>J13–J16: distribution and variable assumptions, preferences with hours per year, budget groups.</summary>
+    /// <summary>Distribution and variable assumptions, preferences with hours per year, budget groups.</summary>
     public class AssumptionTests : AddOnTest
     {
         private static T OnYear<T>(string year) where T : PXGraph, new()
@@ -42,7 +42,7 @@ namespace AdvancedBudget.Tests
         }
 
         [Fact]
-        public void J13_PatternPerPeriodCopiedToAnotherYearAndDeletedWithItsYear()
+        public void PatternPerPeriodCopiedToAnotherYearAndDeletedWithItsYear()
         {
             AddOnHost.SeedYear(OrganizationId, 2026);
             var graph = OnYear<CWABDistributionAssumptionsMaint>("2025");
@@ -78,7 +78,7 @@ namespace AdvancedBudget.Tests
         [InlineData("DEC", "3.14159", 2, "3.14")]
         [InlineData("CUR", "1000", 4, "$1,000.0000")]
         [InlineData("NUM", "7", null, "7")]
-        public void J14_VariableShownByTypeWithItsDecimalPlaces(string type, string value, int? decimalPlaces, string shown)
+        public void VariableShownByTypeWithItsDecimalPlaces(string type, string value, int? decimalPlaces, string shown)
         {
             CultureInfo culture = Thread.CurrentThread.CurrentCulture;
             Thread.CurrentThread.CurrentCulture = new CultureInfo("en-US");
@@ -102,7 +102,7 @@ namespace AdvancedBudget.Tests
         }
 
         [Fact]
-        public void J14_CopyYearPasteIntoAnotherReplacesItsVariables()
+        public void CopyYearPasteIntoAnotherReplacesItsVariables()
         {
             var graph = OnYear<CWABVariableAssumptionMaint>("2025");
             var rate = graph.Assumptions.Insert(new CWABVariableAssumption { Code = "RATE", Description = "Rate" });
@@ -127,7 +127,7 @@ namespace AdvancedBudget.Tests
         }
 
         [Fact]
-        public void J15_ChangedHoursRecalculateThatYearsEmployeeBudgetsAndDuplicateYearIsRefused()
+        public void ChangedHoursRecalculateThatYearsEmployeeBudgetsAndDuplicateYearIsRefused()
         {
             AddOnHost.Save(new CWABHoursPerYear { Year = "2025", Hours = 2080, Days = 365 });
             var sub = AddOnHost.Save(new Sub { SubCD = "A", Description = "Sub A", Active = true });
@@ -173,7 +173,7 @@ namespace AdvancedBudget.Tests
         }
 
         [Fact]
-        public void J16_OneDefaultSubgroupPerGroupAndGroupCodeChanges()
+        public void OneDefaultSubgroupPerGroupAndGroupCodeChanges()
         {
             var other = PXGraph.CreateInstance<CWABBudgetGroupMaint>();
             other.BudgetGroups.Insert(new CWABBudgetGroup { GroupCD = "G9", Descr = "Other" });

@@ -14,7 +14,7 @@ using Xunit;
 
 namespace AdvancedBudget.Tests
 {
-    /// <summary>J10-J12: the business-account subledger (configuration, amounts per period, distribute, load to GL budget).</summary>
+    /// <summary>The business-account subledger (configuration, amounts per period, distribute, load to GL budget).</summary>
     public class BusinessAccountSubledgerTests : AddOnTest
     {
         private Account account;
@@ -71,7 +71,7 @@ namespace AdvancedBudget.Tests
             PXSelect<CWABBusinessAccountViewDetail>.Select(PXGraph.CreateInstance<PXGraph>()).RowCast<CWABBusinessAccountViewDetail>().Single();
 
         [Fact]
-        public void J10_FirstSaveAddsAZeroDetailPerPeriodAndPasteCopiesTheDetails()
+        public void FirstSaveAddsAZeroDetailPerPeriodAndPasteCopiesTheDetails()
         {
             var graph = SaveView(1200m);
             var saved = StoredDetail();
@@ -91,7 +91,7 @@ namespace AdvancedBudget.Tests
         }
 
         [Fact]
-        public void J10_AYearShorterThanTheLongestGetsAZeroDetailForEachOfItsPeriods()
+        public void AYearShorterThanTheLongestGetsAZeroDetailForEachOfItsPeriods()
         {
             AddOnHost.SeedYear(OrganizationId, 2024, periods: 6);
             SaveView("2024", 600m);
@@ -103,7 +103,7 @@ namespace AdvancedBudget.Tests
         }
 
         [Fact]
-        public void J10_DeletingLoadedDetailsTakesTheirShareOffTheLineThenTheLine()
+        public void DeletingLoadedDetailsTakesTheirShareOffTheLineThenTheLine()
         {
             SaveView(1200m, 600m);
             var budget = OpenBudget();
@@ -136,7 +136,7 @@ namespace AdvancedBudget.Tests
         [InlineData("Evenly", 1200, "100*12")]
         [InlineData("Evenly", 1000, "83.34*4 83.33*8")]
         [InlineData("SEASON", 1000, "153.86 76.93*2 76.92*9")]
-        public void J11_DistributeSpreadsTheAmountInCents(string method, int amount, string expected)
+        public void DistributeSpreadsTheAmountInCents(string method, int amount, string expected)
         {
             SaveView(0m);
             var pattern = AddOnHost.Save(new CWABDistributionAssumption { Code = "SEASON", FiscalYear = "2025", Description = "January twice" });
@@ -155,7 +155,7 @@ namespace AdvancedBudget.Tests
         }
 
         [Fact]
-        public void J11_AnAssumptionCodedEvenlyLeavesOneEvenlyChoice()
+        public void AnAssumptionCodedEvenlyLeavesOneEvenlyChoice()
         {
             SaveView(0m);
             AddOnHost.Save(new CWABDistributionAssumption { Code = "Evenly", FiscalYear = "2025", Description = "Named like the fixed entry" });
@@ -167,7 +167,7 @@ namespace AdvancedBudget.Tests
         }
 
         [Fact]
-        public void J11_WarnsWhenTheDistributedAmountDiffersFromTheAmount()
+        public void WarnsWhenTheDistributedAmountDiffersFromTheAmount()
         {
             SaveView(100.50m);
             var graph = OpenBudget();
@@ -184,7 +184,7 @@ namespace AdvancedBudget.Tests
         }
 
         [Fact]
-        public void J12_LoadToBudgetSavesTheRowsThenTheGlBudgetScreenRefuses()
+        public void LoadToBudgetSavesTheRowsThenTheGlBudgetScreenRefuses()
         {
             SaveView(1200m);
             var graph = OpenBudget();
@@ -200,7 +200,7 @@ namespace AdvancedBudget.Tests
         }
 
         [Fact]
-        public void J11_J12_Rules()
+        public void Rules()
         {
             SaveView(1200m);
 

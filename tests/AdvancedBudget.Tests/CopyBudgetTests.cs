@@ -12,7 +12,7 @@ using Xunit;
 
 namespace AdvancedBudget.Tests
 {
-    /// <summary>J26-J27: Copy Budget loads the lines of a budget or actual ledger and copies them to another ledger or year.</summary>
+    /// <summary>Copy Budget loads the lines of a budget or actual ledger and copies them to another ledger or year.</summary>
     public class CopyBudgetTests : AddOnTest
     {
         private readonly int main, hq, budget, actual, sub, a6000;
@@ -52,7 +52,7 @@ namespace AdvancedBudget.Tests
             Enumerable.Range(1, count).Select(i => (decimal?)((PXFieldState)graph.BudgetArticles.Cache.GetStateExt(line, "Period" + i)).Value).ToArray();
 
         [Fact]
-        public void J26_LoadFromActualLedgerBuildsOneLinePerAccountWithItsPeriods()
+        public void LoadFromActualLedgerBuildsOneLinePerAccountWithItsPeriods()
         {
             Posted("B1", "202501", 500m);
             Posted("B2", "202502", 300m);
@@ -70,7 +70,7 @@ namespace AdvancedBudget.Tests
         }
 
         [Fact]
-        public void J26_LoadFromBudgetLedgerNeedsTheGlBudgetScreenWhichTheLicenceRefuses()
+        public void LoadFromBudgetLedgerNeedsTheGlBudgetScreenWhichTheLicenceRefuses()
         {
             // The budget-ledger load reads the lines through the GL Budget screen (no point behind that gate).
             var refused = Assert.ThrowsAny<Exception>(() => Screen(main, budget, "2025").LoadBudget.Press());
@@ -99,7 +99,7 @@ namespace AdvancedBudget.Tests
         [InlineData("budget line selected, not answered", "Do you want to copy Budget lines with underlying data?")]
         [InlineData("budget line selected, answered", "license has expired")]
         [InlineData("actual line selected", "license has expired")]
-        public void J27_ProcessChecksTheTargetAndSelectionAsksThenTheLicenceRefusesTheCopy(string input, string message)
+        public void ProcessChecksTheTargetAndSelectionAsksThenTheLicenceRefusesTheCopy(string input, string message)
         {
             Year("2026", 12);
             Posted("B1", "202501", 500m);
@@ -131,7 +131,7 @@ namespace AdvancedBudget.Tests
         [InlineData("copy year not on Preferences", "Year 2026 firstly must be specified on Preferences screen.")]
         [InlineData("copy year with 6 periods", "2025 and 2026 years have different count of periods. Copy to 2026 year is not possible.")]
         [InlineData("valid", null)]
-        public void J27_EachLineIsCheckedAgainstTheTargetBeforeItIsCopied(string input, string message)
+        public void EachLineIsCheckedAgainstTheTargetBeforeItIsCopied(string input, string message)
         {
             AddOnHost.Save(new CWABHoursPerYear { Year = "2025", Hours = 2000, Days = 250 });
             Year("2026", input == "copy year with 6 periods" ? 6 : 12, onPreferences: input != "copy year not on Preferences");

@@ -16,7 +16,7 @@ using Xunit;
 
 namespace AdvancedBudget.Tests
 {
-    /// <summary>J1–J5: the Employee Subledger Budget screen (calculate, deductions, distributions, load, import).</summary>
+    /// <summary>The Employee Subledger Budget screen (calculate, deductions, distributions, load, import).</summary>
     public class EmployeeBudgetTests : AddOnTest
     {
         private static readonly DateTime Jan1 = new DateTime(2025, 1, 1), Dec31 = new DateTime(2025, 12, 31);
@@ -89,7 +89,7 @@ namespace AdvancedBudget.Tests
         }
 
         [Fact]
-        public void J1_PayRateAndSplitGiveFteSalaryHoursAndRemaining()
+        public void PayRateAndSplitGiveFteSalaryHoursAndRemaining()
         {
             var graph = NewBudget();
             var rate = AddRate(graph, 52000m, Jan1, Dec31);
@@ -114,7 +114,7 @@ namespace AdvancedBudget.Tests
         }
 
         [Fact]
-        public void J3_SaveRebuildsThePerPeriodSalaryDistribution()
+        public void SaveRebuildsThePerPeriodSalaryDistribution()
         {
             var graph = NewBudget();
             AddRate(graph, 52000m, Jan1, Dec31);
@@ -136,7 +136,7 @@ namespace AdvancedBudget.Tests
         }
 
         [Fact]
-        public void J1_HourlyRateOvertimeAndBonusGiveTotalsAndTheirDistributions()
+        public void HourlyRateOvertimeAndBonusGiveTotalsAndTheirDistributions()
         {
             var graph = NewBudget(type: "Hourly");
             var budget = Edit(graph.EmployeeBudgets, graph.EmployeeBudgets.Current, b =>
@@ -165,7 +165,7 @@ namespace AdvancedBudget.Tests
         }
 
         [Fact]
-        public void J1_OvertimeIsPricedAtThePayRateOfItsOwnPeriod()
+        public void OvertimeIsPricedAtThePayRateOfItsOwnPeriod()
         {
             var graph = NewBudget(type: "Hourly");
             var budget = Edit(graph.EmployeeBudgets, graph.EmployeeBudgets.Current, b =>
@@ -198,11 +198,11 @@ namespace AdvancedBudget.Tests
             return graph;
         }
 
-        /// <summary>J2 Calculate, then J3's deduction distribution on save (salary type: P01 = salary P01 × Result / TotalSalary).</summary>
+        /// <summary>Calculate, then the deduction distribution on save (salary type: P01 = salary P01 × Result / TotalSalary).</summary>
         [Theory]
         [InlineData(3224.00, 273.82, 52000)]
         [InlineData(3472.00, 316.14, 30000, 26000)]    // 316.13 + the rounding cent, spread from P01
-        public void J2_CalculateSumsTheDeductionFormulaOverEachPayRate(decimal expected, decimal expectedP01, params int[] annualAmounts)
+        public void CalculateSumsTheDeductionFormulaOverEachPayRate(decimal expected, decimal expectedP01, params int[] annualAmounts)
         {
             var rates = annualAmounts.Select((a, i) => ((decimal)a, Jan1.AddMonths(12 * i / annualAmounts.Length), Jan1.AddMonths(12 * (i + 1) / annualAmounts.Length).AddDays(-1))).ToArray();
             var graph = BudgetWithDeduction("=[PayRate.AnnualAmount]*0.062", rates);
@@ -215,7 +215,7 @@ namespace AdvancedBudget.Tests
         }
 
         [Fact]
-        public void J2_CalculateReadsAFractionalAmountOnAServerWithADecimalComma()
+        public void CalculateReadsAFractionalAmountOnAServerWithADecimalComma()
         {
             var culture = Thread.CurrentThread.CurrentCulture;
             Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
@@ -232,7 +232,7 @@ namespace AdvancedBudget.Tests
         }
 
         [Fact]
-        public void J2_CalculatedResultsAreSavedWithWhatWasTypedBefore()
+        public void CalculatedResultsAreSavedWithWhatWasTypedBefore()
         {
             var graph = BudgetWithDeduction("=[PayRate.AnnualAmount]*0.0145", (48000m, Jan1, Dec31));
             Edit(graph.Deductions, graph.Deductions.Insert(new CWABEmployeeBudgetDeduction()), deduction =>
@@ -275,7 +275,7 @@ namespace AdvancedBudget.Tests
         [InlineData("start after end", GraphError, "Start date must be less or equal to the end date.")]
         [InlineData("bonus split periods differ", GraphError, "Periods for different subaccounts should be matched.")]
         [InlineData("bonus split under 100", GraphError, "Split percentage must be equal 100.")]
-        public void J1_SaveIsRefused(string input, string thrown, string rowError)
+        public void SaveIsRefused(string input, string thrown, string rowError)
         {
             if (input == "duplicate")
             {
@@ -311,7 +311,7 @@ namespace AdvancedBudget.Tests
 
         /// <summary>Splits over the expected amounts: 100 % all year plus 10 % in P01 (FTE 1.0085, 2098 h against 1.0 and 2080 h).</summary>
         [Fact]
-        public void J1_SplitsOverTheExpectedFteHoursAndPeriodPercentageAreRefused()
+        public void SplitsOverTheExpectedFteHoursAndPeriodPercentageAreRefused()
         {
             var graph = NewBudget();
             AddRate(graph, 52000m, Jan1, Dec31);
@@ -329,12 +329,12 @@ namespace AdvancedBudget.Tests
         }
 
         /// <summary>
-        /// J4 is gated with no point behind the gate: "Load To Budget" first builds the GL Budget graph
+        /// The employee load is gated with no point behind the gate: "Load To Budget" first builds the GL Budget graph
         /// (LoadToBudgetService.PrepareBudgetGraph), which the refused licence stops, and every later step (the remaining-FTE
         /// check, the "Manually" confirmation, PerformLoadToBudget and its CleanExistingMappings) runs on that graph.
         /// </summary>
         [Fact]
-        public void J4_LoadToBudgetIsRefusedByTheLicenceAndLoadsNothing()
+        public void LoadToBudgetIsRefusedByTheLicenceAndLoadsNothing()
         {
             var graph = NewBudget();
             AddRate(graph, 52000m, Jan1, Dec31);
@@ -349,9 +349,9 @@ namespace AdvancedBudget.Tests
             Assert.Equal("New", Reread(graph.EmployeeBudgets.Current.EmployeeBudgetCd).Status.TrimEnd());
         }
 
-        /// <summary>J5: an imported salary-split row; the Excel cell "50" is made an amount before the row is created.</summary>
+        /// <summary>An imported salary-split row; the Excel cell "50" is made an amount before the row is created.</summary>
         [Fact]
-        public void J5_ImportedSplitColumnsBecomePeriodPercentagesAndFte()
+        public void ImportedSplitColumnsBecomePeriodPercentagesAndFte()
         {
             var graph = NewBudget();
             AddRate(graph, 52000m, Jan1, Dec31);
@@ -367,12 +367,12 @@ namespace AdvancedBudget.Tests
             Assert.Equal(0.9575m, Math.Round(graph.EmployeeBudgets.Current.RemainingFte.Value, 4));
         }
 
-        /// <summary>J40 through Calculate: formulas the engine cannot evaluate stop the whole calculation.</summary>
+        /// <summary>Through Calculate: formulas the engine cannot evaluate stop the whole calculation.</summary>
         [Theory]
         [InlineData("=[Salary.AnnualAmount]*0.062", typeof(ArgumentException), "Requested value 'Salary' was not found.")]   // unknown prefix
         [InlineData("=[PayRate.AnnualAmount]*", typeof(PX.Common.Parser.ParserException), "Unexpected end of expression: an operand is missing.")]
         [InlineData("=[PayRate.StartDate]", typeof(Exception), "Cannot parse Deduction value")]                          // not a number
-        public void J40_DeductionFormulasTheEngineCannotEvaluateStopCalculate(string formula, Type error, string message)
+        public void DeductionFormulasTheEngineCannotEvaluateStopCalculate(string formula, Type error, string message)
         {
             var graph = BudgetWithDeduction(formula, (52000m, Jan1, Dec31));
             var e = Assert.Throws(error, () => graph.CaclulateDeduction.Press());

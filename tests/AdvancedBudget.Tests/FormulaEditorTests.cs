@@ -13,7 +13,7 @@ using Xunit;
 namespace AdvancedBudget.Tests
 {
     /// <summary>
-    /// J41: the formula editor as the ERP's page runs it. The web host (example/web) serves Default.aspx holding an
+    /// The formula editor as the ERP's page runs it. The web host (example/web) serves Default.aspx holding an
     /// ExpressionControl; the Validate button's client callback "ReadFormula" reaches GALVATECExpressionPanel.getExc_CallBack.
     /// </summary>
     public class FormulaEditorTests : IClassFixture<FormulaEditorTests.Site>

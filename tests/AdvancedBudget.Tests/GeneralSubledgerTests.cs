@@ -14,7 +14,7 @@ using Xunit;
 
 namespace AdvancedBudget.Tests
 {
-    /// <summary>J6-J9: the general subledger (views of event accounts, events, load to GL budget, reschedule).</summary>
+    /// <summary>The general subledger (views of event accounts, events, load to GL budget, reschedule).</summary>
     public class GeneralSubledgerTests : AddOnTest
     {
         internal const string Refused = "Advanced Budgeting license has expired. Please renew the license or unpublish the Advanced Budgeting to use this screen";
@@ -110,7 +110,7 @@ namespace AdvancedBudget.Tests
         }
 
         [Fact]
-        public void J9_ViewNumbersItsColumnsPasteReplacesDetailsAndEventsLockTheView()
+        public void ViewNumbersItsColumnsPasteReplacesDetailsAndEventsLockTheView()
         {
             SaveView();
             var graph = PXGraph.CreateInstance<CWABViewMaint>();
@@ -147,7 +147,7 @@ namespace AdvancedBudget.Tests
         }
 
         [Fact]
-        public void J9_AccountTwiceOnAViewIsRefused()
+        public void AccountTwiceOnAViewIsRefused()
         {
             SaveView();
             var graph = PXGraph.CreateInstance<CWABViewMaint>();
@@ -157,7 +157,7 @@ namespace AdvancedBudget.Tests
         }
 
         [Fact]
-        public void J6_EventTakesTheItemsRatesAndTotalsExtendedAmountsBySign()
+        public void EventTakesTheItemsRatesAndTotalsExtendedAmountsBySign()
         {
             SaveView();
             var item = AddOnHost.Save(new InventoryItem { InventoryCD = "X", Descr = "Item X", ItemStatus = InventoryItemStatus.Active });
@@ -178,7 +178,7 @@ namespace AdvancedBudget.Tests
         }
 
         [Fact]
-        public void J6_EventRules()
+        public void EventRules()
         {
             SaveView();
             var graph = OpenEvents();
@@ -212,7 +212,7 @@ namespace AdvancedBudget.Tests
         }
 
         [Fact]
-        public void J7_LoadToBudgetSavesTheEventsThenTheGlBudgetScreenRefuses()
+        public void LoadToBudgetSavesTheEventsThenTheGlBudgetScreenRefuses()
         {
             SaveView();
             var graph = OpenEvents();
@@ -227,7 +227,7 @@ namespace AdvancedBudget.Tests
         }
 
         [Fact]
-        public void J7_DeletingALoadedEventNeedsAnOnHoldLineAndTakesExactlyItsShareOff()
+        public void DeletingALoadedEventNeedsAnOnHoldLineAndTakesExactlyItsShareOff()
         {
             SaveView();
             var graph = OpenEvents();
@@ -259,7 +259,7 @@ namespace AdvancedBudget.Tests
         }
 
         [Fact]
-        public void J8_RescheduleMovesTheEventTakesItOffTheLineThenTheGlBudgetScreenRefuses()
+        public void RescheduleMovesTheEventTakesItOffTheLineThenTheGlBudgetScreenRefuses()
         {
             SaveView();
             var graph = OpenEvents();

@@ -15,7 +15,7 @@ using Xunit;
 namespace AdvancedBudget.Tests
 {
     /// <summary>
-    /// J28-J33: the GL Budget screen's extensions and the budget-line approval screen (CWAB7010). The GL Budget screen
+    /// The GL Budget screen's extensions and the budget-line approval screen (CWAB7010). The GL Budget screen
     /// refuses to open without a licence, so its jobs are tested behind that check where the code offers a point.
     /// </summary>
     public class GlBudgetTests : AddOnTest
@@ -66,7 +66,7 @@ namespace AdvancedBudget.Tests
         private static string Status(GLBudgetLine line) => Reread(line).GetExtension<CWABGLBudgetLineExt>().UsrCWABStatus?.TrimEnd();
 
         [Fact]
-        public void J33_ApprovalScreenTakesALineFromSubmitThroughApprovalToRelease()
+        public void ApprovalScreenTakesALineFromSubmitThroughApprovalToRelease()
         {
             ApprovalMapWithTheUserAsApprover();
             var line = Line(1200m);
@@ -86,7 +86,7 @@ namespace AdvancedBudget.Tests
         }
 
         [Fact]
-        public void J33_RejectedLineGoesBackOnHoldAndLosesItsApprovalSteps()
+        public void RejectedLineGoesBackOnHoldAndLosesItsApprovalSteps()
         {
             ApprovalMapWithTheUserAsApprover();
             var line = Line(1200m);
@@ -100,7 +100,7 @@ namespace AdvancedBudget.Tests
         }
 
         [Fact]
-        public void J33_WithoutLicenceTheScreenIsReadOnlyAndReleasingThroughTheGlBudgetScreenIsRefused()
+        public void WithoutLicenceTheScreenIsReadOnlyAndReleasingThroughTheGlBudgetScreenIsRefused()
         {
             var line = Line(1200m);
             var graph = Open(line);
@@ -124,9 +124,9 @@ namespace AdvancedBudget.Tests
         [InlineData(false, true, null, "Manually", false)]
         [InlineData(false, true, "EmployeeBudget", "EmployeeBudget", true)]
         [InlineData(true, false, "EmployeeBudget", "", false)]
-        public void J29_J32_SourceTypeDecidesWhichLinesAreManual(bool isGroup, bool hasAccount, string stored, string sourceType, bool loaded)
+        public void SourceTypeDecidesWhichLinesAreManual(bool isGroup, bool hasAccount, string stored, string sourceType, bool loaded)
         {
-            // Behind the GL Budget screen's licence check: only "Manually" lines are distributed (J29); the others are locked (J32).
+            // Behind the GL Budget screen's licence check: only "Manually" lines are distributed; the others are locked.
             var line = new GLBudgetLine { IsGroup = isGroup, AccountID = hasAccount ? a6000 : (int?)null };
             var ext = line.GetExtension<CWABGroupGlBudgetLine>();
             ext.UsrCWABSourceType = stored;
@@ -134,7 +134,7 @@ namespace AdvancedBudget.Tests
         }
 
         [Fact]
-        public void J33_TabsListTheEventsDistributionsAndBusinessAccountDetailsMappedToTheLine()
+        public void TabsListTheEventsDistributionsAndBusinessAccountDetailsMappedToTheLine()
         {
             var line = Line(1200m);
             var other = Line(300m);
@@ -153,7 +153,7 @@ namespace AdvancedBudget.Tests
         }
 
         [Fact]
-        public void J31_MassSubmitOfSelectedLinesKeepsTheGridSlotInStep()
+        public void MassSubmitOfSelectedLinesKeepsTheGridSlotInStep()
         {
             ApprovalMapWithTheUserAsApprover();
             var lines = new[] { Line(100m, 3), Line(200m, 4), Line(300m, 5) };
@@ -178,7 +178,7 @@ namespace AdvancedBudget.Tests
         }
 
         [Fact]
-        public void J28_EachLineReadsItsOwnAccountsClass()
+        public void EachLineReadsItsOwnAccountsClass()
         {
             // Behind the licence check: the GL Budget screen's account-class filter compares each line's class.
             var lines = new[] { ("4110", "SALES"), ("4120", "SERVICE"), ("5110", "OPEX") }.Select(a =>
@@ -191,7 +191,7 @@ namespace AdvancedBudget.Tests
         }
 
         [Fact]
-        public void J28_FreshGridSlotHoldsNothingCached()
+        public void FreshGridSlotHoldsNothingCached()
         {
             // Behind the licence check: the grouped grid composes its lines (subtotals, totals) only while its
             // per-user slot has nothing cached, which its readers test as Caches == null.

@@ -11,7 +11,7 @@ using Xunit;
 
 namespace AdvancedBudget.Tests
 {
-    /// <summary>J34-J36: the add-on's extensions of the ERP's Account, Employee and Approval Map screens.</summary>
+    /// <summary>The add-on's extensions of the ERP's Account, Employee and Approval Map screens.</summary>
     public class HostScreenTests : AddOnTest
     {
         private readonly int hq, ledger, a6000, a6100;
@@ -38,7 +38,7 @@ namespace AdvancedBudget.Tests
         [InlineData("EmployeeBudget")]
         [InlineData("ViewDetail")]
         [InlineData("BusinessAccountViewDetail")]
-        public void J34_SubledgerTypeIsLockedOnceTheAccountIsUsed(string user)
+        public void SubledgerTypeIsLockedOnceTheAccountIsUsed(string user)
         {
             Assert.True(SubledgerTypeEnabled(a6100));
             switch (user)
@@ -58,7 +58,7 @@ namespace AdvancedBudget.Tests
         }
 
         [Fact]
-        public void J35_MovingAnEmployeeToAnotherBranchMovesTheBudgetToThatBranchAndCompany()
+        public void MovingAnEmployeeToAnotherBranchMovesTheBudgetToThatBranchAndCompany()
         {
             var west = AddOnHost.Save(new Organization { OrganizationCD = "WESTCO", OrganizationName = "West Company", BaseCuryID = "USD" });
             var westBranch = AddOnHost.Save(new Branch { BranchCD = "WEST", AcctName = "West", OrganizationID = west.OrganizationID, BAccountID = 200, BaseCuryID = "USD" });
@@ -78,7 +78,7 @@ namespace AdvancedBudget.Tests
         }
 
         [Fact]
-        public void J36_ApprovalMapOffersTheBudgetLineApprovalScreen()
+        public void ApprovalMapOffersTheBudgetLineApprovalScreen()
         {
             var screens = PXGraph.CreateInstance<EPApprovalMapMaint>().GetEntityTypeScreens().ToList();
             Assert.Equal(Constants.Screens.GlBudgetLineScreen, screens.Last());

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace AdvancedBudget.Tests
 {
-    /// <summary>J37: the licence check, from the config switch to the licence server (which always refuses).</summary>
+    /// <summary>The licence check, from the config switch to the licence server (which always refuses).</summary>
     public class LicenceTests
     {
         /// <summary>Records whether the server was asked; it refuses, like the licence server's stand-in.</summary>

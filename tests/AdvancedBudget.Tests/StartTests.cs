@@ -17,7 +17,7 @@ using Xunit;
 
 namespace AdvancedBudget.Tests
 {
-    /// <summary>J38 and J39: the start as the ERP does it, the Autofac module and the publish plugin.</summary>
+    /// <summary>The start as the ERP does it, the Autofac module and the publish plugin.</summary>
     public class StartTests
     {
         [Fact]

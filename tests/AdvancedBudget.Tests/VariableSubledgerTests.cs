@@ -9,7 +9,7 @@ using Xunit;
 
 namespace AdvancedBudget.Tests
 {
-    /// <summary>J17–J22: the Variable Subledger Budget screen (projection, duplicate, copy, multiply by one, refresh, delete).</summary>
+    /// <summary>The Variable Subledger Budget screen (projection, duplicate, copy, multiply by one, refresh, delete).</summary>
     public class VariableSubledgerTests : AddOnTest
     {
         private readonly int? sales, units, rate, mult, g1, g2, account, sub;
@@ -71,7 +71,7 @@ namespace AdvancedBudget.Tests
         private static decimal? Value(string cell) => string.IsNullOrEmpty(cell) ? (decimal?)null : decimal.Parse(cell);
 
         [Fact]
-        public void J17_CalculateMultipliesXByYAndTheGroupMultiplierIntoOneProjectionLine()
+        public void CalculateMultipliesXByYAndTheGroupMultiplierIntoOneProjectionLine()
         {
             var graph = NewBudget();
             Line(graph.XVariables, sales, g1, "1000", "500");
@@ -100,7 +100,7 @@ namespace AdvancedBudget.Tests
         }
 
         [Fact]
-        public void J17_EmptyCellOfALaterVariableKeepsTheSumOfTheEarlierOnes()
+        public void EmptyCellOfALaterVariableKeepsTheSumOfTheEarlierOnes()
         {
             var graph = NewBudget();
             Line(graph.XVariables, sales, g1, "1000", "");
@@ -117,7 +117,7 @@ namespace AdvancedBudget.Tests
         [Theory]
         [InlineData("UNITS", "RATE", false, "At least one set of variables of this group must be currency: X Variables Line Nbr(s): 1; Y Variables Line Nbr(s): 1")]
         [InlineData("SALES", "RATE", true, "There are no enough X and Y variables belonging to the same group key (Account, Subaccount, Budget Group, Budget Subgroup) or with not empty amounts to make any calculations. Please review the variables")]
-        public void J17_CalculateRefusesGroupsItCannotPair(string x, string y, bool otherGroup, string message)
+        public void CalculateRefusesGroupsItCannotPair(string x, string y, bool otherGroup, string message)
         {
             var graph = NewBudget();
             int? Id(string code) => PXSelect<CWABVariableAssumption, Where<CWABVariableAssumption.code, Equal<Required<CWABVariableAssumption.code>>>>.Select(graph, code).RowCast<CWABVariableAssumption>().Single().AssumptionId;
@@ -130,7 +130,7 @@ namespace AdvancedBudget.Tests
         }
 
         [Fact]
-        public void J17_StartPeriodAndVariableRules()
+        public void StartPeriodAndVariableRules()
         {
             var late = NewBudget("202601");    // only 11 periods follow 202601
             Assert.Equal("There are not enough generated financial periods to calculate 12 consecutive periods from the starting period. Please select another start period or generate the required periods in the Master Calendar",
@@ -159,7 +159,7 @@ namespace AdvancedBudget.Tests
         }
 
         [Fact]
-        public void J17_PeriodCaptionsOfEveryGridFollowTheStartPeriod()
+        public void PeriodCaptionsOfEveryGridFollowTheStartPeriod()
         {
             var graph = NewBudget("202503");
             var budget = graph.VariableBudgets.Current;
@@ -176,7 +176,7 @@ namespace AdvancedBudget.Tests
         }
 
         [Fact]
-        public void J18_DuplicateCopiesTheSelectedVariableWithItsPeriods()
+        public void DuplicateCopiesTheSelectedVariableWithItsPeriods()
         {
             var graph = NewBudget();
             graph.XVariables.Current = Line(graph.XVariables, sales, g1, "1000", "", "250");
@@ -228,7 +228,7 @@ namespace AdvancedBudget.Tests
         }
 
         [Fact]
-        public void J19_CopySelectedVariablesOfAnotherBudgetKeepingTheOrigin()
+        public void CopySelectedVariablesOfAnotherBudgetKeepingTheOrigin()
         {
             var (_, b, origin) = CopiedBudgets(g => g.CopyVarFromBudgetToYVariables, g => g.YVariables);
 
@@ -238,7 +238,7 @@ namespace AdvancedBudget.Tests
         }
 
         [Fact]
-        public void J20_MultiplySelectedByOneAddsANeutralYLine()
+        public void MultiplySelectedByOneAddsANeutralYLine()
         {
             var graph = NewBudget();
             graph.XVariables.Current = Line(graph.XVariables, sales, g1, "1000");
@@ -254,7 +254,7 @@ namespace AdvancedBudget.Tests
         }
 
         [Fact]
-        public void J21_UpdateRelatedVariablesTakesTheOriginsPeriodsAgain()
+        public void UpdateRelatedVariablesTakesTheOriginsPeriodsAgain()
         {
             var (a, b, _) = CopiedBudgets(g => g.CopyVarFromBudgetToXVariables, g => g.XVariables);
             var source = Open(a);
@@ -270,7 +270,7 @@ namespace AdvancedBudget.Tests
         }
 
         [Fact]
-        public void J22_DeletingAReferencedVariableAsksAndClearsTheReference()
+        public void DeletingAReferencedVariableAsksAndClearsTheReference()
         {
             var (a, b, originId) = CopiedBudgets(g => g.CopyVarFromBudgetToYVariables, g => g.YVariables);
             Func<Guid?> reference = () => Open(b).YVariables.Select().RowCast<CWABVariableSubledgerBudgetDetailY>().Single().OriginVariableBudgetDetailId;
@@ -292,7 +292,7 @@ namespace AdvancedBudget.Tests
         }
 
         [Fact]
-        public void J22_DeletingABudgetClearsReferencesToItsLines()
+        public void DeletingABudgetClearsReferencesToItsLines()
         {
             var (a, b, _) = CopiedBudgets(g => g.CopyVarFromBudgetToYVariables, g => g.YVariables);
             var source = Open(a);
@@ -304,7 +304,7 @@ namespace AdvancedBudget.Tests
         }
 
         [Fact]
-        public void J22_ProjectionStatusFollowsChangesAndDeletes()
+        public void ProjectionStatusFollowsChangesAndDeletes()
         {
             var graph = NewBudget();
             var x = Line(graph.XVariables, sales, g1, "1000");
