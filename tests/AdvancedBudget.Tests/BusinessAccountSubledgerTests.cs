@@ -91,6 +91,19 @@ namespace AdvancedBudget.Tests
         }
 
         [Fact]
+        public void ChangingTheYearMovesTheDetailsAndTheirPeriods()
+        {
+            AddOnHost.SeedYear(OrganizationId, 2026);
+            var graph = SaveView(1200m);
+            graph.BusinessAccountViews.Cache.SetValueExt<CWABBusinessAccountView.fiscalYear>(graph.BusinessAccountViews.Current, "2026");
+            graph.Actions.PressSave();
+
+            var saved = StoredDetail();
+            Assert.Equal("2026", saved.FiscalYear);
+            Assert.Equal(Enumerable.Range(1, 12).Select(m => $"2026{m:00}"), PXSelect<CWABBusinessAccountDetail>.Select(graph).RowCast<CWABBusinessAccountDetail>().Select(d => d.FinPeriodId).OrderBy(p => p));
+        }
+
+        [Fact]
         public void AYearShorterThanTheLongestGetsAZeroDetailForEachOfItsPeriods()
         {
             AddOnHost.SeedYear(OrganizationId, 2024, periods: 6);

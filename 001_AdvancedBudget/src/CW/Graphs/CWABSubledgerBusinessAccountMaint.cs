@@ -109,8 +109,8 @@ namespace AdvancedBudget.CW.Graphs
         }
 
         /// <summary>
-        /// Changing the year moves every detail currently shown, along with its period rows, to the
-        /// new year.
+        /// Changing the year moves every detail of the view's old year, along with its period rows,
+        /// to the new year.
         /// </summary>
         protected virtual void _(Events.FieldUpdated<CWABBusinessAccountView.fiscalYear> args)
         {
@@ -118,7 +118,10 @@ namespace AdvancedBudget.CW.Graphs
 
             if (row is CWABBusinessAccountView view)
             {
-                var details = BusinessAccountViewDetails.SelectMain();
+                var details = SelectFrom<CWABBusinessAccountViewDetail>
+                    .Where<CWABBusinessAccountViewDetail.viewId.IsEqual<@P.AsString>
+                    .And<CWABBusinessAccountViewDetail.fiscalYear.IsEqual<@P.AsString>>>
+                    .View.Select(this, view.ViewId, args.OldValue).FirstTableItems.ToList();
                 details.ForEach(detail => ChangeAccountDetailsFiscalYear(detail, view.FiscalYear));
             }
         }
@@ -223,6 +226,8 @@ namespace AdvancedBudget.CW.Graphs
         private void ChangeAccountDetailsFiscalYear(CWABBusinessAccountViewDetail viewDetail, string year)
         {
             var businessAccountDetails = BusinessAccountProvider.GetBusinessAccountDetails(viewDetail.NoteId);
+            viewDetail.FiscalYear = year;
+            BusinessAccountViewDetails.Update(viewDetail);
 
             foreach (var detail in businessAccountDetails)
             {
