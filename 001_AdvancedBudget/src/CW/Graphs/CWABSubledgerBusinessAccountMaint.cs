@@ -281,10 +281,11 @@ namespace AdvancedBudget.CW.Graphs
 
             var businessAccountDetail = CreateBusinessAccountDetail(finPeriod, refNoteId, newValue);
 
-            BusinessAccountDetails.Insert(businessAccountDetail);
+            var insertedDetail = BusinessAccountDetails.Insert(businessAccountDetail);
             // Each period row is written as soon as it is inserted, inside the detail's own insert
-            // persist, so the period rows are saved before the view detail row.
-            BusinessAccountDetails.Cache.Persist(PXDBOperation.Insert);
+            // persist, so the period rows are saved before the view detail row. Only the new row
+            // is written: the rows inserted before it are already saved.
+            BusinessAccountDetails.Cache.PersistInserted(insertedDetail);
         }
 
         private CWABBusinessAccountDetail CreateBusinessAccountDetail(IPeriod finPeriod, Guid? refNoteId, decimal? value)
