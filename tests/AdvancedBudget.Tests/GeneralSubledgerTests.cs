@@ -182,6 +182,13 @@ namespace AdvancedBudget.Tests
         {
             SaveView();
             var graph = OpenEvents();
+            // An empty grid: the page raises RowSelected with no row.
+            graph.Events.Cache.RaiseRowSelected(null);
+            // Choosing an event clears the unsaved rows, as every other filter field does.
+            graph.Events.Insert(new CWABEvent { EventCd = "EV0", SubaccountId = sub.SubID });
+            graph.Filter.Cache.SetValueExt(graph.Filter.Current, "EventCD", "EV0");
+            Assert.Empty(graph.Events.Cache.Inserted);
+
             var spaced = graph.Events.Insert(new CWABEvent { SubaccountId = sub.SubID, StartFinPeriodId = "202501", EndFinPeriodId = "202503" });
             Assert.Equal("'Event' cannot contain spaces.",
                 ErrorOf<CWABEvent.eventCd>(graph.Events.Cache, spaced, () => graph.Events.Cache.SetValueExt<CWABEvent.eventCd>(spaced, "EV 1")));

@@ -116,11 +116,11 @@ namespace AdvancedBudget.CW.DAC
         public string EventCD { get; set; }
         #endregion
 
-        #region EventID
+        #region eventCD
         /// <summary>
-        /// Only the BQL field exists here; the EventCD property above has no matching BQL field.
+        /// The BQL field of the EventCD property above.
         /// </summary>
-        public abstract class eventId : BqlInt.Field<eventId> { }
+        public abstract class eventCD : BqlString.Field<eventCD> { }
         #endregion
 
         #region StartDate

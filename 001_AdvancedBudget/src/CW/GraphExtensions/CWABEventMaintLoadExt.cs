@@ -98,7 +98,7 @@ namespace AdvancedBudget.CW.GraphExtensions
             CWABEvent row = args.Row;
 
             // Periods can be edited only while the status is New.
-            if (!string.Equals(row.Status?.TrimEnd(), "New"))
+            if (row != null && !string.Equals(row.Status?.TrimEnd(), "New"))
             {
                 PXUIFieldAttribute.SetEnabled<CWABEvent.startFinPeriodId>(args.Cache, row, false);
                 PXUIFieldAttribute.SetEnabled<CWABEvent.endFinPeriodId>(args.Cache, row, false);

@@ -159,7 +159,7 @@ namespace AdvancedBudget.CW.Graphs
             ClearEventCache();
         }
 
-        protected virtual void _(Events.FieldUpdated<CWABEventFilter.eventId> args)
+        protected virtual void _(Events.FieldUpdated<CWABEventFilter.eventCD> args)
         {
             ClearEventCache();
         }
