@@ -362,6 +362,8 @@ namespace AdvancedBudget.CW.GraphExtensions
 
                 CWABBudgetDistributionMapping.Delete(deletedLine);
             });
+            // The long operation saves a new graph, so the mapping deletes are written here.
+            CWABBudgetDistributionMapping.Cache.Persist(PXDBOperation.Delete);
         }
 
         private bool DoesAnyMappingExist(Guid? sourceNoteId, Guid? refNoteId)
